@@ -1,0 +1,5 @@
+namespace LcServices {
+    public interface ILcAppCommandService {
+        LcServiceCode LoadTemplateCommand(string templatename);
+    }
+}

@@ -1,0 +1,6 @@
+namespace LcServices {
+    public interface ILcDocumentService {
+        public string GetDocumentAsString(string name);
+
+    }
+}

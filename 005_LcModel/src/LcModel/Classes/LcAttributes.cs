@@ -1,0 +1,10 @@
+namespace LcModel;
+
+using System.Xml.Serialization;
+
+public class LcAttributes : LcNode
+{
+    public LcAttributes()
+    {
+    }
+}

@@ -1,0 +1,18 @@
+namespace LcModel;
+
+using System.Xml.Serialization;
+
+public class LcContruction : LcNode
+{
+    public LcContruction()
+    {
+    }
+
+    public override string CostType
+    {
+        get
+        {
+            return "construction";
+        }
+    }
+}

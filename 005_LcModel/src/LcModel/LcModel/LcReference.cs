@@ -1,0 +1,10 @@
+namespace LcModel
+{
+    public class LcReference : LcNode
+    {
+        public LcReference()
+        {
+        }
+
+    }
+}

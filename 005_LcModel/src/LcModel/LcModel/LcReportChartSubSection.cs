@@ -1,0 +1,10 @@
+namespace LcModel
+{
+    public class LcReportChartsSubSection : LcReportSubSection
+    {
+        public LcReportChartsSubSection()
+        {
+        }
+
+    }
+}

@@ -1,0 +1,10 @@
+namespace LcModel
+{
+    public class LcReportInputAreaSubSection : LcReportSubSection
+    {
+        public LcReportInputAreaSubSection()
+        {
+        }
+
+    }
+}

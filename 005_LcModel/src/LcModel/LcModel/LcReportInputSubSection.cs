@@ -1,0 +1,10 @@
+namespace LcModel
+{
+    public class LcReportInputSubSection : LcReportSubSection
+    {
+        public LcReportInputSubSection()
+        {
+        }
+
+    }
+}

@@ -1,0 +1,10 @@
+namespace LcModel
+{
+    public class LcReportSummarySubSection : LcReportSubSection
+    {
+        public LcReportSummarySubSection()
+        {
+        }
+
+    }
+}

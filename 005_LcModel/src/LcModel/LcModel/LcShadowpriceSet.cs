@@ -1,0 +1,13 @@
+namespace LcModel
+{
+    public class LcShadowpriceSet : LcNode
+    {
+        public LcShadowpriceSet()
+        {
+            _namemustbeunique = true;
+        }
+
+        public override bool ShouldSerializeDateAsText() => true;
+
+    }
+}

@@ -1,0 +1,12 @@
+namespace LcModel
+{
+    public class LcStage : LcModule
+    {
+        public LcStage()
+        {
+        }
+
+        public override string CostType { get => "stage"; }
+
+    }
+}

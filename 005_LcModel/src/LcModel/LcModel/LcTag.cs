@@ -1,0 +1,11 @@
+namespace LcModel
+{
+    public class LcTag : LcNode
+    {
+        public LcTag()
+        {
+        }
+
+
+    }
+}

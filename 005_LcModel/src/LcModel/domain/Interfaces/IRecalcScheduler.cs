@@ -1,0 +1,10 @@
+using System;
+
+namespace LcModel
+{
+    public interface IRecalcScheduler
+    {
+        void Request();
+        event Action CalculationCompleted;
+    }
+}

@@ -1,0 +1,9 @@
+namespace LcModel.Changes
+{
+    public enum ChangeKind
+    {
+        ValueSet,
+        ChildAdded,
+        ChildRemoved,
+    }
+}

@@ -1,0 +1,8 @@
+namespace AlvaNor.Services
+{
+    public class AppMessageEventArgs : EventArgs
+    {
+        public AppMessageType Type { get; set; }
+        public string Message { get; set; }
+    }
+}

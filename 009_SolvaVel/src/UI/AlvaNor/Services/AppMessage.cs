@@ -1,0 +1,10 @@
+namespace AlvaNor.Services;
+public enum AppMessageType
+{
+    Info,
+    Warning,
+    Error,
+    Success,
+    RequestUpdate,
+    ShowHelp,
+}

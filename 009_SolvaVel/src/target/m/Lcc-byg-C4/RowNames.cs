@@ -1,0 +1,9 @@
+using LcInterfaces;
+using LcModel;
+
+namespace AlvaNor
+{
+    public class RowNames
+    {
+    }
+}

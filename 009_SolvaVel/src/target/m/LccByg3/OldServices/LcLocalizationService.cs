@@ -1,0 +1,12 @@
+using LcInterfaces;
+
+namespace LccByg3.OldServices
+{
+    public class LcLocalizationService : ILocalizationService
+    {
+        public string T(string name)
+        {
+            return name;
+        }
+    }
+}
