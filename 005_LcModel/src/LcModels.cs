@@ -359,8 +359,8 @@ namespace LcModel
         public override void CalculateCore()
         {
             ResetResultValues();
-            Results.PostingsLcc = Lcc.LcPostingsUtils.SumNodePostings(FlatRows); // Use Group summation function which work for any node type
-            Results.PostingsLca = Lcc.LcPostingsUtils.SumNodePostingsLca(FlatRows); // Use Group summation function which work for any node type
+            Results.PostingsLcc = LcPostingsUtils.SumNodePostings(FlatRows); // Use Group summation function which work for any node type
+            Results.PostingsLca = LcPostingsUtils.SumNodePostingsLca(FlatRows); // Use Group summation function which work for any node type
         }
 
         public override void SummCalculatations(LcResultValues destination)

@@ -19,7 +19,6 @@ using LcServices;
 
 using SolvaVel;
 using SolvaVel.Services;
-using SolvaVel.Services.Bim;
 using SolvaVel.Resources.ResourceFiles;
 using AlvaNor.Services;
 using LcViews;

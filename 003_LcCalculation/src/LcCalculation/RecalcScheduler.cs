@@ -2,9 +2,6 @@ using System.Runtime.CompilerServices;
 
 namespace LcCalculation;
 
-/// <summary>Can the environment run parallel work? False ⇒ inline execution, no debounce.</summary>
-public interface ICalcConcurrency { bool AllowParallel { get; } }
-
 /// <summary>
 /// The debounced recalc coordinator. The <see cref="SynchronizationContext"/> current at
 /// request time is captured so the calculation is delivered on the model thread;

@@ -1,4 +1,4 @@
-using LcConstants;
+using static LcConstants;
 using LcInterfaces;
 
 namespace LcServices;

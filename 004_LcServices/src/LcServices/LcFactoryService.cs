@@ -1,7 +1,7 @@
 using System;
 using System.IO.Compression;
 using System.Numerics;
-using LcConstants;
+using static LcConstants;
 using LcElementReplacer;
 using LcInterfaces;
 using LcModel;

@@ -1,4 +1,4 @@
-using LcConstants;
+using static LcConstants;
 using LcModel;
 using System.Collections.Generic;
 

@@ -13,7 +13,7 @@ public static class UserLibraryDiff
 	{
 		var children = library.Flats;
 		
-		return (children is null ? [library] : [library, .. children]) //
+		return (children is null ? new[] { library } : [library, .. children]) //
 			.Where(n => n.UUID != Guid.Empty);
 	}
 

@@ -1,3 +1,4 @@
+using LcModel.Changes;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 

@@ -166,7 +166,7 @@ public class LcResults : ObservableObject
 
             // Same end value as used in calculation of RowPostings
             int end = version.End ?? 120;
-            LcDevelopmentSet DevelopmentSet = version.Project!.DevelopmentSets.GetChildByName(version.DevelopmentSet)!;
+            LcDevelopmentSet DevelopmentSet = (LcDevelopmentSet)version.Project!.DevelopmentSets.GetChildByName(version.DevelopmentSet)!;
             LccPostings MaintenancePostings = LcPostingsUtils.CreatePostings(Values, DevelopmentSet.Annuityfactors(end), end);
 
             return MaintenancePostings with { Name = LcNode.Localize("Label_MaintenancePlanRow") };

@@ -128,6 +128,13 @@ namespace LcModel {
         /// </summary>
         /// <param name="newgenerator">The newgenerator.</param>
         /// <returns>true if the previous generator version is not newer than the new one</returns>
+        /// <summary>
+        /// Clears the undo history of every node in the project.
+        /// </summary>
+        public void ClearMementos() {
+            LcNodeFunctions.ClearMementos(this);
+        }
+
         public bool UpdateGenerator(string newgenerator) {
             int oldversion = VersionToNumber(_generator);
             int newversion = VersionToNumber(newgenerator);
@@ -348,7 +355,7 @@ namespace LcModel {
             }
 
             if (Project.Reports == null) {
-                AddChild(new LcReport(), -1);
+                AddChild(new LcReports(), -1);
             }
 
             foreach (LcVersion item in Versions.Children) {

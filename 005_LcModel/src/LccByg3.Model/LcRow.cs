@@ -98,6 +98,13 @@ namespace LcModel {
             }
         }
 
+        /// <summary>
+        /// Raises a change of every property of the row (its type and values follow its children).
+        /// </summary>
+        public void NotifyBrute() {
+            RaisePropertyChanged(null);
+        }
+
         public override void CalculateCore() {
             if (Project == null) {
                 return;
@@ -108,7 +115,7 @@ namespace LcModel {
 
             LcDevelopmentSet devset = (LcDevelopmentSet)Project.DevelopmentSets.GetChildByName(DevelopmentSet);
             int rowend = End ?? 120;
-            double[] devvalues = devset.Annuityfactors(rowend);
+            decimal[] devvalues = devset.Annuityfactors(rowend);
             Results.PostingsLcc = LcPostingsUtils.CreatePostings(ResultValues, devvalues, rowend);
             Results.PostingsLca = LcPostingsUtils.CreatePostingsLca(ResultValues, rowend);
         }

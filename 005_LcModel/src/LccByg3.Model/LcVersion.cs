@@ -136,7 +136,7 @@ namespace LcModel {
                 plan.GetLine("maintain", 120).Values = PlanMaintenanceLine;
                 int end = End ?? 120;
                 LcDevelopmentSet devset = (LcDevelopmentSet)Project.DevelopmentSets.GetChildByName(DevelopmentSet);
-                double[] devvalues = devset.Annuityfactors(end);
+                decimal[] devvalues = devset.Annuityfactors(end);
                 LccPostings planpost = LcPostingsUtils.CreatePostings(plan, devvalues, end);
                 Results.PostingsLcc = LcPostingsUtils.SumPostings(new[] { Results.PostingsLcc, planpost });
             }
@@ -160,7 +160,7 @@ namespace LcModel {
             if (ResultValues != null) {
                 this.Totals = new LcNewTotals(csys, this.FlatRows, vend, Project.HasLCA, PlanMaintenanceLine);
                 LcDevelopmentSet devset = (LcDevelopmentSet)Project.DevelopmentSets.GetChildByName(DevelopmentSet);
-                double[] devvalues = devset.Annuityfactors(vend);
+                decimal[] devvalues = devset.Annuityfactors(vend);
                 Totals.MainTotals.AddAnnuityValues(LcConstants.CostTypes.DefaultCostlineName, devvalues, vend, GrossFloorArea);
 
                 RaisePropertyChanged("Totals");

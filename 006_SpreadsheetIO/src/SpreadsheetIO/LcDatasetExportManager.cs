@@ -179,7 +179,7 @@ namespace SpreadsheetIO
                 while (sheetNamesTable.ContainsValue(sheetname))
                 {
                     var append = $"{index}-";
-                    sheetname = append + dt.TableName.Substring(0, slen - append.Length);
+                    sheetname = (append + dt.TableName.Substring(0, slen - append.Length)).Replace(":", "-");
                     index += 1;
                 }
                 sheetNamesTable.Add(dt.TableName, sheetname);

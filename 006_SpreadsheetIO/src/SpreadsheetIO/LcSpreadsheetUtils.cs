@@ -158,6 +158,10 @@ namespace LccByg3.Utils
                 {
                     wb = SpreadsheetIO.BasicToSheetConverter.BasicFieldsToWorkbook(basicfieldlines);
                 }
+                else if (f == WorkBookImportManagerformats.File_LCAbygResutsJson51)
+                {
+                    wb = SpreadsheetIO.BasicToSheetConverter.BasicFieldsToWorkbook(LcaBygResultsJsonReader.ReadResultsJson(stream));
+                }
                 else
                 {
                     wb = new XSSFWorkbook(stream, false);//When opening any shared formulas files, all shared formulas but the most top one will not have the formulas and return 0.
@@ -593,13 +597,13 @@ namespace LccByg3.Utils
         {
             return null;
         }
-        public static LcNode? GetChildNodeByType<T>(LcNode node,int index = 0)
+        public static LcNode? GetChildNodeByType<T>(this LcNode node,int index = 0)
         {
             var filtered = node.Flats?.Where(x => x is T);
             if (filtered?.Count() <= index) return null;
             return filtered!.ToList()[index];
         }
-        public static int GetDepestRowIndent(LcNode node,int indent,int maxindent)
+        public static int GetDepestRowIndent(this LcNode node,int indent,int maxindent)
         {
             if (node is LcRow) return indent;
             foreach (var child in node.Children)
@@ -608,13 +612,13 @@ namespace LccByg3.Utils
             }
             return maxindent;
         }
-        internal static LcBaseNode? GetBaseNodeThatWrapsThis(LcNode? node) 
+        internal static LcBaseNode? GetBaseNodeThatWrapsThis(this LcNode? node) 
         {
             if (node == null)
                 return null;
             return node.Parent as LcBaseNode;
         }
-        internal static LcModule? GetFirstModule(LcNode? node, string code)
+        internal static LcModule? GetFirstModule(this LcNode? node, string code)
         {
             if (node == null)
                 return null;

@@ -18,6 +18,7 @@ namespace LccByg3.Utils
                     return new LcBasicFields
                     {
                         Group = child.GetName(),
+                        Name = child.GetName(),
                         Type = "group",
                         Id = child.id
                     };

@@ -138,5 +138,5 @@ public sealed class HelpLibrary {
     }
 
     private static HelpTopicRef ToTopicRef(string context, HelpSection section) =>
-        new HelpTopicRef(HelpTopicId.Make(context, section.Anchor), context, section.Anchor, section.Title, section.UiAnchors);
+        new HelpTopicRef(HelpTopicId.Make(context, section.Anchor), context, section.Anchor, section.Title, section.UiAnchors, section.Markdown);
 }

@@ -2,7 +2,6 @@ using LcModel;
 using LcServices;
 using SolvaVel.Resources.ResourceFiles;
 using SolvaVel.Services;
-using AlvaNor.Charting;
 using AlvaNor.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -1,4 +1,3 @@
-using LcComponents.PopOvers;
 using LcModel;
 using LcServices;
 using Microsoft.AspNetCore.Components;
@@ -6,10 +5,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using static LcComponents.LibraryTest2;
-using static LcComponents.PopOvers.RowEditPopOver;
-using static LcComponents.ShowCaseBuilder;
-using static LcModel.Import.DataIdConverter;
-using static LcServices.LcParameters;
 
 namespace LcComponents;
 [Route("/librarytest2")]

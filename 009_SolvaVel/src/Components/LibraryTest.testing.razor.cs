@@ -3,13 +3,8 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using LcModel;
-using static LcComponents.PopOvers.RowEditPopOver;
-using static LcComponents.ShowCaseBuilder;
-using static LcServices.LcParameters;
 using Humanizer;
-using LcComponents.PopOvers;
 using LcServices;
-using static LcModel.Import.DataIdConverter;
 
 namespace LcComponents;
 [Route("/librarytesting")]

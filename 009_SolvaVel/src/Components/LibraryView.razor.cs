@@ -3,10 +3,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Svg;
 using static LcComponents.LibraryTest;
-using static LcComponents.OutputHandling;
-using static LcComponents.ShowCaseBuilder;
-using static LcModel.PageMap;
-using static LcServices.LcParameters;
 
 namespace LcComponents;
 

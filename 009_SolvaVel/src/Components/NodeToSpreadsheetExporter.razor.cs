@@ -1,6 +1,5 @@
 using Humanizer;
 using AlvaNor.Services;
-using LcComponents.Pages;
 using LcInOut;
 using LcInterfaces;
 using LcModel;

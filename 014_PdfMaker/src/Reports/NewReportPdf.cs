@@ -222,7 +222,7 @@ public static class NewReportPdf
     static string Format(object? cell, ColumnKind kind, CultureInfo culture) => cell switch
     {
         decimal number when kind != ColumnKind.Text => number.ToString("N0", culture),
-        int integer when kind == ColumnKind.Date => integer.ToString(culture),
+        int integer when kind == ColumnKind.Year => integer.ToString(culture),
         int integer => integer.ToString("N0", culture),
         null => string.Empty,
         _ => cell.ToString() ?? string.Empty

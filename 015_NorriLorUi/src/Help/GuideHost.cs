@@ -25,7 +25,7 @@ public class GuideHost : ComponentBase, IAsyncDisposable
 
     HelpStrings Text => Library.Options.ResolveStrings(Services);
 
-    (GuidePhase Phase, int Index, string Ctx) _synced = (GuidePhase.Hidden, -1, null);
+    (GuidePhase Phase, int Index, string Ctx) _synced = (GuidePhase.Idle, -1, null);
     bool _jsOn;
     string _gotoUrl;
     DotNetObjectReference<GuideHost> _selfRef;
@@ -95,7 +95,7 @@ public class GuideHost : ComponentBase, IAsyncDisposable
         builder.OpenElement(34, "div");
         builder.AddAttribute(35, "class", "norrilor-guide-body");
 
-        if (run.Phase == GuidePhase.Navigating)
+        if (run.Phase == GuidePhase.WaitingForPage)
         {
             builder.OpenComponent<MudText>(36);
             builder.AddComponentParameter(37, "Typo", Typo.body2);
@@ -132,7 +132,7 @@ public class GuideHost : ComponentBase, IAsyncDisposable
                 builder.CloseComponent();
             }
         }
-        else if (run.Phase == GuidePhase.Locating)
+        else if (run.Phase == GuidePhase.WaitingForAnchor)
         {
             builder.OpenComponent<MudText>(54);
             builder.AddComponentParameter(55, "Typo", Typo.caption);
@@ -240,7 +240,7 @@ public class GuideHost : ComponentBase, IAsyncDisposable
         _stepRoute = null;
         if (step == null) { _showMeAvailable = false; return; }
 
-        if (run.Phase == GuidePhase.Navigating)
+        if (run.Phase == GuidePhase.WaitingForPage)
         {
             // the route of the page this step lives on, and the page title from the help tree
             _stepRoute = await Guide.RouteForStepAsync(step);
@@ -260,7 +260,7 @@ public class GuideHost : ComponentBase, IAsyncDisposable
         }
         _gotoUrl = null;
         _autoNavigated = (null, -1);
-        _showMeAvailable = run.Phase == GuidePhase.Waiting && step.Action != GuideAction.None;
+        _showMeAvailable = run.Phase == GuidePhase.ShowingStep && step.Action != GuideAction.None;
     }
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
@@ -303,16 +303,16 @@ public class GuideHost : ComponentBase, IAsyncDisposable
         await Js.GuideUnwatchAsync();
 
         var step = run.Step;
-        if (run.Phase == GuidePhase.Waiting && step != null && !step.IsPlain)
+        if (run.Phase == GuidePhase.ShowingStep && step != null && !step.IsPlain)
         {
             if (!await Js.GuideSpotlightAsync(step.Anchor, step.Field, BoxId,
                     GuideDocument.PlacementName(step.Placement), step.Mask, step.MustClick))
                 await Js.GuidePlaceBoxAsync(BoxId,
                     step.Placement == GuidePlacement.Center ? "center" : GuideDocument.PlacementName(step.Placement));
 
-            if (step.Wait is GuideWait.ClickTarget or GuideWait.ValueChanged)
+            if (step.Wait is GuideWait.Click or GuideWait.Value)
                 await Js.GuideWatchAsync(step.Anchor,
-                    step.Wait == GuideWait.ClickTarget ? "click" : "value", _selfRef);
+                    step.Wait == GuideWait.Click ? "click" : "value", _selfRef);
         }
         else
         {
@@ -351,14 +351,14 @@ public class GuideHost : ComponentBase, IAsyncDisposable
         var step = run.Step;
         if (step == null) return false;
 
-        if (run.Phase == GuidePhase.Navigating)
+        if (run.Phase == GuidePhase.WaitingForPage)
             return await Guide.NavigateToStepPageAsync();
 
-        if (run.Phase != GuidePhase.Waiting || step.IsPlain) return false;
+        if (run.Phase != GuidePhase.ShowingStep || step.IsPlain) return false;
         return step.Action switch
         {
             GuideAction.Click => await Js.GuideClickAsync(step.Anchor, step.Field),
-            GuideAction.Focus or GuideAction.SetValue => await Js.GuideSetValueAsync(step.Anchor, step.Field, step.Value ?? ""),
+            GuideAction.Type or GuideAction.Select => await Js.GuideSetValueAsync(step.Anchor, step.Field, step.Value ?? ""),
             _ => false,
         };
     }
@@ -396,25 +396,25 @@ public class GuideHost : ComponentBase, IAsyncDisposable
                 if (step == null) break;
 
                 // dwell so a human can follow along
-                await Task.Delay(phase == GuidePhase.Waiting ? ReadingTimeMs(step) : 800, cts.Token);
+                await Task.Delay(phase == GuidePhase.ShowingStep ? ReadingTimeMs(step) : 800, cts.Token);
 
                 // the step may have moved on while we were dwelling (the walkthrough's own advance)
                 if (run.StepIndex != index || run.Phase != phase) continue;
 
-                if (phase == GuidePhase.Locating)
+                if (phase == GuidePhase.WaitingForAnchor)
                 {
                     // waiting for the element — wait a bounded time for it
-                    if (!await WaitForAsync(() => run.Phase != GuidePhase.Locating || run.StepIndex != index,
+                    if (!await WaitForAsync(() => run.Phase != GuidePhase.WaitingForAnchor || run.StepIndex != index,
                             4000, cts.Token)) break;
                     continue;
                 }
 
                 var performed = await PerformStepAsync();
-                if (phase == GuidePhase.Navigating)
+                if (phase == GuidePhase.WaitingForPage)
                 {
                     if (!performed) break;   // can't navigate — stop the demo
                     // wait for the target page or give up
-                    if (!await WaitForAsync(() => run.Phase == GuidePhase.Waiting || run.StepIndex != index,
+                    if (!await WaitForAsync(() => run.Phase == GuidePhase.ShowingStep || run.StepIndex != index,
                             6000, cts.Token)) break;
                     continue;
                 }

@@ -82,7 +82,7 @@ public sealed class ViewEngine
             if (dim.ValuesAreKeys && title.Length > 0) title = localize(title);
             panels.Add(new ViewPanel(title, Shape(data, spec, group.Facts, columnValues, localize)));
         }
-        return new ViewResult(panels);
+        return new ViewResult(panels, null);
     }
 
     private static TableResult Shape(SourceData data, ViewSpec spec, List<Fact> facts,
@@ -354,7 +354,7 @@ public sealed class ViewEngine
 
     private static bool IsCo2(MeasureDef mea, ViewSpec spec) =>
         mea.Family == MeasureFamily.Co2
-        || mea.Family == MeasureFamily.Cost
+        || mea.Family == MeasureFamily.Money
            && spec.Filters?.Any(f => string.Equals(f.Dimension, Catalog.CostType.Name, StringComparison.OrdinalIgnoreCase)
                                      && f.Values.Count > 0
                                      && f.Values.All(v => v.StartsWith(

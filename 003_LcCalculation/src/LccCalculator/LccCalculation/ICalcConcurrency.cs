@@ -2,6 +2,7 @@ using LcModel;
 
 namespace LcCalculation;
 
+/// <summary>Can the environment run parallel work? False ⇒ inline execution, no debounce.</summary>
 public interface ICalcConcurrency
 {
     bool AllowParallel { get; }

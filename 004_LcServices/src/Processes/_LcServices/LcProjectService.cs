@@ -208,7 +208,7 @@ public class LcProjectService : ILcProjectService
             upgradeClock.Stop();
 
             insertsClock.Start();
-            var spliced = ElementReplacer.ResolveInserts(upToDate, Bank, ref unresolved);
+            var spliced = ElementReplacer.ResolveInserts(upToDate, Bank, out unresolved);
             insertsClock.Stop();
 
             if (spliced == xml)

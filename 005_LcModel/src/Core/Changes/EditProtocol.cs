@@ -17,7 +17,7 @@ namespace LcModel.Changes
     public abstract record ChangeStep;
 
     public sealed record RaiseStep(string Name) : ChangeStep;      // "property changed"
-    public sealed record NotifyStep(string Name, bool WithOriginator = false) : ChangeStep;
+    public sealed record NotifyStep(string Name, bool WithOriginator = false, bool NotifyOnly = false) : ChangeStep; // NotifyOnly: children only, no dirty-bubble
     public sealed record DirtyBubbleSelfStep : ChangeStep;         // dirty-bubble to parent
 
 }

@@ -11,11 +11,9 @@ using System.Data;
 using System.Data.Common;
 using System.Runtime.InteropServices;
 using System.Diagnostics.CodeAnalysis;
-using DrareLin.CalcEngine;
 using LcInterfaces;
 using System.Runtime.CompilerServices;
 using LcModel.Changes;
-using LcModel.Provenance;
 
 namespace LcModel
 {
@@ -481,7 +479,7 @@ namespace LcModel
             }
         }
 
-        public virtual void ResumeCalculation(bool calculatenow)
+        public virtual void ResumeCalculation(bool calculatenow = true)
         {
             _suspendcalculation = false;
             if (Children != null)

@@ -10,11 +10,9 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using DrareLin.CalcEngine;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using LcModel.Changes;
-using LcModel.Provenance;
 using System.Collections.Specialized;
 
 namespace LcModel
@@ -52,8 +50,8 @@ namespace LcModel
                     Project?.ChangeHub.Publish(new NodeChange(
                         newitem, PropId.None, null, null,
                         ChangeKind.ChildAdded,
-                        Index: e.NewStartingIndex,
-                        OriginNode: this));
+                        ChildIndex: e.NewStartingIndex,
+                        Parent: this));
                 }
             }
             if (e.OldItems != null)
@@ -63,8 +61,8 @@ namespace LcModel
                     Project?.ChangeHub.Publish(new NodeChange(
                         newitem, PropId.None, null, null,
                         ChangeKind.ChildRemoved,
-                        Index: e.OldStartingIndex,
-                        OriginNode: this));
+                        ChildIndex: e.OldStartingIndex,
+                        Parent: this));
 
                     LcNode oldparent = newitem._parent;
                     newitem._parent = null;
@@ -1112,6 +1110,13 @@ namespace LcModel
                 {
                     case RaiseStep r:
                         RaisePropertyChanged(r.Name);
+                        break;
+
+                    case NotifyStep n when n.NotifyOnly:
+                        foreach (LcNode child in _children)
+                        {
+                            child.ParentPropertyChanged(n.Name, false);
+                        }
                         break;
 
                     case NotifyStep n:

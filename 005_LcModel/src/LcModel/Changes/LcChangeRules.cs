@@ -12,7 +12,7 @@ public static class LcChangeRules
 
     private static ChangeStep R(string name) => new RaiseStep(name);
     private static ChangeStep N(string name) => new NotifyStep(name);
-    private static ChangeStep NO(string name) => new NotifyStep(name, notifyOnly: true);
+    private static ChangeStep NO(string name) => new NotifyStep(name, NotifyOnly: true);
 
     private const decimal MinAmount    = -100_000_000m;
     private const decimal MaxAmount    =  100_000_000m;
@@ -122,7 +122,7 @@ public static class LcChangeRules
         // ── Rate inputs ──
         [PropId.Value] = new PropRule(PropId.Value, "Value", MementoType.RateValue,
             steps: new[] { DB, R("Value") }, isInput: true, compareRounded: true),
-        [PropId.RateYearIndex] = new PropRule(PropId.RateYearIndex, "Year", MementoType.RateYearIndex,
+        [PropId.Year] = new PropRule(PropId.Year, "Year", MementoType.RateYearIndex,
             steps: new[] { N("Year"), R("Year") }, isInput: true),
 
         [PropId.GWP] = new PropRule(PropId.GWP, "GWP", MementoType.GWP,
@@ -149,21 +149,21 @@ public static class LcChangeRules
             max: 1_000_000_000_000m),
 
         // ── OccurrenceCost job placement: the raise comes first ──
-        [PropId.OccurrenceCost_Job] = new PropRule(PropId.OccurrenceCost_Job, "OccurrenceCost", MementoType.OccurrenceCost,
+        [PropId.OccurrenceCostMaintain] = new PropRule(PropId.OccurrenceCostMaintain, "OccurrenceCost", MementoType.OccurrenceCost,
             steps: new[] { R("OccurrenceCost"), N("OccurrenceCost"), R("HasImpactOnCalculation"),
                            R("OccurrenceCostIsInherited"), R("OccurrenceCostAndPercentIsInherited"),
                            R("CalulatedPercentage") },
             min: null, max: 1_000_000_000_000m, 0),
 
         // ── OccurrenceCost assembly placement: NOTIFY before raise ──
-        [PropId.OccurrenceCost_Assembly] = new PropRule(PropId.OccurrenceCost_Assembly, "OccurrenceCost", MementoType.OccurrenceCost,
+        [PropId.OccurrenceCostRestore] = new PropRule(PropId.OccurrenceCostRestore, "OccurrenceCost", MementoType.OccurrenceCost,
             steps: new[] { N("OccurrenceCost"), R("HasImpactOnCalculation"), R("OccurrenceCost"),
                            R("OccurrenceCostIsInherited"), R("OccurrenceCostAndPercentIsInherited"),
                            R("CalulatedPercentage") },
             min: null, max: 1_000_000_000_000m, 0),
 
         // ── OccurrenceCost miscellaneous placement: NOTIFY before raise ──
-        [PropId.OccurrenceCost_Miscellaneous] = new PropRule(PropId.OccurrenceCost_Miscellaneous, "OccurrenceCost", MementoType.OccurrenceCost,
+        [PropId.OccurrenceCostAcquire] = new PropRule(PropId.OccurrenceCostAcquire, "OccurrenceCost", MementoType.OccurrenceCost,
             steps: new[] { N("OccurrenceCost"), R("OccurrenceCost"), R("HasImpactOnCalculation"),
                            R("OccurrenceCostIsInherited"), R("CalulatedPercentage"), R("OccurrenceCostAndPercentIsInherited") },
             max: 1_000_000_000_000m),

@@ -40,7 +40,7 @@ namespace LcModel
             base.SuspendCalculation();
         }
 
-        public override void ResumeCalculation(bool calculatenow)
+        public override void ResumeCalculation(bool calculatenow = true)
         {
             base.ResumeCalculation(calculatenow);
             if (_datasetIsDirty)

@@ -73,7 +73,7 @@ public sealed class ImportAnalysis
 	/// The target of every column that has one, keyed by column index.
 	/// </summary>
 	public Dictionary<int, ImportTarget> Mapping =>
-		Columns.Where(c => c.Target != ImportTarget.None).ToDictionary(c => c.Index, c => c.Target);
+		Columns.Where(c => c.Target != ImportTarget.Ignored).ToDictionary(c => c.Index, c => c.Target);
 
 	/// <summary>
 	/// The signature of the analysed input.

@@ -33,8 +33,7 @@ public sealed class HelpOptions
         var strings = Strings?.Invoke(services);
         if (strings is null)
         {
-            strings = HelpStrings.Danish with { };
-            strings.Title = Title;
+            strings = HelpStrings.Danish with { Title = Title };
         }
         return strings;
     }

@@ -60,7 +60,7 @@ public sealed class HelpSearchService(
                     {
                         if (!byId.ContainsKey(topicId) || cos <= 0f)
                             continue;
-                        var entry = scores.TryGetValue(topicId, out var s) ? s : (0.0, 0.0, Truncate(byId[topicId].Text));
+                        var entry = scores.TryGetValue(topicId, out var s) ? s : (Lexical: 0.0, Semantic: 0.0, Snippet: Truncate(byId[topicId].Text));
                         entry.Semantic = cos;
                         scores[topicId] = entry;
                     }

@@ -13,7 +13,6 @@ using Microsoft.Extensions.Localization;
 using MudBlazor;
 using MudBlazor.Utilities;
 using SpreadsheetIO;
-using static MudBlazor.CategoryTypes;
 
 namespace LcComponents;
 

@@ -1,8 +1,6 @@
 using LcCalculation;
 using LcComponents;
-using SolvaVel.Infrastructure;
 using SolvaVel.Services;
-using SolvaVel.Services.BRegler;
 using LcModel;
 using LcServices;
 using MudBlazor;

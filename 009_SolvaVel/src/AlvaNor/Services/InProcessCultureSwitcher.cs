@@ -17,8 +17,8 @@ namespace AlvaNor.Services
 
         public Task SwitchAsync(string cultureName)
         {
-            var target = MirovioCulture.Normalize(cultureName);
-            MirovioCulture.Set(target);
+            var target = LccCulture.Normalize(cultureName);
+            LccCulture.Set(target);
             return _uiPrefs.SetAsync("lccbygguilanguage", target);
         }
     }

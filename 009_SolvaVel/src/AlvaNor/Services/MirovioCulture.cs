@@ -2,7 +2,7 @@ using System.Globalization;
 
 namespace AlvaNor.Services
 {
-    public static class MirovioCulture
+    public static class LccCulture
     {
         // Canonical culture names.
         public const string Danish = "da-DK";

@@ -1,7 +1,5 @@
 using SolvaVel.Resources.ResourceFiles;
 using SolvaVel.Services;
-using SolvaVel.Services.Clients;
-using SolvaVel.Services.ViewModels;
 using LcModel;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;

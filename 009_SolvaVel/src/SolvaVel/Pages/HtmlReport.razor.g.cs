@@ -8,8 +8,6 @@ namespace LcComponents
     using LcModel;
     using LcServices;
     using Microsoft.AspNetCore.Components;
-    using static SolvaVel.Components.Shared.CommonInformation;
-    using SolvaVel.Components.Shared;
     using Microsoft.JSInterop;
 
     public partial class HtmlReport : global::Microsoft.AspNetCore.Components.ComponentBase
@@ -24,7 +22,7 @@ namespace LcComponents
             __builder.AddMarkupContent(4, "<h3>HtmlReport</h3>\r\n\r\n");
             __builder.OpenElement(5, "div");
             __builder.AddAttribute(6, "id", "component-container");
-            __builder.OpenComponent<SolvaVel.Components.Shared.AlternativeCard>(7);
+            __builder.OpenComponent<LcComponents.AlternativeCard>(7);
             __builder.AddComponentParameter(8, "Version", (object?)(projectService.Project.Versions.FirstChild));
             __builder.CloseComponent();
             __builder.CloseElement();

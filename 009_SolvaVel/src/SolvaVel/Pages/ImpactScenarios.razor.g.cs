@@ -8,8 +8,6 @@ namespace LcComponents
     using LcModel;
     using LcServices;
     using Microsoft.AspNetCore.Components;
-    using static SolvaVel.Components.Shared.CommonInformation;
-    using SolvaVel.Components.Shared;
     using SolvaVel.Resources.ResourceFiles;
     using Microsoft.Extensions.Localization;
 

@@ -7,13 +7,13 @@ namespace AlvaNor.Services
     /// <summary>
     /// Localizes UI strings. <typeparamref name="T"/> is a string-table type whose generated
     /// <c>ResourceManager</c> holds the strings. The active
-    /// culture is <see cref="MirovioCulture.UiCulture"/>.
+    /// culture is <see cref="LccCulture.UiCulture"/>.
     ///
     /// <para><b>Tolerant of missing resources.</b> <see cref="ProbeResources"/> eagerly loads the
     /// invariant resource set once and, if the table is absent, every lookup falls back to the
     /// neutral name instead of throwing.</para>
     /// </summary>
-    public sealed class MirovioStringLocalizer<T> : IStringLocalizer<T>
+    public sealed class LccStringLocalizer<T> : IStringLocalizer<T>
     {
         private static readonly ResourceManager Resources = new(typeof(T)) { IgnoreCase = true };
 
@@ -27,7 +27,7 @@ namespace AlvaNor.Services
             catch (MissingManifestResourceException) { return false; }
         }
 
-        // Cultures are resolved via MirovioCulture.Culture/UiCulture (the explicitly-set culture).
+        // Cultures are resolved via LccCulture.Culture/UiCulture (the explicitly-set culture).
         public LocalizedString this[string name]
         {
             get
@@ -43,7 +43,7 @@ namespace AlvaNor.Services
             get
             {
                 var text = Lookup(name);
-                var value = string.Format(MirovioCulture.Culture, text ?? name, arguments);
+                var value = string.Format(LccCulture.Culture, text ?? name, arguments);
                 return new LocalizedString(name, value, resourceNotFound: text is null);
             }
         }
@@ -57,7 +57,7 @@ namespace AlvaNor.Services
             ResourceSet? set;
             try
             {
-                set = Resources.GetResourceSet(MirovioCulture.UiCulture, true, includeParentCultures);
+                set = Resources.GetResourceSet(LccCulture.UiCulture, true, includeParentCultures);
             }
             catch (MissingManifestResourceException)
             {
@@ -78,7 +78,7 @@ namespace AlvaNor.Services
         private static string? Lookup(string name)
         {
             if (!HasResources) return null;
-            try { return Resources.GetString(name, MirovioCulture.UiCulture); }
+            try { return Resources.GetString(name, LccCulture.UiCulture); }
             catch (MissingManifestResourceException) { return null; }
         }
     }

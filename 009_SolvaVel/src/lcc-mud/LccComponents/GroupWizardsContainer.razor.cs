@@ -1,8 +1,4 @@
-using NorriLor.Ui.Resources;
-using LcComponents.Helpers;
 using LcModel;
-using LcModel.LcOperators;
-using LcModel.Tools;
 using LcServices;
 using SolvaVel.Resources.ResourceFiles;
 using Microsoft.AspNetCore.Components;

@@ -10,7 +10,8 @@ public class LcInOutService
         Everything,            // All columns
         LifetimesTable,        // LifetimesTable columns
         LCCbygLibrary,         // LCCbyg Library columns
-        LCCbygDataEntires      // LCCbyg Data Entries columns
+        LCCbygDataEntires,     // LCCbyg Data Entries columns
+        Semicolon = Everything // All columns, as the tablified export asks for them
     }
 
     public LcInOutService()
@@ -315,7 +316,7 @@ public class LcTablifiedNode
         CostType = node?.CostType;
         SfB = node?.Attributes?.GetChildCodeByName("SfB");
         BIMTypeCode = node?.Attributes?.GetChildCodeByName("BIMTypeCode");
-        Forvaltningsklassifikation = node?.Attributes?.GetChildCodeByName("FK");
+        Forvaltningsklassifikation = node?.Attributes?.GetChildCodeByName("Forvaltningsklassifikation");
         BOSSINF = node?.Attributes?.GetChildCodeByName("BOSSINF");
         Material = node?.Material;
         Task = node?.Task;

@@ -27,7 +27,7 @@ public sealed class YearlySource : IViewSource
 
             string alternative = version.Label ?? version.Name ?? string.Empty;
             int endYear = version.End ?? 0;
-            LcResultValues? main = totals.GetByType(LcNewTotals.TotalsType.tMain);
+            LcResultValues? main = totals.GetByType(LcNewTotals.TotalsType.Maintotals);
 
             void Emit(LcValuesLine line, bool isResidual)
             {
@@ -73,7 +73,7 @@ public sealed class YearlySource : IViewSource
             foreach (LcValuesLine c in main?.PureCosts ?? Enumerable.Empty<LcValuesLine>())
                 Emit(c, isResidual: c.CostType == "residual");
 
-            LcResultValues? byYearValues = totals.GetByType(LcNewTotals.TotalsType.tLCACostsByYear);
+            LcResultValues? byYearValues = totals.GetByType(LcNewTotals.TotalsType.GWPtotals);
             if (byYearValues != null)
                 foreach (LcValuesLine impact in byYearValues.LCACosts ?? Enumerable.Empty<LcValuesLine>())
                     Emit(impact, isResidual: false);

@@ -123,7 +123,7 @@ public static class LeafSnapshotBuilder
             {
                 // Residual end is one year before the descendant Restore's start,
                 // or 119 when there is none.
-                var lr = (LcRestore?)node.GetDecendantOfType<LcRestore>(inactive: false, unhidden: false);
+                var lr = (LcRestore?)node.GetDecendantOfType<LcRestore>();
                 int resStart = (lr?.Start ?? 120) - 1;
                 return leaf with { AcquisitionCost = node.AcquisitionCost ?? 0, Lifetime = node.Lifetime,
                                    ResidualEndYear = Math.Min(resStart, end) };

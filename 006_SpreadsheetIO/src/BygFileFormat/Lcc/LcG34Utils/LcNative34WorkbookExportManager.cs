@@ -375,6 +375,8 @@ public class LcNative34WorkbookExportManager
 
         LcNode baseB2Node = null;
         LcModule modB2 = null;
+        LcNode baseB2Node2 = null;
+        LcModule modB2_2 = null;
 
         LcNode baseB4Node = null;
         LcModule modB4 = null;
@@ -414,8 +416,8 @@ public class LcNative34WorkbookExportManager
 
                     modB2 = maintainNode.GetFirstModule("B2");
                     baseB2Node = modB2.GetBaseNodeThatWrapsThis();
-                    maintainNode2.GetFirstModule("B2");
-                    modB2.GetBaseNodeThatWrapsThis();
+                    modB2_2 = maintainNode2.GetFirstModule("B2");
+                    baseB2Node2 = modB2_2.GetBaseNodeThatWrapsThis();
 
 
                     modB4 = restoreNode.GetFirstModule("B4");
@@ -739,7 +741,7 @@ public class LcNative34WorkbookExportManager
                 case "MaintenanceInterval2":
                     if (maintainNode2 is not null)
                     {
-                        var maintenance2Idx = maintainNode is LcMaintain ? indexDic["BaseMaintenanceInterval2"] : indexDic["MaintenanceInterval2"];
+                        var maintenance2Idx = maintainNode2 is LcMaintain ? indexDic["BaseMaintenanceInterval2"] : indexDic["MaintenanceInterval2"];
                         WriteIntegerCellsIfNeeded(r, maintainNode2.MaintenanceIntervalIsInherited, maintainNode2.MaintenanceInterval, indexDic[h], baseMaintainNode2?.MaintenanceIntervalIsInherited, baseMaintainNode2?.MaintenanceInterval, maintenance2Idx);
                     }
                     break;
@@ -828,6 +830,12 @@ public class LcNative34WorkbookExportManager
                         GwpNodesToCells(indexDic, r, baseB2Node, modB2);
                     }
                     break;
+                case "B2_GWP2":
+                    if (modB2_2 is not null && baseB2Node2 is not null)
+                    {
+                        GwpNodesToCells(indexDic, r, baseB2Node2, modB2_2, "2");
+                    }
+                    break;
                 //Modul B4
                 case "B4_GWP":
                     if (modB4 is not null && baseB4Node is not null)
@@ -895,14 +903,14 @@ public class LcNative34WorkbookExportManager
         }
     }
     //We use this a lot private
-    private void GwpNodesToCells(Dictionary<string, int> indexDic, IRow r, LcNode baseNode, LcNode node)
+    private void GwpNodesToCells(Dictionary<string, int> indexDic, IRow r, LcNode baseNode, LcNode node, string suffix = "")
     {
 
-        var key = $"{node.Code}_GWP";
-        var keyUnits = $"{node.Code}_Units";
-        var keyDes = $"{node.Code}_Description";
-        var keyRef = $"Base{node.Code}_GWP";
-        var keyRef2 = $"Base{node.Code}_RefUUID";
+        var key = $"{node.Code}_GWP{suffix}";
+        var keyUnits = $"{node.Code}_Units{suffix}";
+        var keyDes = $"{node.Code}_Description{suffix}";
+        var keyRef = $"Base{node.Code}_GWP{suffix}";
+        var keyRef2 = $"Base{node.Code}_RefUUID{suffix}";
         WriteDecimalCellsIfNeeded(r, node.GWPIsInherited, node.GWP, indexDic[key],
             baseNode?.GWPIsInherited, baseNode?.GWP, indexDic[keyRef]);
 

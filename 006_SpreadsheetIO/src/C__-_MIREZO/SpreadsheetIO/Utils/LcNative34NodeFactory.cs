@@ -411,7 +411,7 @@ namespace LccByg3.Utils
         internal static LcModel.LcNode AddLcaModule(NPOI.SS.UserModel.IRow row, System.Collections.Generic.Dictionary<string, int> indexDic, bool wrapInBaseNodes, SpreadSheet34NodeValueTypes moduletype)
         {
             string moduleStr = moduletype.ToString(); // e.g. "A1_3_GWP"
-            string moduleCode = moduleStr.Replace("_GWP", "");// e.g. "A1_3"
+            string moduleCode = moduleStr.Replace("_GWP2", "").Replace("_GWP", "");// e.g. "A1_3"
             string moduleUnitField = moduleStr.Replace("_GWP", "_Units");// e.g. "A1_3_Units"
             string? units = GetStringOrNull(row, indexDic, moduleUnitField);
             if (string.IsNullOrEmpty(units))

@@ -1,7 +1,6 @@
 namespace LcComponents;
 
 using AlvaNor.Services;
-using LcLibLib;
 using LcModel;
 using LcServices;
 using SolvaVel.Resources.ResourceFiles;

@@ -139,9 +139,9 @@ namespace LcComponents
 namespace __Blazor.LcComponents.LcaModules {
     internal static class TypeInference
     {
-        public static void CreateTemplateColumn_0<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, object __arg0, int __seq0, global::System.String __arg1, int __seq1, global::Microsoft.AspNetCore.Components.RenderFragment<MudBlazor.CellContext<T>> __arg2, int __seq2, global::Microsoft.AspNetCore.Components.RenderFragment<MudBlazor.CellContext<T>> __arg3)
+        public static void CreateTemplateColumn_0<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, object __arg0, int __seq0, global::System.String __arg1, int __seq1, global::Microsoft.AspNetCore.Components.RenderFragment<global::MudBlazor.CellContext<T>> __arg2, int __seq2, global::Microsoft.AspNetCore.Components.RenderFragment<global::MudBlazor.CellContext<T>> __arg3)
         {
-        __builder.OpenComponent<MudBlazor.TemplateColumn<T>>(seq);
+        __builder.OpenComponent<global::MudBlazor.TemplateColumn<T>>(seq);
         __builder.AddComponentParameter(__seq0, "Title", __arg1);
         __builder.AddComponentParameter(__seq1, "CellTemplate", __arg2);
         __builder.AddComponentParameter(__seq2, "EditTemplate", __arg3);
@@ -149,37 +149,37 @@ namespace __Blazor.LcComponents.LcaModules {
         }
         public static void CreateMudTextField_1<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, T __arg0, int __seq1, global::System.Boolean __arg1)
         {
-        __builder.OpenComponent<MudBlazor.MudTextField<T>>(seq);
+        __builder.OpenComponent<global::MudBlazor.MudTextField<T>>(seq);
         __builder.AddComponentParameter(__seq0, "Text", __arg0);
         __builder.AddComponentParameter(__seq1, "Disabled", __arg1);
         __builder.CloseComponent();
         }
         public static void CreateMudTextField_2<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, T __arg0, int __seq1, global::System.Boolean __arg1)
         {
-        __builder.OpenComponent<MudBlazor.MudTextField<T>>(seq);
+        __builder.OpenComponent<global::MudBlazor.MudTextField<T>>(seq);
         __builder.AddComponentParameter(__seq0, "Text", __arg0);
         __builder.AddComponentParameter(__seq1, "Disabled", __arg1);
         __builder.CloseComponent();
         }
         public static void CreatePropertyColumn_3<T, TProperty>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, object __arg0, int __seq0, global::System.Linq.Expressions.Expression<global::System.Func<T, TProperty>> __arg1, int __seq1, global::System.String __arg2, int __seq2, global::System.String __arg3)
         {
-        __builder.OpenComponent<MudBlazor.PropertyColumn<T, TProperty>>(seq);
+        __builder.OpenComponent<global::MudBlazor.PropertyColumn<T, TProperty>>(seq);
         __builder.AddComponentParameter(__seq0, "Property", __arg1);
         __builder.AddComponentParameter(__seq1, "Title", __arg2);
         __builder.AddComponentParameter(__seq2, "Editable", __arg3);
         __builder.CloseComponent();
         }
-        public static void CreateTemplateColumn_4<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, object __arg0, int __seq0, global::System.String __arg1, int __seq1, global::Microsoft.AspNetCore.Components.RenderFragment<MudBlazor.CellContext<T>> __arg2, int __seq2, global::Microsoft.AspNetCore.Components.RenderFragment<MudBlazor.CellContext<T>> __arg3)
+        public static void CreateTemplateColumn_4<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, object __arg0, int __seq0, global::System.String __arg1, int __seq1, global::Microsoft.AspNetCore.Components.RenderFragment<global::MudBlazor.CellContext<T>> __arg2, int __seq2, global::Microsoft.AspNetCore.Components.RenderFragment<global::MudBlazor.CellContext<T>> __arg3)
         {
-        __builder.OpenComponent<MudBlazor.TemplateColumn<T>>(seq);
+        __builder.OpenComponent<global::MudBlazor.TemplateColumn<T>>(seq);
         __builder.AddComponentParameter(__seq0, "Title", __arg1);
         __builder.AddComponentParameter(__seq1, "CellTemplate", __arg2);
         __builder.AddComponentParameter(__seq2, "EditTemplate", __arg3);
         __builder.CloseComponent();
         }
-        public static void CreateTemplateColumn_5<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, object __arg0, int __seq0, global::System.String __arg1, int __seq1, global::System.String __arg2, int __seq2, global::Microsoft.AspNetCore.Components.RenderFragment<MudBlazor.CellContext<T>> __arg3, int __seq3, global::Microsoft.AspNetCore.Components.RenderFragment<MudBlazor.CellContext<T>> __arg4)
+        public static void CreateTemplateColumn_5<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, object __arg0, int __seq0, global::System.String __arg1, int __seq1, global::System.String __arg2, int __seq2, global::Microsoft.AspNetCore.Components.RenderFragment<global::MudBlazor.CellContext<T>> __arg3, int __seq3, global::Microsoft.AspNetCore.Components.RenderFragment<global::MudBlazor.CellContext<T>> __arg4)
         {
-        __builder.OpenComponent<MudBlazor.TemplateColumn<T>>(seq);
+        __builder.OpenComponent<global::MudBlazor.TemplateColumn<T>>(seq);
         __builder.AddComponentParameter(__seq0, "Title", __arg1);
         __builder.AddComponentParameter(__seq1, "Editable", __arg2);
         __builder.AddComponentParameter(__seq2, "CellTemplate", __arg3);

@@ -1,4 +1,3 @@
-using NorriLor.Core.SystemHelp;
 using LcModel;
 using LcServices;
 using Microsoft.AspNetCore.Components;

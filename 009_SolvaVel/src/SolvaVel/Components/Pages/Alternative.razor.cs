@@ -2,12 +2,9 @@ using BaseDocumentsBundle;
 using NorriLor.Ui;
 using LcModel;
 using SolvaVel.Resources.ResourceFiles;
-using AlvaNor.Components;
 using AlvaNor.Services;
-using LcRules;
 using LcServices;
 using LcViews;
-using LcViews.Views;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Extensions.Localization;
@@ -15,7 +12,6 @@ using MudBlazor;
 using PdfMaker;
 using Svg;
 using Markdig.Extensions.Alerts;
-using MudBlazor.Markdown;
 using PSC.Blazor.Components;
 using SkiaSharp;
 using SpreadsheetIO;
@@ -27,7 +23,6 @@ using System.Net.Mime;
 using System.Threading.Tasks;
 
 using SolvaVel.Services;
-using SolvaVel.Components.Shared;
 
 namespace LcComponents
 {

@@ -1,7 +1,6 @@
 using LcComponents;
 using LcModel;
 using LcServices;
-using SolvaVel.Components.Shared;
 using SolvaVel.Resources.ResourceFiles;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;

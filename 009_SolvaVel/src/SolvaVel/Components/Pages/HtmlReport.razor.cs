@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using LcComponents;
-using SolvaVel.Components.Shared;
 using LcModel;
 using LcServices;
 using Microsoft.AspNetCore.Components;

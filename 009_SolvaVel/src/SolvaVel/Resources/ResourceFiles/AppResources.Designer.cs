@@ -3193,6 +3193,42 @@ namespace SolvaVel.Resources.ResourceFiles {
             }
         }
         
+        internal static string LibraryImportAddAsNew {
+            get {
+                return ResourceManager.GetString("LibraryImportAddAsNew", resourceCulture);
+            }
+        }
+        
+        internal static string LibraryImportAddAsNewHint {
+            get {
+                return ResourceManager.GetString("LibraryImportAddAsNewHint", resourceCulture);
+            }
+        }
+        
+        internal static string LibraryImportReplace {
+            get {
+                return ResourceManager.GetString("LibraryImportReplace", resourceCulture);
+            }
+        }
+        
+        internal static string LibraryImportReplaceHint {
+            get {
+                return ResourceManager.GetString("LibraryImportReplaceHint", resourceCulture);
+            }
+        }
+        
+        internal static string LibraryImportUpdate {
+            get {
+                return ResourceManager.GetString("LibraryImportUpdate", resourceCulture);
+            }
+        }
+        
+        internal static string LibraryImportUpdateHint {
+            get {
+                return ResourceManager.GetString("LibraryImportUpdateHint", resourceCulture);
+            }
+        }
+        
         internal static string Lifetime {
             get {
                 return ResourceManager.GetString("Lifetime", resourceCulture);

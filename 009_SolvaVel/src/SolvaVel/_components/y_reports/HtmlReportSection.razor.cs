@@ -1,8 +1,6 @@
-using NorriLor.Ui.Components;
 using AlvaNor.Services;
 using SolvaVel.Resources.ResourceFiles;
 using SolvaVel.Services;
-using LcCalculation.Chart;
 using LcModel;
 using LcServices;
 using LcViews;

@@ -24,7 +24,7 @@ namespace SpreadsheetIO.Import
         public static readonly IReadOnlyList<ImportTarget> Mappable = 
             Enum
                 .GetValues<ImportTarget>()
-                .Where(t => t != ImportTarget.Ignore)
+                .Where(t => t != ImportTarget.Ignored)
                 .ToArray();
     }
 }

@@ -33,7 +33,7 @@ namespace SpreadsheetIO.Import
             }
 
             var byTarget = mapping
-                .Where(kv => kv.Value is not ImportTarget.Ignore && kv.Key >= 0 && kv.Key < analysis.ColumnCount)
+                .Where(kv => kv.Value is not ImportTarget.Ignored && kv.Key >= 0 && kv.Key < analysis.ColumnCount)
                 .GroupBy(kv => kv.Value)
                 .ToDictionary(g => g.Key, g => g.First().Key);
             if (!byTarget.ContainsKey(ImportTarget.Name))
@@ -72,7 +72,7 @@ namespace SpreadsheetIO.Import
                 var name = Text(ImportTarget.Name);
                 if (name is null)
                 {
-                    result.Messages.Add(new[] { rowNumber.ToString(), nameof(SeverityKind.Info), nameof(MessageKey.SkippedBecauseNameIsMissing) });
+                    result.Messages.Add(new[] { rowNumber.ToString(), LcBasicFieldsImportResult.MessageInfo, LcBasicFieldsImportResult.SkippedBecauseNameIsMissing });
                     continue;
                 }
 
@@ -115,7 +115,7 @@ namespace SpreadsheetIO.Import
 
                 if (!parseOk)
                 {
-                    result.Messages.Add(new[] { rowNumber.ToString(), nameof(SeverityKind.Error), nameof(MessageKey.CouldNotConvertToValue) });
+                    result.Messages.Add(new[] { rowNumber.ToString(), LcBasicFieldsImportResult.MessageError, LcBasicFieldsImportResult.CouldNotConvertToValue });
                     continue;
                 }
 

@@ -31,8 +31,8 @@ namespace SpreadsheetIO.Import
         // Mapping of the enum DecimalStyle to culture info
         public static CultureInfo CultureFor(DecimalStyle style) => style switch
         {
-            DecimalStyle.DanishComma => Danish,
-            DecimalStyle.UsPoint => English,
+            DecimalStyle.CommaDecimal => Danish,
+            DecimalStyle.Plain => English,
             _ => CultureInfo.InvariantCulture
         };
 
@@ -104,13 +104,13 @@ namespace SpreadsheetIO.Import
             var total = danish + us;
             if (total <= 0)
             {
-                return (DecimalStyle.DanishComma, 0.5);
+                return (DecimalStyle.CommaDecimal, 0.5);
             }
             if (danish >= us)
             {
-                return (DecimalStyle.DanishComma, Math.Round(danish / total, 2));
+                return (DecimalStyle.CommaDecimal, Math.Round(danish / total, 2));
             }
-            return ((hasGrouping) ? DecimalStyle.UsThousands : DecimalStyle.UsPoint,
+            return ((hasGrouping) ? DecimalStyle.DotDecimal : DecimalStyle.Plain,
                 Math.Round(us / total, 2));
         }
 

@@ -1,7 +1,5 @@
-using BaseDocumentsBundle.Services;
 using Csv;
 using Humanizer;
-using Icon.Tools;
 using AlvaNor.Services;
 using LcModel;
 using SolvaVel.Resources.ResourceFiles;

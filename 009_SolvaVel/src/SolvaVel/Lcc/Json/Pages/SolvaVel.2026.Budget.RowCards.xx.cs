@@ -1,5 +1,4 @@
 using AlvaNor.Services;
-using AlvaNor.Services.ForDatabaseUpdating;
 using LcCalculation;
 using LcModel;
 using SolvaVel.Resources.ResourceFiles;
@@ -11,14 +10,11 @@ using MudBlazor;
 using Svg;
 using System.ComponentModel;
 using System.Data;
-using static SolvaVel.LccuFunctions;
-using static SolvaVel.LccuCheck;
 using LcServices;
 using Microsoft.JSInterop;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
-using static LcModel.LcNodeExclude;
 using System.Runtime.CompilerServices;
 
 namespace LcComponents

@@ -1,5 +1,4 @@
 using MudBlazor;
-using LcComponents.Services;
 using SolvaVel.Services;
 using LcModel;
 using Microsoft.AspNetCore.Components;
@@ -9,7 +8,6 @@ using Microsoft.Extensions.Localization;
 using SolvaVel.Resources.ResourceFiles;
 using LcServices;
 using AlvaNor.Services;
-using LcExceptions;
 
 namespace LcComponents
 {

@@ -1,5 +1,4 @@
 using LcComponents;
-using LcCalculation.Services;
 using LcModel;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -1,0 +1,33 @@
+namespace LcModel
+{
+    public class LcAcquire:LcNode
+    {
+
+        public LcAcquire()
+        {
+            _haslocalresultvalues = true;
+            _haslocalamount = true;
+            _haslocalunitprice = true;
+            _haslocallifetime = true;
+            _haslocalsum = true;
+            _haslocalstart = true;
+            _haslocalend = true;
+            _haslocaldescription = true;
+        }
+
+        public override string CostType
+        {
+            get { return "acquire"; }
+        }
+
+        [System.Xml.Serialization.XmlIgnore]
+        public override bool HasImpactOnCalculation
+        {
+            get
+            {
+                return (AcquisitionCost > 0);
+            }
+        }
+
+    }
+}

@@ -1,0 +1,135 @@
+namespace LccByg3.Utils
+{
+    /// <summary>
+    /// The columns of the native LCCbyg workbook ("34" layout). Each name is the column header
+    /// written by <see cref="LcNative34WorkbookExportManager"/> and read back by the importer;
+    /// the order is the column order (UUID is always column 0 and Name follows the indent columns).
+    /// </summary>
+    public enum SpreadSheet34NodeValueTypes
+    {
+        UUID,
+        Name,
+        Type,
+        Label,
+        Code,
+        SfBCode,
+        BIMTypeCode,
+        BBRCode,
+        BOSSINFCode,
+        Description,
+        MainDescription,
+        Comment,
+        Information,
+        Material,
+        Task,
+        IndexDevelopment,
+        ImpactDevelopment,
+        Start,
+        End,
+        Units,
+        Amount,
+        Unitprice,
+        BaseUnitprice,
+        Lifetime,
+        BaseLifetime,
+        Frequency,
+        BaseFrequency,
+
+        MaintenanceStart,
+        MaintenanceEnd,
+        Maintenance,
+        BaseMaintenance,
+        MaintenanceLabel,
+        MaintenanceDescription,
+        MaintenanceInterval,
+        BaseMaintenanceInterval,
+        MaintenanceCost,
+
+        MaintenanceStart2,
+        MaintenanceEnd2,
+        Maintenance2,
+        BaseMaintenance2,
+        MaintenanceLabel2,
+        MaintenanceDescription2,
+        MaintenanceInterval2,
+        BaseMaintenanceInterval2,
+        MaintenanceCost2,
+
+        RestoreStart,
+        RestoreEnd,
+        Restore,
+        BaseRestore,
+        RestoreDescription,
+        RestoreInterval,
+        BaseRestoreInterval,
+        RestoreCost,
+
+        HasLca,
+
+        A1_3_GWP,
+        BaseA1_3_GWP,
+        A1_3_Units,
+        A1_3_Description,
+        BaseA1_3_RefUUID,
+
+        B2_GWP,
+        BaseB2_GWP,
+        B2_Units,
+        B2_Description,
+        BaseB2_RefUUID,
+
+        B2_GWP2,
+        BaseB2_GWP2,
+        B2_Units2,
+        B2_Description2,
+        BaseB2_RefUUID2,
+
+        B4_GWP,
+        BaseB4_GWP,
+        B4_Units,
+        B4_Description,
+        BaseB4_RefUUID,
+
+        B6_GWP,
+        BaseB6_GWP,
+        B6_Units,
+        B6_Description,
+        BaseB6_RefUUID,
+
+        B7_GWP,
+        BaseB7_GWP,
+        B7_Units,
+        B7_Description,
+        BaseB7_RefUUID,
+
+        C1_GWP,
+        BaseC1_GWP,
+        C1_Units,
+        C1_Description,
+        BaseC1_RefUUID,
+
+        C2_GWP,
+        BaseC2_GWP,
+        C2_Units,
+        C2_Description,
+        BaseC2_RefUUID,
+
+        C3_GWP,
+        BaseC3_GWP,
+        C3_Units,
+        C3_Description,
+        BaseC3_RefUUID,
+
+        C4_GWP,
+        BaseC4_GWP,
+        C4_Units,
+        C4_Description,
+        BaseC4_RefUUID,
+
+        D_GWP,
+        BaseD_GWP,
+        D_Units,
+        D_Description,
+        BaseD_RefUUID,
+    }
+}

@@ -1,0 +1,4 @@
+namespace LcComponents;
+
+/// <summary>A candidate row and its match score, as NodeSearcher ranks them.</summary>
+public readonly record struct z<TRow, TScore>(TRow Row, TScore Score);
