@@ -129,7 +129,7 @@ public class Rapporter : ComponentBase
         }
 
         ThisReport = ProjectRoutes.FindReport(Project!, ReportId) ?? Reports.FirstOrDefault();
-        projectService.SetRouteSelection(node: ThisReport);
+        projectService.SetRouteSelection(report: ThisReport);
         _textNames = (Project!.ReportSections?.Flats ?? [])
             .Where(s => s.Parent?.Name == "reportsectiongroup_texts")
             .Select(s => s.Name).ToList()!;
@@ -291,7 +291,7 @@ public class Rapporter : ComponentBase
             }
             if (image.Svg is { } outerSvg)
             {
-                return svgService.SvgToBase64Png(outerSvg.OuterXml, alsoFontColor: true);
+                return svgService.SvgToBase64Png(outerSvg.OuterXml, includeDataHeader: true);
             }
         }
         return null;
@@ -894,7 +894,7 @@ public class Rapporter : ComponentBase
                 localizer["ExportingReportAsPdf"], localizer["PdfWasSaved"], localizer["PdfWasNotSaved"],
                 $"{localizer["ProblemCreatingPdf"]} ",
                 localizer["WouldYouLikeToViewTheSavedFile"], localizer["OpenPdf"],
-                showBuzy: msg => mainLayout?.ShowBuzyOverlay(msg), hideBuzy: () => mainLayout?.HideBuzyOverlay(),
+                showBusy: msg => mainLayout?.ShowBuzyOverlay(msg), hideBusy: () => mainLayout?.HideBuzyOverlay(),
                 localize: key => localizer[key]);
         }
         finally

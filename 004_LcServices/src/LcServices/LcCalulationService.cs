@@ -114,6 +114,7 @@ public class LcCalulationService : ICalulationService
                 }
                 break;
         }
+        postingCollections.TryAdd(name, coll);
         return coll;
     }
 

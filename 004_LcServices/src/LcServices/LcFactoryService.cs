@@ -273,7 +273,7 @@ public class LcFactoryService : ILcFactoryService
     {
         int demoMaintenance = 1;
         int demoRestore = 125;
-        LcNode? p = pool.First();
+        LcNode? p = pool.FirstOrDefault();
         if (p == null)
         {
             return null;

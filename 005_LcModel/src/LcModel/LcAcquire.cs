@@ -13,6 +13,13 @@ namespace LcModel
             _haslocalstart = true;
             _haslocalend = true;
             _haslocaldescription = true;
+            _eventyears = new System.Collections.Generic.List<int>();
+        }
+
+        public override void CalulateEventYears()
+        {
+            _eventyears.Clear();
+            _eventyears.Add(Start ?? 0);
         }
 
         public override string CostType

@@ -9,6 +9,13 @@ namespace LcModel
             base._haslocaloccurrencecost = true;
             base._haslocalresultvalues = true;
             base._haslocaldescription = true;
+            _eventyears = new System.Collections.Generic.List<int>();
+        }
+
+        public override void CalulateEventYears()
+        {
+            _eventyears.Clear();
+            _eventyears.Add(End ?? 0);
         }
 
         public override string CostType

@@ -1,4 +1,5 @@
 using NorriLor.Ui;
+using Humanizer;
 using AlvaNor.Services;
 using SolvaVel.Resources.ResourceFiles;
 using SolvaVel.Services;

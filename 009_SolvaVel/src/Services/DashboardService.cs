@@ -107,7 +107,7 @@ namespace AlvaNor.Services
 
             var col2 = 248;
 
-            var val = version.Totals.GetByType(LcNewTotals.TotalsType.Version);
+            var val = version.Totals.GetByType(LcNewTotals.TotalsType.Maintotals);
             decimal[] acquire = val.GetLineValues("acquire", 120);
             decimal[] nonrec = val.GetLineUnsummedValues("nonrecurringcost", 120);
 
@@ -312,7 +312,7 @@ namespace AlvaNor.Services
         /// entries hold the pessimistic, middle and optimistic reference values; the normalized user-survey
         /// score selects or interpolates between them.
         /// </summary>
-        private static double ComputeMaintenancePricePerM2(LcVersion version, LcNode bt)
+        internal static double ComputeMaintenancePricePerM2(LcVersion version, LcNode bt)
         {
             var values = bt.Children.ToList();
             if (values.Count < 3)
@@ -347,7 +347,7 @@ namespace AlvaNor.Services
         /// per-year plan (<c>PlanMaintenanceLine</c>) its values over the period are summed instead.
         /// Returns null when the rate book can't be built.
         /// </summary>
-        private static decimal? ComputeMaintenanceNpv(LcVersion version, decimal annualCost)
+        internal static decimal? ComputeMaintenanceNpv(LcVersion version, decimal annualCost)
         {
             if (version.PlanMaintenanceLine is { } plan)
             {

@@ -49,7 +49,7 @@ public class TableService
             case "gwpmodulesperyear":
                 foreach (LcNode n in versions)
                 {
-                    LcResultValues r = n.Totals.GetByType(LcNewTotals.TotalsType.gwpbypostings);
+                    LcResultValues r = n.Totals.GetByType(LcNewTotals.TotalsType.GWPtotals);
                     List<LcaPostingsWithName> rlist = new();
                     // Levetidscyklus CO2
                     // Find A1-A3
@@ -76,7 +76,7 @@ public class TableService
             case "costtypesperyear":
                 foreach (LcNode n in versions)
                 {
-                    LcResultValues r = n.Totals.GetByType(LcNewTotals.TotalsType.costbypostings);
+                    LcResultValues r = n.Totals.GetByType(LcNewTotals.TotalsType.Maintotals);
                     List<LccPostings> rlist = new();
                     var acquire = r.Costs.FirstOrDefault(x => x.CostType == "acquire");
                     var cleaning = r.Costs.FirstOrDefault(x => x.CostType == "cleaning");

@@ -36,4 +36,15 @@ public class CalculationTests
         Assert.Equal(11 * 100m, version.Results.PostingsLca!.B6, 2);
         Assert.Equal(0m, version.Results.PostingsLca.A1_3);
     }
+
+    [Fact]
+    public void A_construction_module_counts_once_in_the_acquisition_year()
+    {
+        var project = TestProjects.Project(("A", 1000m));
+        var version = project.Versions.Children.OfType<LcVersion>().Single();
+        version.Flats.OfType<LcAcquire>().Single().AddChild(new LcModule { Name = "A1_3", Code = "A1_3", Amount = 2m, GWP = 50m });
+        TestProjects.Calculate(project);
+
+        Assert.Equal(100m, version.Results.PostingsLca!.A1_3, 2);
+    }
 }

@@ -61,7 +61,7 @@ internal static class TestProjects
         var acquire = row.AddChild(new LcAcquire { Name = "Acquire", Amount = 1m, Unitprice = price, Lifetime = 20 });
         acquire.AddChild(new LcMaintain { Name = "Maintain", MaintenanceInterval = 5, OccurrenceCost = 100m });
         acquire.AddChild(new LcRestore { Name = "Restore" });
-        acquire.AddChild(new LcModule { Name = "B6", Code = "B6", Amount = 2m, GWP = 50m });
+        acquire.AddChild(new LcModule { Name = "B6", Code = "B6", Units = "peryear", Amount = 2m, GWP = 50m });
         var attributes = row.AddChild(new LcAttributes { Name = "attributes" });
         attributes.AddChild(new LcFacet { Name = "SfB", Code = "(21)" });
         attributes.AddChild(new LcFacet { Name = "Forvaltningsklassifikation", Code = "FK-7" });

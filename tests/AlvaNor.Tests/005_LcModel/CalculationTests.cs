@@ -60,4 +60,20 @@ public class CalculationTests
         Assert.Equal(4, LcDataSet.Create(project, "versionscompare").Tables.Count);
         Assert.Null(LcDataSet.Create(project, "nosuchset"));
     }
+
+    [Fact]
+    public void Postings_export_as_csv_with_a_header_of_property_names()
+    {
+        var version = TestProject.Version(CalculatedProject());
+
+        var lines = LcPostingsUtils.ConvertToCsv(new[] { version.Results.PostingsLcc }, ";")
+            .Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+
+        Assert.Equal(2, lines.Length);
+        var header = lines[0].Split(';');
+        Assert.DoesNotContain("AlternationIndex", header);
+        var values = lines[1].Split(';');
+        Assert.Equal("-1000", values[Array.IndexOf(header, "Acquire")]);
+        Assert.Equal("-1500", values[Array.IndexOf(header, "NetPresentValue")]);
+    }
 }

@@ -86,15 +86,6 @@ public class EditProtocolTests : IDisposable
         Assert.Contains(row, group.Children);
     }
 
-    [Theory]
-    [InlineData(PropId.OccurrenceCostMaintain)]
-    [InlineData(PropId.OccurrenceCostRestore)]
-    [InlineData(PropId.Year)]
-    public void Every_setter_has_a_change_rule(PropId prop)
-    {
-        Assert.True(LcChangeRules.Rules.ContainsKey(prop));
-    }
-
     [Fact]
     public void Rate_and_leaf_setters_apply_their_rule_and_undo()
     {

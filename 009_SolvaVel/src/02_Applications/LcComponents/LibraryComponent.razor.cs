@@ -330,9 +330,9 @@ public class LibraryComponent : ComponentBase
     {
         if (SelectedSources is null) return;
         _searchCollection = new LibrarySearchCollection(
-            id: SearchCollectionId,
-            nodes: SearchPool,
-            onSelectNode: node =>
+            sourceId: SearchCollectionId,
+            rows: SearchPool,
+            openRow: node =>
             {
                 TrySetFilterNode(node);
                 return Task.CompletedTask;
@@ -1041,7 +1041,7 @@ public class LibraryComponent : ComponentBase
 
     private async void ImportFromSpreadSheet()
     {
-        var file = await fileHandling.OpenBytesAsync(".xlsx");
+        var file = await fileHandling.OpenBytesAsync([".xlsx"]);
         if (file == null)
         {
             Snackbar.Add(localizer["NoFileSelected"]);

@@ -20,11 +20,11 @@ public sealed class LibrarySearchCollection : ISearchCollection
     private string? _fingerprint;
     private List<LcNode> _snapshot = new();
 
-    public LibrarySearchCollection(string id, Func<IEnumerable<LcNode>> poolProvider, Func<LcNode, Task> activate)
+    public LibrarySearchCollection(string sourceId, Func<IEnumerable<LcNode>> rows, Func<LcNode, Task> openRow)
     {
-        Id = id;
-        _pool = poolProvider;
-        _activate = activate;
+        Id = sourceId;
+        _pool = rows;
+        _activate = openRow;
         Fields = new[]
         {
             new SearchFieldSpec("navn", 1.0),

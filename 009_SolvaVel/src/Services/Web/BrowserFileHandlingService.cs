@@ -54,12 +54,12 @@ public class BrowserFileHandlingService : ILcFileHandlingService
     private LcProject? Load(string xml, string? extension, string name)
     {
         LcServiceCode code = _projectService.LoadProjectFromString(xml, string.IsNullOrEmpty(extension) ? ProjectExtension : extension);
-        if (code == LcServiceCode.FileCreatedWithNewerVersion)
+        if (code == LcServiceCode.SelectedProjectIsNewer)
         {
             _snackbar.Add("Filen er gemt med en nyere version af LCCbyg.", Severity.Error);
             return null;
         }
-        if (code != LcServiceCode.OK)
+        if (code != LcServiceCode.Ok)
         {
             return null;
         }

@@ -21,9 +21,9 @@ namespace SolvaVel.Services
         {
             Directory.CreateDirectory(outDir);
 
-            var doc = new NorriLor.Onnx.OnnxEmbeddingProvider(modelDir, EmbeddingPrefix.Document);
+            var doc = new NorriLor.Onnx.OnnxEmbeddingProvider(modelDir, EmbeddingPrefix.Passage);
             var query = new NorriLor.Onnx.OnnxEmbeddingProvider(modelDir, EmbeddingPrefix.Query);
-            var search = new CollectionSearchService(doc, query, outDir);
+            var search = new CollectionSearchService(query, doc, outDir);
 
             var projects = new LcProjectService(new LcDocumentService(), new TypecodeService());
             var master = projects.MasterProject;

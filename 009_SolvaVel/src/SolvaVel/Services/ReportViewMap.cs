@@ -82,7 +82,7 @@ public static class ReportViewMap
     /// <summary>Transpose a table whose first column is a period: each source row becomes a column and each remaining non-period column a row; any other table is returned unchanged.</summary>
     public static TableResult Transpose(TableResult table)
     {
-        if (table.Columns.Count == 0 || table.Columns[0].Kind != ColumnKind.Period)
+        if (table.Columns.Count == 0 || table.Columns[0].Kind != ColumnKind.Year)
         {
             return table;
         }
@@ -97,7 +97,7 @@ public static class ReportViewMap
         var rows = new List<object?[]>();
         for (var c = 1; c < table.Columns.Count; c++)
         {
-            if (table.Columns[c].Kind != ColumnKind.Period)
+            if (table.Columns[c].Kind != ColumnKind.Year)
             {
                 var newRow = new object?[columns.Count];
                 newRow[0] = table.Columns[c].Label;

@@ -60,7 +60,7 @@ public static class TableResultClipboard
         // Keep the displayed decimals (0.00 for costs) rather than the machine's full precision.
         return cell switch
         {
-            decimal d when kind != ColumnKind.Period => d.ToString("0.00", culture),
+            decimal d when kind != ColumnKind.Year => d.ToString("0.00", culture),
             int i when kind == ColumnKind.Number => i.ToString(culture),
             int i => i.ToString(culture),
             null => string.Empty,

@@ -73,7 +73,7 @@ public sealed class UserLibraryService
         project.SuspendCalculation();
         try
         {
-            if (existing is not null && mode == LibraryImportMode.Merge)
+            if (existing is not null && mode == LibraryImportMode.Update)
             {
                 return UserLibraryDiff.Merge(existing, preview.Imported);
             }
@@ -83,7 +83,7 @@ public sealed class UserLibraryService
                 LibraryImportSummary result = UserLibraryDiff.Compare(existing, preview.Imported);
                 //Taken before the delete so the new library lands in the same slot.
                 int slot = storage.Children.IndexOf(existing);
-                storage.DeleteChild(existing, deleteSelectors: true);
+                storage.DeleteChild(existing, purge: true);
                 storage.AddChild(preview.Imported, slot);
                 return result;
             }
@@ -103,7 +103,7 @@ public sealed class UserLibraryService
         }
         finally
         {
-            project.ResumeCalculation(recalculate: true);
+            project.ResumeCalculation(calculatenow: true);
         }
     }
 
@@ -114,7 +114,7 @@ public sealed class UserLibraryService
     public void Delete(LcNode library)
     {
         Guard(library);
-        library.Parent!.DeleteChild(library, deleteSelectors: true);
+        library.Parent!.DeleteChild(library, purge: true);
     }
 
     public void Rename(LcNode library, string name)

@@ -129,7 +129,7 @@ public class ViewCatalogService
         List<LcVersion> versions = _projectService.Project!.ActiveVersions.ToList();
         foreach (ResultColumn column in table.Columns)
         {
-            if (column.Kind == ColumnKind.Group)
+            if (column.Kind != ColumnKind.Number)
             {
                 continue;
             }

@@ -9,6 +9,7 @@ namespace AlvaNor.Services
 	/// </summary>
 	internal class DesktopLauncherService : ILauncherService
 	{
+		public bool CanOpenFiles => true;
 		public Task OpenFileAsync(string filePath)
 		{
 			var psi = new ProcessStartInfo(filePath)

@@ -1,6 +1,7 @@
 // A stand-in for QuestPDF (not served by the package registry): lays the element tree the fluent calls built out
 // as a MigraDocCore document and renders it with PdfSharpCore. Paging, the repeated table header and the
-// "page / total" fields are MigraDoc's; EnsureSpace and ShowEntire become keep-with-next / keep-together hints.
+// "page / total" fields are MigraDoc's. ShowEntire becomes keep-together / keep-with-next; EnsureSpace becomes a
+// page break where a laid-out pass shows too little room left (see BreakWhereSpaceIsShort).
 using MigraDocCore.DocumentObjectModel;
 using MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes;
 using MigraDocCore.DocumentObjectModel.Tables;

@@ -172,7 +172,7 @@ namespace LcComponents
                 localizer["SpreadsheetWasNotSaved"],
                  localizer["ProblemCreatingSpreadsheet"] + ' ',
                  localizer["WouldYouLikeToViewTheSavedFile"],
-                 appName: LcConstants.AppNameAndVersion,
+                 openDialogTitle: LcConstants.AppNameAndVersion,
                  showBusy: msg => mainLayout.ShowBuzyOverlay(msg),
                  hideBusy: () => mainLayout.HideBuzyOverlay(),
                  Localize);

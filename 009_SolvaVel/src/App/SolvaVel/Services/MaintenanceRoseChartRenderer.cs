@@ -40,12 +40,12 @@ public static class MaintenanceRoseChartRenderer
         var groups = (groupsSource?.Where(g => !g.Exclude) ?? new List<LcQuestions>()).OrderBy(g => g.Label ?? "").ToList();
         if (groups.Count == 0) return new RoseChartResult(wedges, "", false);
 
-        double total = groups.Sum(g => g.Value);
+        double total = (double)groups.Sum(g => g.Value);
         bool equalFallback = total <= 0;                                // spans must always cover the full circle, even at zero
         double cuAngle = 0;
         foreach (var g in groups)
         {
-            double span = equalFallback ? (2 * Math.PI / groups.Count) : (2 * Math.PI * g.Value / total);
+            double span = equalFallback ? (2 * Math.PI / groups.Count) : (2 * Math.PI * (double)g.Value / total);
             double a1 = cuAngle, a2 = cuAngle + span;
             cuAngle = a2;
 

@@ -165,7 +165,7 @@ public partial class ScenarioCollectionComponent : ComponentBase
                                                         __builder9.AddComponentParameter(55, "Property", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Linq.Expressions.Expression<System.Func<LcNode, string>>>(x => x.Parent.Label));
                                                         __builder9.AddComponentParameter(56, "Title", localizer!["Name"].Value);
                                                         __builder9.AddComponentParameter(57, "Grouping", true);
-                                                        __builder9.AddComponentParameter(58, "Editable", "false");
+                                                        __builder9.AddComponentParameter(58, "Editable", false);
                                                         __builder9.AddComponentParameter(59, "CellTemplate", (Microsoft.AspNetCore.Components.RenderFragment<MudBlazor.CellContext<LcNode>>)(context => (__builder10) =>
                                                         {
                                                         }
@@ -190,7 +190,7 @@ public partial class ScenarioCollectionComponent : ComponentBase
                                                         __builder9.OpenComponent<MudBlazor.PropertyColumn<LcNode, string>>(66);
                                                         __builder9.AddComponentParameter(67, "Property", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Linq.Expressions.Expression<System.Func<LcNode, string>>>(x => x.Parent.Label));
                                                         __builder9.AddComponentParameter(68, "Title", localizer!["Name"].Value);
-                                                        __builder9.AddComponentParameter(69, "Editable", "false");
+                                                        __builder9.AddComponentParameter(69, "Editable", false);
                                                         __builder9.CloseComponent();
                                                     }
 
@@ -292,7 +292,7 @@ public partial class ScenarioCollectionComponent : ComponentBase
                                                         __builder9.OpenComponent<MudBlazor.PropertyColumn<LcNode, string>>(119);
                                                         __builder9.AddComponentParameter(120, "Property", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Linq.Expressions.Expression<System.Func<LcNode, string>>>(x => x.Units));
                                                         __builder9.AddComponentParameter(121, "Title", localizer!["Units"].Value);
-                                                        __builder9.AddComponentParameter(122, "Editable", "false");
+                                                        __builder9.AddComponentParameter(122, "Editable", false);
                                                         __builder9.CloseComponent();
                                                     }
                                                 }
@@ -321,7 +321,7 @@ public partial class ScenarioCollectionComponent : ComponentBase
                                                     __builder9.OpenComponent<MudBlazor.TemplateColumn<LcNode>>(135);
                                                     __builder9.AddComponentParameter(136, "Property", "x => x.Parent.Label");
                                                     __builder9.AddComponentParameter(137, "Title", localizer!["Name"].Value);
-                                                    __builder9.AddComponentParameter(138, "Editable", "false");
+                                                    __builder9.AddComponentParameter(138, "Editable", false);
                                                     __builder9.AddComponentParameter(139, "CellTemplate", (Microsoft.AspNetCore.Components.RenderFragment<MudBlazor.CellContext<LcNode>>)(context => (__builder10) =>
                                                     {
                                                         __builder10.OpenComponent<MudBlazor.MudText>(140);
@@ -444,7 +444,7 @@ public partial class ScenarioCollectionComponent : ComponentBase
                                                         __builder9.OpenComponent<MudBlazor.PropertyColumn<LcNode, string>>(197);
                                                         __builder9.AddComponentParameter(198, "Property", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Linq.Expressions.Expression<System.Func<LcNode, string>>>(x => x.Units));
                                                         __builder9.AddComponentParameter(199, "Title", localizer!["Units"].Value);
-                                                        __builder9.AddComponentParameter(200, "Editable", "false");
+                                                        __builder9.AddComponentParameter(200, "Editable", false);
                                                         __builder9.CloseComponent();
                                                     }
                                                 }

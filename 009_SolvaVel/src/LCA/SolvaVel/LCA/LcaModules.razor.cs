@@ -27,7 +27,7 @@ namespace LcComponents
                 {
                     global::__Blazor.LcComponents.LcaModules.TypeInference.CreateTemplateColumn_0<LcNode>(__builder2, 11, null, 12, (string)(localizer["Name"])
                     , 13, (Microsoft.AspNetCore.Components.RenderFragment<MudBlazor.CellContext<LcNode>>)((context) => (__builder3) => {
-                        global::__Blazor.LcComponents.LcaModules.TypeInference.CreateMudTextField_1(__builder3, 14, 15, (global::Microsoft.Extensions.Localization.LocalizedString)(
+                        global::__Blazor.LcComponents.LcaModules.TypeInference.CreateMudTextField_1(__builder3, 14, 15, (string)(
                                                                                                                                           localizer[context.Item.Code]
                         )
                         , 16, 
@@ -36,7 +36,7 @@ namespace LcComponents
                     }
                     )
                     , 17, (Microsoft.AspNetCore.Components.RenderFragment<MudBlazor.CellContext<LcNode>>)((context) => (__builder3) => {
-                        global::__Blazor.LcComponents.LcaModules.TypeInference.CreateMudTextField_2(__builder3, 18, 19, (global::Microsoft.Extensions.Localization.LocalizedString)(
+                        global::__Blazor.LcComponents.LcaModules.TypeInference.CreateMudTextField_2(__builder3, 18, 19, (string)(
                                                                                                                                           localizer[context.Item.Code]
                         )
                         , 20, 
@@ -46,7 +46,7 @@ namespace LcComponents
                     ));
                 }
 
-                global::__Blazor.LcComponents.LcaModules.TypeInference.CreatePropertyColumn_3<LcNode, string>(__builder2, 21, null, 22, (System.Linq.Expressions.Expression<System.Func<LcNode, string>>)(x => x.Code), 23, (string)(localizer["Module"]), 24, "false");
+                global::__Blazor.LcComponents.LcaModules.TypeInference.CreatePropertyColumn_3<LcNode, string>(__builder2, 21, null, 22, (System.Linq.Expressions.Expression<System.Func<LcNode, string>>)(x => x.Code), 23, (string)(localizer["Module"]), 24, false);
                 __builder2.AddMarkupContent(25, "\n\n\n\n        ");
                 global::__Blazor.LcComponents.LcaModules.TypeInference.CreateTemplateColumn_4<LcNode>(__builder2, 26, null, 27, (string)(
      $"{localizer["kgCO2"]} / {Units}"
@@ -94,7 +94,7 @@ namespace LcComponents
                 global::__Blazor.LcComponents.LcaModules.TypeInference.CreateTemplateColumn_5<LcNode>(__builder2, 44, null, 45, (string)(
         (localizer["Frequency"])
                 )
-                , 46, "false", 47, (Microsoft.AspNetCore.Components.RenderFragment<MudBlazor.CellContext<LcNode>>)((context) => (__builder3) => {
+                , 46, false, 47, (Microsoft.AspNetCore.Components.RenderFragment<MudBlazor.CellContext<LcNode>>)((context) => (__builder3) => {
                 var displayUnits = context.Item.Units == "peryear" ? ((IStringLocalizer)localizer)["peryear"].ToString() : ((IStringLocalizer)localizer)["peroccurrence"].ToString();
 
                     __builder3.OpenComponent<MudBlazor.MudText>(48);
@@ -161,7 +161,7 @@ namespace __Blazor.LcComponents.LcaModules {
         __builder.AddComponentParameter(__seq1, "Disabled", __arg1);
         __builder.CloseComponent();
         }
-        public static void CreatePropertyColumn_3<T, TProperty>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, object __arg0, int __seq0, global::System.Linq.Expressions.Expression<global::System.Func<T, TProperty>> __arg1, int __seq1, global::System.String __arg2, int __seq2, global::System.String __arg3)
+        public static void CreatePropertyColumn_3<T, TProperty>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, object __arg0, int __seq0, global::System.Linq.Expressions.Expression<global::System.Func<T, TProperty>> __arg1, int __seq1, global::System.String __arg2, int __seq2, global::System.Boolean __arg3)
         {
         __builder.OpenComponent<global::MudBlazor.PropertyColumn<T, TProperty>>(seq);
         __builder.AddComponentParameter(__seq0, "Property", __arg1);
@@ -177,7 +177,7 @@ namespace __Blazor.LcComponents.LcaModules {
         __builder.AddComponentParameter(__seq2, "EditTemplate", __arg3);
         __builder.CloseComponent();
         }
-        public static void CreateTemplateColumn_5<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, object __arg0, int __seq0, global::System.String __arg1, int __seq1, global::System.String __arg2, int __seq2, global::Microsoft.AspNetCore.Components.RenderFragment<global::MudBlazor.CellContext<T>> __arg3, int __seq3, global::Microsoft.AspNetCore.Components.RenderFragment<global::MudBlazor.CellContext<T>> __arg4)
+        public static void CreateTemplateColumn_5<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, object __arg0, int __seq0, global::System.String __arg1, int __seq1, global::System.Boolean __arg2, int __seq2, global::Microsoft.AspNetCore.Components.RenderFragment<global::MudBlazor.CellContext<T>> __arg3, int __seq3, global::Microsoft.AspNetCore.Components.RenderFragment<global::MudBlazor.CellContext<T>> __arg4)
         {
         __builder.OpenComponent<global::MudBlazor.TemplateColumn<T>>(seq);
         __builder.AddComponentParameter(__seq0, "Title", __arg1);

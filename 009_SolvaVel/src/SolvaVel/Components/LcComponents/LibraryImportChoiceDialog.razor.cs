@@ -28,7 +28,7 @@ namespace LcComponents
 		[
 			(LibraryImportMode.Update, nameof(AppResources.LibraryImportUpdate), nameof(AppResources.LibraryImportUpdateHint)),
 			(LibraryImportMode.Replace, nameof(AppResources.LibraryImportReplace), nameof(AppResources.LibraryImportReplaceHint)),
-			(LibraryImportMode.AddAsNew, nameof(AppResources.LibraryImportAddAsNew), nameof(AppResources.LibraryImportAddAsNewHint))
+			(LibraryImportMode.Add, nameof(AppResources.LibraryImportAddAsNew), nameof(AppResources.LibraryImportAddAsNewHint))
 		];
 	}
 }

@@ -1048,7 +1048,7 @@ public class MaintenanceComponent : ComponentBase, IDisposable
 		}
 		finally
 		{
-			foreach (var g in questionGroups) g.ResumeCalculation(forceRecalc: true);
+			foreach (var g in questionGroups) g.ResumeCalculation(calculatenow: true);
 			LccMementoContainer.ResumeMementoSystem();
 		}
 		StateHasChanged();
@@ -1075,7 +1075,7 @@ public class MaintenanceComponent : ComponentBase, IDisposable
 		}
 		finally
 		{
-			foreach (var g in questionGroups) g.ResumeCalculation(forceRecalc: true);
+			foreach (var g in questionGroups) g.ResumeCalculation(calculatenow: true);
 			LccMementoContainer.ResumeMementoSystem();
 		}
 		StateHasChanged();
@@ -1102,7 +1102,7 @@ public class MaintenanceComponent : ComponentBase, IDisposable
 		}
 		finally
 		{
-			foreach (var g in questionGroups) g.ResumeCalculation(forceRecalc: true);
+			foreach (var g in questionGroups) g.ResumeCalculation(calculatenow: true);
 			LccMementoContainer.ResumeMementoSystem();
 		}
 		StateHasChanged();

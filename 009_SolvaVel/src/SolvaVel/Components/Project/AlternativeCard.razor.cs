@@ -399,8 +399,8 @@ public class AlternativeCard : ComponentBase
             {
                 tooltip.OpenComponent<MudCheckBox<bool>>(228);
                 tooltip.AddComponentParameter(229, "Label", (string)localizer["IncludeInReportAndCharts"]);
-                tooltip.AddComponentParameter(230, "Checked", Version.Include);
-                tooltip.AddComponentParameter(231, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => Version.Include = value));
+                tooltip.AddComponentParameter(230, "Value", Version.Include);
+                tooltip.AddComponentParameter(231, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => Version.Include = value));
                 tooltip.CloseComponent();
             }));
             bubble.CloseComponent();

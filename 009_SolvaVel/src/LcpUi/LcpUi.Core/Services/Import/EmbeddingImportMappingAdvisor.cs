@@ -71,7 +71,7 @@ public sealed class EmbeddingImportMappingAdvisor : IImportMappingAdvisor
                 double score = Calibrate(cosine);
                 if (score <= 0) continue;
                 scores.Add(new TargetScore(targets.Targets[t], Math.Round(score, 3),
-                    new MappingReason(ReasonKind.ConclusionName, targets.Targets[t].ToString(),
+                    new MappingReason(ReasonKind.Semantic, targets.Targets[t].ToString(),
                         (int)Math.Round(cosine * 100))));
             }
             result.Add(new ColumnSuggestion(columns[c].Index,

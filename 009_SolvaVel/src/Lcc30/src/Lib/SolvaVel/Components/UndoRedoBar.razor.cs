@@ -41,7 +41,7 @@ namespace LcComponents
             if (memento is LccNodeMemento nodeMemento)
             {
                 var addOrDelete = nodeMemento.IsNew ? localizer["Add"] : localizer["Delete"];
-                return $"{basetext} {addOrDelete} {nodeMemento.Originator.Label}";
+                return $"{basetext} {addOrDelete} {(nodeMemento.Originator as LcNode)?.Label}";
             }
             return $"{basetext} {memento}";
 
