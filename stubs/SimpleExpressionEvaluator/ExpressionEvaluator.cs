@@ -12,9 +12,9 @@ public class ExpressionEvaluator
 
     public decimal Evaluate(string expression)
     {
+        // The evaluator reads numbers with '.' as the decimal separator.
         var evaluator = new CodingSeb.ExpressionEvaluator.ExpressionEvaluator
         {
-            CultureInfoForNumberParsing = CultureInfo.InvariantCulture,
             OptionForceIntegerNumbersEvaluationsAsDoubleByDefault = true,
         };
         // Numbers written with the culture's decimal separator ("1,5" in da-DK) must not read as argument separators.

@@ -28,6 +28,9 @@ AppDomain.CurrentDomain.FirstChanceException += (_, e) =>
 };
 
 var builder = WebApplication.CreateBuilder(args);
+// Serve the packages' and the referenced projects' wwwroot (_content/...) from a plain build in any
+// environment, not only in Development (a published program has them in its own wwwroot).
+builder.WebHost.UseStaticWebAssets();
 
 // Tag the load diagnostics with the host name.
 LcServices.LcLoadDiagnostics.HostName = "Web";

@@ -308,6 +308,7 @@ public class LibraryComponent : ComponentBase
         set
         {
             _searchString = value;
+            if (pool != null) FilterPool();
 
             if (string.IsNullOrWhiteSpace(value))
             {
@@ -481,6 +482,7 @@ public class LibraryComponent : ComponentBase
 
         if (rowtypesList != null)
             pool = pool.Where(n => rowtypesList.Contains(n.Type));
+        FilterPool();
     }
 
 
@@ -489,6 +491,7 @@ public class LibraryComponent : ComponentBase
         if (!projectService.HasProject)
             return;
         MakeSelectedSources();
+        Reinit();
         RegisterSearchCollection();
     }
 
@@ -697,6 +700,7 @@ public class LibraryComponent : ComponentBase
 
                         __builder3.OpenComponent<MudTabPanel>(71);
                         __builder3.AddComponentParameter(72, "ShowCloseIcon", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(source.Locked == null ? default : !source.Locked.GetValueOrDefault()));
+                        __builder3.AddComponentParameter(72, "ID", source);
                         __builder3.AddComponentParameter(73, "BadgeData", (object)"CO2 ");
                         __builder3.AddComponentParameter(74, "BadgeColor", MudBlazor.Color.Info);
                         __builder3.AddComponentParameter(75, "Class", "mr-4");
@@ -744,6 +748,7 @@ public class LibraryComponent : ComponentBase
 
                         __builder3.OpenComponent<MudTabPanel>(89);
                         __builder3.AddComponentParameter(90, "ShowCloseIcon", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(source.Locked == null ? default : !source.Locked.GetValueOrDefault()));
+                        __builder3.AddComponentParameter(90, "ID", source);
 
                         // This is the tab label
                         __builder3.AddAttribute(91, "TabContent", (RenderFragment)((__builder4) =>
@@ -820,6 +825,7 @@ public class LibraryComponent : ComponentBase
                     {
                         __builder3.OpenComponent<MudTabPanel>(120);
                         __builder3.AddComponentParameter(121, "ShowCloseIcon", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(source.Locked == null ? default : !source.Locked.GetValueOrDefault()));
+                        __builder3.AddComponentParameter(121, "ID", source);
                         __builder3.AddComponentParameter(122, "BadgeData", (object)"CO2 ");
                         __builder3.AddComponentParameter(123, "BadgeColor", MudBlazor.Color.Info);
                         __builder3.AddComponentParameter(124, "Class", "mr-4 pr-8");
@@ -865,6 +871,7 @@ public class LibraryComponent : ComponentBase
                     {
                         __builder3.OpenComponent<MudTabPanel>(138);
                         __builder3.AddComponentParameter(139, "ShowCloseIcon", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(source.Locked == null ? default : !source.Locked.GetValueOrDefault()));
+                        __builder3.AddComponentParameter(139, "ID", source);
 
                         // This is the tab label
                         __builder3.AddAttribute(140, "TabContent", (RenderFragment)((__builder4) =>
@@ -936,7 +943,7 @@ public class LibraryComponent : ComponentBase
 
     private void CloseTabCallback(MudTabPanel panel)
     {
-        var selectedSource = SelectedSources.Where(x => x.Label == panel.Text).FirstOrDefault();
+        var selectedSource = SelectedSources.Where(x => x == panel.ID).FirstOrDefault();
         if (selectedSource != null)
         {
             SelectedSources.Remove(selectedSource);

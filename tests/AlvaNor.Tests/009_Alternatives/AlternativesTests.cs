@@ -1,0 +1,50 @@
+using Bunit;
+using Bunit.Rendering;
+using LcComponents;
+using LcModel;
+using SolvaVel.Services;
+using static AlvaNor.Tests.Alternatives.AlternativesFixture;
+
+namespace AlvaNor.Tests.Alternatives;
+
+public class AlternativesTests
+{
+    [Fact]
+    public async Task Opening_an_example_shows_a_card_for_each_of_its_alternatives()
+    {
+        await using var ctx = NewContext();
+        var project = OpenExample(ctx);
+
+        var cut = RenderInShell(ctx, b => { b.OpenComponent<LcComponents.Alternatives>(0); b.CloseComponent(); });
+
+        var cards = cut.FindComponents<AlternativeCard>();
+        Assert.Equal(Versions(project).Count, cards.Count);
+        Assert.Equal(Versions(project), cards.Select(c => c.Instance.Version));
+    }
+
+    [Fact]
+    public async Task An_alternative_is_cloned_after_itself_and_deleted_after_a_confirmation()
+    {
+        await using var ctx = NewContext();
+        var project = OpenExample(ctx);
+        var first = Versions(project)[0];
+        var count = Versions(project).Count;
+        var cut = RenderInShell(ctx, b => { b.OpenComponent<LcComponents.Alternatives>(0); b.CloseComponent(); });
+
+        cut.Find("button[data-help-field='Kopiér']").Click();
+
+        var clone = Versions(project)[1];
+        Assert.Equal(count + 1, Versions(project).Count);
+        Assert.NotSame(first, clone);
+        Assert.Equal(first.FlatRows.Count, clone.FlatRows.Count);
+        Assert.Equal(count + 1, cut.FindComponents<AlternativeCard>().Count);
+
+        var card = cut.FindComponents<AlternativeCard>()[1];
+        card.FindAll(".mud-card-actions button")[1].Click();
+        ClickOk(cut);
+
+        Assert.Equal(count, Versions(project).Count);
+        Assert.DoesNotContain(clone, Versions(project));
+        Assert.Equal(count, cut.FindComponents<AlternativeCard>().Count);
+    }
+}
