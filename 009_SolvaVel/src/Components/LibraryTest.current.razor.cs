@@ -75,7 +75,7 @@ public class LibraryTest : ComponentBase
 
     public Task RemoveRow(LcNode node) => OnRemoveRow.InvokeAsync(node);
 
-    /// <summary>Shows the row in its group, with the search cleared, and marks it.</summary>
+    /// <summary>Shows the row among the others of its group, with the search cleared, and marks it.</summary>
     public Task Reveal(LcNode node)
     {
         if (library == null)
@@ -84,8 +84,9 @@ public class LibraryTest : ComponentBase
         }
         Revealed = node;
         library.SearchString = null;
-        library.FilterNode = node.Parent is LcGroup group ? group : null;
-        return InvokeAsync(StateHasChanged);
+        library.FilterNode = node.Parent is { } parent && !UserLibraryRules.IsLibrary(parent) ? parent : null;
+        LibraryPage.Refresh(library);
+        return Task.CompletedTask;
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -166,7 +167,7 @@ public class LibraryTest : ComponentBase
             bar.CloseComponent();
 
             bar.OpenComponent<HelpBubble>(14);
-            bar.AddComponentParameter(15, "Id", "gem-raekker");
+            bar.AddComponentParameter(15, "Id", "libraries");
             bar.AddComponentParameter(16, "Title", localizer["ImportLibrary"].Value);
             bar.AddAttribute(17, "ChildContent", (RenderFragment)(bubble =>
             {

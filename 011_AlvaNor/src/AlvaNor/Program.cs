@@ -61,6 +61,3 @@ SolvaVel.Services.LibrarySearchWarmUp.StartInBackground(app.Services, TimeSpan.F
     app.Services.GetService<ILoggerFactory>()?.CreateLogger("LibrarySearchWarmUp"));
 
 app.Run();
-
-/// <summary>The web program (public so a test can start it with WebApplicationFactory).</summary>
-public partial class Program { }

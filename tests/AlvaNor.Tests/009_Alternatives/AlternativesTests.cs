@@ -2,6 +2,7 @@ using Bunit;
 using Bunit.Rendering;
 using LcComponents;
 using LcModel;
+using Microsoft.AspNetCore.Components.Web;
 using SolvaVel.Services;
 using static AlvaNor.Tests.Alternatives.AlternativesFixture;
 
@@ -31,7 +32,7 @@ public class AlternativesTests
         var count = Versions(project).Count;
         var cut = RenderInShell(ctx, b => { b.OpenComponent<LcComponents.Alternatives>(0); b.CloseComponent(); });
 
-        cut.Find("button[data-help-field='Kopiér']").Click();
+        await Click(cut, "button[data-help-field='Kopiér']", 0);
 
         var clone = Versions(project)[1];
         Assert.Equal(count + 1, Versions(project).Count);
@@ -39,11 +40,10 @@ public class AlternativesTests
         Assert.Equal(first.FlatRows.Count, clone.FlatRows.Count);
         Assert.Equal(count + 1, cut.FindComponents<AlternativeCard>().Count);
 
-        var card = cut.FindComponents<AlternativeCard>()[1];
-        card.FindAll(".mud-card-actions button")[1].Click();
-        ClickOk(cut);
+        await cut.InvokeAsync(() => cut.FindComponents<AlternativeCard>()[1].FindAll(".mud-card-actions button")[1].Click());
+        await ClickOk(cut);
 
-        Assert.Equal(count, Versions(project).Count);
+        await cut.WaitForAssertionAsync(() => Assert.Equal(count, Versions(project).Count));
         Assert.DoesNotContain(clone, Versions(project));
         Assert.Equal(count, cut.FindComponents<AlternativeCard>().Count);
     }

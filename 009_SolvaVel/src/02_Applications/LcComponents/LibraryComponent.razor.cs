@@ -418,7 +418,7 @@ public class LibraryComponent : ComponentBase
                 SelectedSources = projectService.GwpLibrary.Children.ToList();
                 break;
             case nameof(LibraryModes.userlibraries):
-                SelectedSources = projectService.Project.CostDataBreakdowns.Children.Where(c => c.Locked == false).ToList();
+                SelectedSources = projectService.Project.CostDataBreakdowns.Children.Where(c => c.Locked != true).ToList();
                 break;
             default: // nameof(LibraryModes.MainLibraries):
                 SelectedSources = projectService.Project.CostDataBreakdowns.Children.Where(s => s.Type != "MCDA").ToList();

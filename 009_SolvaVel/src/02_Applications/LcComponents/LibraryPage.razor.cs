@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using MudBlazor;
+using System.Runtime.CompilerServices;
 
 namespace LcComponents;
 
@@ -26,8 +27,18 @@ public class LibraryPage : ComponentBase, IDisposable
 
     [Inject] private IStringLocalizer<AppResources> localizer { get; set; } = null!;
 
-    private string? _rowtype;
-    private LcNode? _revealed;
+    /// <summary>What the tab pages of one library share: the pages, the row type chosen and the row shown.</summary>
+    private sealed class Shared
+    {
+        public List<LibraryPage> Pages { get; } = [];
+        public string? Rowtype { get; set; }
+        public LcNode? Revealed { get; set; }
+    }
+
+    // Per library: a change made on one page (a group or a row type chosen) is shown by all of them.
+    private static readonly ConditionalWeakTable<LibraryComponent, Shared> Libraries = new();
+
+    private Shared State => Libraries.GetOrCreateValue(Library);
     private int _shown = PageSize;
 
     protected override void OnInitialized()
@@ -36,6 +47,7 @@ public class LibraryPage : ComponentBase, IDisposable
         {
             Library.Reinit();
         }
+        State.Pages.Add(this);
         Library.OnSearchStringChanged += SearchStringChanged;
         Library.OnRowtypeFilterSelected += RowtypeFilterSelected;
         Library.OnGroupRequested += GroupRequested;
@@ -43,6 +55,7 @@ public class LibraryPage : ComponentBase, IDisposable
 
     public void Dispose()
     {
+        State.Pages.Remove(this);
         Library.OnSearchStringChanged -= SearchStringChanged;
         Library.OnRowtypeFilterSelected -= RowtypeFilterSelected;
         Library.OnGroupRequested -= GroupRequested;
@@ -56,7 +69,7 @@ public class LibraryPage : ComponentBase, IDisposable
 
     private void RowtypeFilterSelected(string? rowtype)
     {
-        _rowtype = string.IsNullOrEmpty(rowtype) ? null : rowtype;
+        State.Rowtype = string.IsNullOrEmpty(rowtype) ? null : rowtype;
         _shown = PageSize;
         InvokeAsync(StateHasChanged);
     }
@@ -70,15 +83,27 @@ public class LibraryPage : ComponentBase, IDisposable
         {
             return;
         }
-        _revealed = row;
+        State.Revealed = row;
         Library.FilterNode = row.Parent;
-        InvokeAsync(StateHasChanged);
+        RefreshAll();
     }
 
-    private void GroupSelected(LcNode group)
+    private void GroupSelected(LcNode? group)
     {
         _shown = PageSize;
         Library.FilterNode = group;
+        RefreshAll();
+    }
+
+    private void RefreshAll() => Refresh(Library);
+
+    /// <summary>Shows the library's current state on all its tab pages.</summary>
+    internal static void Refresh(LibraryComponent library)
+    {
+        foreach (var page in Libraries.GetOrCreateValue(library).Pages.ToList())
+        {
+            page.InvokeAsync(page.StateHasChanged);
+        }
     }
 
     private static bool InScope(LcNode node, HashSet<LcNode> sources)
@@ -99,13 +124,15 @@ public class LibraryPage : ComponentBase, IDisposable
         IEnumerable<LcNode> rows = Library.FilteredPool ?? [];
         if (!string.IsNullOrWhiteSpace(Library.SearchString) && Library.HybridMatches != null)
         {
-            rows = rows.Concat(Library.HybridMatches).Distinct();
+            // The search's hits from the whole library: those of the chosen group, when there is one.
+            var group = Library.FilterNode is { } filterNode ? new HashSet<LcNode> { filterNode } : null;
+            rows = rows.Concat(Library.HybridMatches.Where(r => group == null || InScope(r, group))).Distinct();
         }
         var sources = Sources.ToHashSet();
         rows = rows.Where(r => InScope(r, sources));
-        if (_rowtype != null)
+        if (State.Rowtype is { } rowtype)
         {
-            rows = rows.Where(r => r.Type == _rowtype);
+            rows = rows.Where(r => r.Type == rowtype);
         }
         return rows.ToList();
     }
@@ -128,7 +155,7 @@ public class LibraryPage : ComponentBase, IDisposable
             builder.OpenComponent<MudChip<string>>(5);
             builder.AddComponentParameter(6, "Color", Color.Primary);
             builder.AddComponentParameter(7, "Text", Library.FilterNode.Label);
-            builder.AddComponentParameter(8, "OnClose", EventCallback.Factory.Create<MudChip<string>>(this, () => Library.FilterNode = null));
+            builder.AddComponentParameter(8, "OnClose", EventCallback.Factory.Create<MudChip<string>>(this, () => GroupSelected(null)));
             builder.CloseComponent();
         }
         builder.CloseElement();
@@ -192,7 +219,7 @@ public class LibraryPage : ComponentBase, IDisposable
 
     private void RenderRow(RenderTreeBuilder builder, LcNode row)
     {
-        var revealed = row == _revealed || row == Host?.Revealed;
+        var revealed = row == State.Revealed || row == Host?.Revealed;
         var pending = Host?.IsPending(row) == true;
 
         builder.OpenElement(0, "tr");

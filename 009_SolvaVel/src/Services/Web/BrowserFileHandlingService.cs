@@ -83,7 +83,7 @@ public class BrowserFileHandlingService : ILcFileHandlingService
             return false;
         }
 
-        bool hasHandle = await _js.InvokeAsync<bool>("lccFileHasHandle");
+        bool hasHandle = !string.IsNullOrEmpty(_state.FilePath) && await _js.InvokeAsync<bool>("lccFileHasHandle");
         if (!hasHandle)
         {
             return await SaveAsAsync();

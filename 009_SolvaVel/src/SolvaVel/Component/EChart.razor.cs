@@ -40,7 +40,7 @@ public partial class EChart : ComponentBase, IAsyncDisposable {
 
     private async Task Draw() {
         string signature = $"{Option?.Length}|{Result?.Columns.Count}|{Result?.Rows.Count}|{Option?.GetHashCode()}|{Locale}|{MoneyUnit}";
-        if (_drawn && signature == _lastSignature) {
+        if ((_drawn || _error != null) && signature == _lastSignature) {
             return;
         }
         _lastSignature = signature;

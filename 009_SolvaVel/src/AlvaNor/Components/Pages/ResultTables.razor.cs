@@ -143,7 +143,7 @@ namespace LcComponents
                 _oldTabletype = tableType;
 
                 string tableTypeStr = localizer[tableType];
-                Selections = tableService.MakeSelections(tableType, tableTypeStr, projectService.Project.ActiveVersions).ToList();
+                Selections = tableService.MakeSelections(tableType, tableTypeStr, projectService.Project.ActiveVersions)?.ToList();
 
                 await InvokeAsync(StateHasChanged);
             }

@@ -232,6 +232,7 @@ public class MainLayout : LayoutComponentBase, IDisposable, IShellControl
             activator.AddComponentParameter(1, "StartIcon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M3 18h18v-2H3v2zm0-5h18v-2H3v2zm0-7v2h18V6H3z\"/>");
             activator.AddComponentParameter(2, "Color", Color.Tertiary);
             activator.AddAttribute(3, "ChildContent", (RenderFragment)(label => label.AddContent(0, localizer["Menu"].Value)));
+            activator.AddComponentParameter(4, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, context.ToggleAsync));
             activator.CloseComponent();
         }));
         builder.AddAttribute(7, "ChildContent", (RenderFragment)BuildFileMenu);

@@ -46,35 +46,36 @@ namespace LcComponents
             builder.AddAttribute(6, "ChildContent", (RenderFragment)(grid =>
             {
                 grid.OpenComponent<HelpBubble>(7);
-                grid.AddComponentParameter(8, "Id", "prerequisites");
+                grid.AddComponentParameter(8, "Id", "beregningsforudsaetninger");
                 grid.CloseComponent();
 
                 grid.OpenRegion(9);
-                BuildCard(grid, localizer["Library"], project.CostDataBreakdowns.Children.Count, project.CostDataBreakdowns.Children.FirstOrDefault(), "library/mainlibraries");
+                BuildCard(grid, localizer["Library"], project.CostDataBreakdowns, "library/mainlibraries");
                 grid.CloseRegion();
 
                 grid.OpenRegion(10);
-                BuildCard(grid, localizer["PriceDevelopments"], project.DevelopmentSets.Children.Count, project.DevelopmentSets, "developmentsets");
+                BuildCard(grid, localizer["PriceDevelopments"], project.DevelopmentSets, "developmentsets");
                 grid.CloseRegion();
 
                 grid.OpenRegion(11);
-                BuildCard(grid, localizer["Impactscenarios"], project.ImpactScenarios.Children.Count, project.ImpactScenarios, "impactscenarios");
+                BuildCard(grid, localizer["Impactscenarios"], project.ImpactScenarios, "impactscenarios");
                 grid.CloseRegion();
 
                 grid.OpenRegion(12);
-                BuildCard(grid, localizer["Shadowprices"], projectService.ShadowPriceSets.Children.Count, projectService.ShadowPriceSets, "shadowpricescenarios");
+                BuildCard(grid, localizer["Shadowprices"], project.ShadowpriceScenarios, "shadowpricescenarios");
                 grid.CloseRegion();
 
                 grid.OpenRegion(13);
-                BuildCard(grid, localizer["Maintenance"], project.MaintenancePrerequisites.Children.Count, project.MaintenancePrerequisites, "maintenanceprerequisites");
+                BuildCard(grid, localizer["Maintenance"], project.MaintenancePrerequisites, "maintenanceprerequisites");
                 grid.CloseRegion();
             }));
             builder.CloseComponent();
         }
 
-        /// <summary>A card with the title, the number of sets, the node's description and a button to the page.</summary>
-        private void BuildCard(RenderTreeBuilder builder, string title, int count, LcNode description, string route)
+        /// <summary>A card with the title, the number of sets (libraries) in the node, its description and a button to the page.</summary>
+        private void BuildCard(RenderTreeBuilder builder, string title, LcNode? node, string route)
         {
+            int count = node?.Children.Count ?? 0;
             builder.OpenComponent<MudItem>(0);
             builder.AddComponentParameter(1, "md", 6);
             builder.AddComponentParameter(2, "xs", 12);
@@ -109,7 +110,7 @@ namespace LcComponents
                     }));
                     card.CloseComponent();
 
-                    if (description?.Information?.HtmlString is { Length: > 0 } html)
+                    if (node?.Information?.HtmlString is { Length: > 0 } html)
                     {
                         card.OpenComponent<MudCardContent>(24);
                         card.AddAttribute(25, "ChildContent", (RenderFragment)(content =>

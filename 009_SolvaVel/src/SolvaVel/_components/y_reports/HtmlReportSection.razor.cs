@@ -413,7 +413,7 @@ public class HtmlReportSection : ComponentBase
 				builder.CloseComponent();
 			}
 
-			if (_entry!.Mode == ViewMode.Chart)
+			if (SectionType != "table")
 			{
 				builder.OpenComponent<EChart>(130);
 				builder.AddComponentParameter(131, "Option", _view.Option);

@@ -1,0 +1,45 @@
+using Bunit;
+using LcComponents;
+using MudBlazor;
+using NPOI.XSSF.UserModel;
+
+namespace AlvaNor.Tests.ViewsReports;
+
+public class ResultTablesTests
+{
+    [Theory]
+    [InlineData("costsbyrows")]
+    [InlineData("netpresentvalues")]
+    [InlineData("gwp")]
+    [InlineData("gwpbycode")]
+    [InlineData("costsbygroup")]
+    [InlineData("costsbycode")]
+    [InlineData("perareaunit")]
+    [InlineData("versionscompare")]
+    [InlineData("gwpmodulesperyear")]
+    [InlineData("costtypesperyear")]
+    public async Task A_result_table_is_shown_exported_to_a_spreadsheet_and_copied_as_tsv(string tableType)
+    {
+        await using var f = new ViewsReportsFixture();
+        var cut = f.Render<ResultTables>(("tableType", tableType));
+        Assert.NotEmpty(cut.FindAll("table tbody tr"));
+
+        cut.FindComponents<MudIconButton>().First(b => b.Instance.Icon.Contains("M9 16h6v-6h4l-7-7-7 7h4z")).Find("button").Click();
+        var xlsx = Assert.Single(f.Files.Saved, s => s.Key.EndsWith("_" + tableType + ".xlsx"));
+        using var book = new XSSFWorkbook(new MemoryStream(xlsx.Value));
+        Assert.True(book.GetSheetAt(0).LastRowNum > 0);
+
+        cut.FindComponents<MudIconButton>().First(b => b.Instance.Icon == Icons.Material.Outlined.ContentCopy).Find("button").Click();
+        var tsv = Assert.Single(f.Clipboard());
+        Assert.Contains('\t', tsv);
+        Assert.True(tsv.Split('\n', StringSplitOptions.RemoveEmptyEntries).Length > 1);
+    }
+
+    [Fact]
+    public async Task A_table_type_the_service_does_not_make_shows_no_selection()
+    {
+        await using var f = new ViewsReportsFixture();
+        var cut = f.Render<ResultTables>(("tableType", "prerequisites"));
+        Assert.Contains("no selection made", cut.Markup);
+    }
+}
