@@ -207,7 +207,6 @@ public class LibrariesAndDashboardsTests
     public async Task Each_dashboard_shows_the_figures_of_the_open_project(string dashboard)
     {
         await using var f = new LibraryFixture();
-        EnsureReport(f.Project);
         var overview = f.Ctx.Render<DashboardOverview>();
         Assert.Contains("Compares", overview.Markup);
 
@@ -220,27 +219,33 @@ public class LibrariesAndDashboardsTests
     }
 
     [Fact]
-    public async Task The_maintenance_dashboard_shows_the_alternatives_with_a_maintenance_plan()
+    public async Task The_maintenance_dashboard_shows_a_sheet_for_an_alternative_with_a_maintenance_plan()
     {
         await using var f = new LibraryFixture();
-        EnsureReport(f.Project);
+        var version = f.Project.Versions.Children.OfType<LcVersion>().First();
+        var office = f.Project.MaintenancePrerequisites.Children.First();
+        // What the alternative's "Brug vedligeholdsplan" switch chooses: the first shipped building type.
+        version.MaintenanceCalculationType = office.Name;
+
         var page = f.Ctx.Render<DashboardPage>(p => p.Add(c => c.DashboardType, "maintenance"));
-        var withPlan = Dashboards.MaintenanceVersions(f.Project).ToList();
-        if (withPlan.Count == 0)
-        {
-            Assert.Contains("NoMaintenancePrerequisites", page.Markup);
-            return;
-        }
-        Assert.All(withPlan, v => Assert.Contains(v.Label, page.Markup));
+        await page.WaitForAssertionAsync(() => Assert.Contains("<svg", Assert.Single(page.FindAll(".mb-6")).InnerHtml), Wait);
+        Assert.Contains(version.Label, page.Markup);
+        Assert.Contains(office.Label, page.Markup);
     }
 
-    /// <summary>The example carries no report yet (see /work/notes/014-needs-010.md): the client information the footer reads.</summary>
-    private static void EnsureReport(LcProject project)
+    [Fact]
+    public async Task A_maintenance_prerequisite_is_edited_on_its_card()
     {
-        if (project.Report != null) return;
-        var report = new LcReport { Name = "report" };
-        report.AddChild(new LcReportSection { Name = "clientinformation" });
-        project.AddChild(report);
+        await using var f = new LibraryFixture();
+        var types = f.Project.MaintenancePrerequisites.Children;
+        var page = f.Ctx.Render<MaintenancePrerequisites>();
+        Assert.Equal(types.Count, page.FindAll(".mud-card").Count);
+
+        // The first card: its name, then the low, middle and high price per m².
+        var inputs = page.FindAll(".mud-card").First().QuerySelectorAll("input");
+        Assert.Equal("200", inputs[3].GetAttribute("value"));
+        inputs[3].Input("210");
+        await page.WaitForAssertionAsync(() => Assert.Equal(210m, types[0].Children[2].Unitprice), Wait);
     }
 
     [Fact]

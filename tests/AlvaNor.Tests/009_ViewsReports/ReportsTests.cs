@@ -60,8 +60,8 @@ public class ReportsTests
         // The compare dashboard on; the PDF harvests the charts off-screen.
         cut.Find("div[data-help-field='Compares'] input").Change(true);
         cut.FindComponents<MudIconButton>().First(b => b.Instance.Icon == Icons.Material.Filled.PictureAsPdf).Find("button").Click();
-        cut.WaitForAssertion(() => Assert.Contains(f.Files.Saved.Keys, k => k.EndsWith(".pdf")), TimeSpan.FromSeconds(20));
-        var pdf = f.Files.Saved.Single(s => s.Key.EndsWith(".pdf")).Value;
+        cut.WaitForAssertion(() => Assert.Contains(f.Files.Saved, s => s.Name.EndsWith(".pdf")), TimeSpan.FromSeconds(20));
+        var pdf = f.Files.Saved.Single(s => s.Name.EndsWith(".pdf")).Data;
         Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
         Assert.NotEmpty(f.Chart.Invocations["picture"]);
         // The chart, the dashboard rendered to PNG and the added image.

@@ -25,8 +25,8 @@ public class ResultTablesTests
         Assert.NotEmpty(cut.FindAll("table tbody tr"));
 
         cut.FindComponents<MudIconButton>().First(b => b.Instance.Icon.Contains("M9 16h6v-6h4l-7-7-7 7h4z")).Find("button").Click();
-        var xlsx = Assert.Single(f.Files.Saved, s => s.Key.EndsWith("_" + tableType + ".xlsx"));
-        using var book = new XSSFWorkbook(new MemoryStream(xlsx.Value));
+        var xlsx = Assert.Single(f.Files.Saved, s => s.Name.EndsWith("_" + tableType + ".xlsx"));
+        using var book = new XSSFWorkbook(new MemoryStream(xlsx.Data));
         Assert.True(book.GetSheetAt(0).LastRowNum > 0);
 
         cut.FindComponents<MudIconButton>().First(b => b.Instance.Icon == Icons.Material.Outlined.ContentCopy).Find("button").Click();

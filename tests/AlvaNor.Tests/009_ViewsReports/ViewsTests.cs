@@ -76,13 +76,13 @@ public class ViewsTests
         var cut = f.Render<ViewPage>(("Id", "npvversionstacked"));
 
         Click(cut, "file-png-box");
-        var png = Assert.Single(f.Files.Saved, s => s.Key.EndsWith(".png"));
-        Assert.Contains("npvversionstacked", png.Key);
-        Assert.Equal(Convert.FromBase64String(ViewsReportsFixture.Png.Split(',')[1]), png.Value);
+        var png = Assert.Single(f.Files.Saved, s => s.Name.EndsWith(".png"));
+        Assert.Contains("npvversionstacked", png.Name);
+        Assert.Equal(Convert.FromBase64String(ViewsReportsFixture.Png.Split(',')[1]), png.Data);
 
         Click(cut, "M9 16h6v-6h4l-7-7-7 7h4z");
-        var xlsx = Assert.Single(f.Files.Saved, s => s.Key.EndsWith("npvversionstacked.xlsx"));
-        using var book = new XSSFWorkbook(new MemoryStream(xlsx.Value));
+        var xlsx = Assert.Single(f.Files.Saved, s => s.Name.EndsWith("npvversionstacked.xlsx"));
+        using var book = new XSSFWorkbook(new MemoryStream(xlsx.Data));
         Assert.Equal(panels.Count, book.NumberOfSheets);
         Assert.Equal(panels[0].Table.Rows.Count, book.GetSheetAt(0).LastRowNum);
     }
@@ -99,7 +99,7 @@ public class ViewsTests
         Assert.Single(dialog.FindComponents<EChart>());
 
         dialog.FindComponents<MudIconButton>().First(b => b.Instance.Icon.Contains("file-png-box")).Find("button").Click();
-        Assert.Contains(f.Files.Saved.Keys, k => k.EndsWith("_summednetpresentvalues.png"));
+        Assert.Contains(f.Files.Saved, s => s.Name.EndsWith("_summednetpresentvalues.png"));
 
         Click(cut, "M19 5v2h-4V5h4");
         cut.WaitForAssertion(() => Assert.Contains("<svg", cut.FindComponent<DashboardDialog>().Markup), TimeSpan.FromSeconds(10));

@@ -128,14 +128,7 @@ internal sealed class FakeBrowser : IJSRuntime
 internal static class WebStartFixture
 {
     public const string Example = "Eksempel_kontorhus.lccxml";
-    public static readonly string ContentRoot = FindContentRoot();
-
-    private static string FindContentRoot()
-    {
-        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-            if (File.Exists(Path.Combine(dir.FullName, "011_AlvaNor", "AlvaNor.Web.csproj"))) return Path.Combine(dir.FullName, "011_AlvaNor");
-        throw new DirectoryNotFoundException("011_AlvaNor");
-    }
+    public static readonly string ContentRoot = AlvaNor.Tests.Shared.TestProgram.ContentRoot;
 
     public static string RepoFile(params string[] parts) => Path.Combine([Path.GetDirectoryName(ContentRoot)!, .. parts]);
 

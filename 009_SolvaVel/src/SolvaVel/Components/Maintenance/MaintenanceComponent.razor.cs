@@ -635,7 +635,7 @@ public class MaintenanceComponent : ComponentBase, IDisposable
 
 	private void OnMementoStateChanged(object? sender, EventArgs e)
 	{
-		StateHasChanged();
+		InvokeAsync(StateHasChanged);
 	}
 	public void Dispose()
 	{
