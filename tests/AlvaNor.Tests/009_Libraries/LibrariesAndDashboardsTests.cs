@@ -59,7 +59,7 @@ public class LibrariesAndDashboardsTests
         library.Find("input").Input("tagpap");
         await library.WaitForAssertionAsync(() => Assert.Equal(["Tag, tagpap"], ShownRows(library)), Wait);
 
-        RowButton(library, "Tag, tagpap", "Insert").Click();
+        await library.InvokeAsync(() => RowButton(library, "Tag, tagpap", "Insert").Click());
         await f.Dialogs.WaitForAssertionAsync(() => Button(f.Dialogs, "Ok"), Wait);
         Button(f.Dialogs, "Ok").Click();
 
@@ -82,7 +82,7 @@ public class LibrariesAndDashboardsTests
         var library = page.FindComponent<LibraryComponent>();
         library.FindAll("button").First(b => b.TextContent.Trim() == "Tage").Click();
         await library.WaitForAssertionAsync(() => Assert.NotNull(RowButton(library, "Tagpap, 2 lag", "Insert")), Wait);
-        RowButton(library, "Tagpap, 2 lag", "Insert").Click();
+        await library.InvokeAsync(() => RowButton(library, "Tagpap, 2 lag", "Insert").Click());
 
         // The row's modules are now the library row's (A1-3, B4, C3), held by a node naming where they came from.
         var gwpRow = f.Projects.GwpLibrary.FlatRows.First(r => r.Name == "Tagpap");
@@ -103,7 +103,7 @@ public class LibrariesAndDashboardsTests
 
         Button(criteria, "AddCriteria").Click();
         var library = criteria.FindComponent<LibraryComponent>();
-        RowButton(library, name, "Add").Click();
+        await library.InvokeAsync(() => RowButton(library, name, "Add").Click());
         // Added once only: the row now offers to drop it again.
         await library.WaitForAssertionAsync(() => Assert.NotNull(RowButton(library, name, "Remove")), Wait);
         criteria.FindAll("button").First(b => b.TextContent.StartsWith("Insert 1")).Click();

@@ -44,14 +44,14 @@ internal sealed class ViewsReportsFixture : IAsyncDisposable
         services.GetRequiredService<ProjectStateService>().SetProject(project, Example);
     }
 
-    /// <summary>A page as the shell renders it (<see cref="TestShell"/>).</summary>
+    /// <summary>A page as the shell renders it (<see cref="TestShell"/>; the tests click between renders, so no refresh after calculations).</summary>
     public IRenderedComponent<ContainerFragment> Render<TPage>(params (string Name, object? Value)[] parameters) where TPage : IComponent
         => TestShell.Render(Ctx, page =>
         {
             page.OpenComponent<TPage>(0);
             foreach (var (name, value) in parameters) page.AddComponentParameter(1, name, value);
             page.CloseComponent();
-        });
+        }, refreshOnCalculation: false);
 
     /// <summary>The texts written to the clipboard.</summary>
     public List<string> Clipboard()

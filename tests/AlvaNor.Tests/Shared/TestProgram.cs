@@ -47,16 +47,18 @@ internal sealed class TestFiles : ILcFileHandlingService
 
 /// <summary>
 /// What MainLayout does for the pages: it cascades itself as "MainLayout" (IShellControl) and refreshes
-/// when asked to or when the project's recalculation has completed.
+/// when asked to or (unless <see cref="RefreshOnCalculation"/> is off) when the project's recalculation has completed.
 /// </summary>
 internal sealed class TestShell : ComponentBase, IShellControl, IDisposable
 {
     [Inject] private LcProjectService projectService { get; set; } = null!;
     [Parameter] public RenderFragment? ChildContent { get; set; }
+    /// <summary>Off for pages whose tests click between renders: no refresh after the opening calculation.</summary>
+    [Parameter] public bool RefreshOnCalculation { get; set; } = true;
     private IRecalcScheduler? scheduler;
 
     /// <summary>Renders a page as the shell does: with the popover and dialog providers and the bottom row outlet.</summary>
-    public static IRenderedComponent<ContainerFragment> Render(BunitContext ctx, RenderFragment page)
+    public static IRenderedComponent<ContainerFragment> Render(BunitContext ctx, RenderFragment page, bool refreshOnCalculation = true)
         => ctx.Render(builder =>
         {
             builder.OpenComponent<MudPopoverProvider>(0);
@@ -68,12 +70,13 @@ internal sealed class TestShell : ComponentBase, IShellControl, IDisposable
             builder.CloseComponent();
             builder.OpenComponent<TestShell>(4);
             builder.AddComponentParameter(5, nameof(ChildContent), page);
+            builder.AddComponentParameter(6, nameof(RefreshOnCalculation), refreshOnCalculation);
             builder.CloseComponent();
         });
 
     protected override void OnInitialized()
     {
-        scheduler = projectService.Project?.RecalcScheduler;
+        scheduler = RefreshOnCalculation ? projectService.Project?.RecalcScheduler : null;
         if (scheduler != null) scheduler.CalculationCompleted += UpdateState;
     }
 
