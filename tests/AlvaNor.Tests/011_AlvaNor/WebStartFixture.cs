@@ -60,6 +60,7 @@ internal sealed class FakeBrowser : IJSRuntime
         {
             "import" => new Module(this),
             "lccFileOpen" => Pick(),
+            "lccOpenBytes" => Picks.TryDequeue(out var bytes) ? new { name = bytes.Name, content = Convert.ToBase64String(bytes.Content) } : null,
             "lccFileHasHandle" => false,
             "lccFileSaveAs" => Save((string)args[0]!, (string)args[1]!),
             "lccFileSaveBytesAs" => Save((string)args[0]!, (string)args[1]!),

@@ -145,7 +145,7 @@ public class RowCardDetailTemplate : ComponentBase
         builder.AddComponentParameter(12, "ValueChanged", EventCallback.Factory.Create<int?>(this, newValue =>
         {
             setValue(newValue);
-            rowCards.ChildCardValueChanged();
+            rowCards?.ChildCardValueChanged();
         }));
         builder.CloseComponent();
     }

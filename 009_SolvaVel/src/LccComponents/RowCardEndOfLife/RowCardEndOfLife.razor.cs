@@ -51,7 +51,7 @@ public class RowCardEndOfLife : ComponentBase
                     item.AddComponentParameter(22, "ValueChanged", EventCallback.Factory.Create<decimal?>(this, value =>
                     {
                         Node.OccurrenceCost = value;
-                        rowCards.ChildCardValueChanged();
+                        rowCards?.ChildCardValueChanged();
                     }));
                     item.CloseComponent();
                 }));

@@ -85,7 +85,7 @@ namespace LcComponents
                                                                                                        context.Item.GWP
                     ));
                     __builder3.AddComponentParameter(42, "ValueChanged", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<System.Nullable<decimal>>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Nullable<decimal>>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback<System.Nullable<decimal>>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredBindSetter<System.Nullable<decimal>>(__value => {context.Item.GWP = __value;
-                                             return Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.InvokeAsynchronousDelegate(() => rowCards.ChildCardValueChanged());
+                                             return Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.InvokeAsynchronousDelegate(() => rowCards?.ChildCardValueChanged());
 }, context.Item.GWP), context.Item.GWP))));
                     __builder3.CloseComponent();
                 }

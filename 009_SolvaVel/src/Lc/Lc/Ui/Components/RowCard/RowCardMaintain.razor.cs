@@ -114,7 +114,7 @@ namespace LcComponents
                 field.AddComponentParameter(65, "ValueChanged", EventCallback.Factory.Create<int?>(this, value =>
                 {
                     Node.Interval = value;
-                    rowCards!.ChildCardValueChanged();
+                    rowCards?.ChildCardValueChanged();
                 }));
                 field.CloseComponent();
             });
@@ -142,7 +142,7 @@ namespace LcComponents
                 field.AddComponentParameter(87, "ValueChanged", EventCallback.Factory.Create<decimal?>(this, value =>
                 {
                     Node.CalulatedPercentage = value;
-                    rowCards!.ChildCardValueChanged();
+                    rowCards?.ChildCardValueChanged();
                 }));
                 field.CloseComponent();
             });
@@ -170,7 +170,7 @@ namespace LcComponents
                 field.AddComponentParameter(108, "ValueChanged", EventCallback.Factory.Create<decimal?>(this, value =>
                 {
                     Node.OccurrenceCost = value;
-                    rowCards!.ChildCardValueChanged();
+                    rowCards?.ChildCardValueChanged();
                 }));
                 field.CloseComponent();
             });
