@@ -6,7 +6,8 @@
 // The data is { columns: [{ name, label, kind ("Text" | "Number" | "Year"), unit, family }], rows: [[...], ...] }.
 // The category column's values go on the category axis; every other Number column that tableOnly does not
 // name (by its whole name, or the part after "__" of a pivoted "value__measure" name, case ignored) is one
-// series, labelled by the column's label, in column order. The rest of the template is kept as it stands.
+// series, labelled by the column's label, in column order; a row whose category value tableOnly names (a total
+// such as "Sum") is left out as well. The rest of the template is kept as it stands.
 
 /** Reads the option template; throws an Error whose message is for the person looking at the chart. */
 export function parseOption(optionText) {
@@ -102,13 +103,13 @@ export function buildOption(optionText, data, settings = {}) {
     const template = parseOption(optionText);
     const { lcc, ...option } = template;
     const columns = (data && data.columns) || [];
-    const rows = (data && data.rows) || [];
 
     const categoryIndex = columns.findIndex(c =>
         String(c.name).toLowerCase() === String(lcc.category ?? '').toLowerCase());
     if (categoryIndex < 0) {
         throw new Error(`Grafens kategori-kolonne "${lcc.category}" findes ikke i tabellen.`);
     }
+    const rows = ((data && data.rows) || []).filter(row => !isTableOnly(categoryText(row[categoryIndex]), lcc.tableOnly));
 
     const charted = columns
         .map((column, index) => ({ column, index }))

@@ -30,6 +30,16 @@ test('a pivoted table becomes stacked bar series, with colours, money unit and t
     assert.deepEqual(option.legend, { type: 'scroll', bottom: 0 });
 });
 
+test('a stacked chart leaves the total out: neither its "sum" column nor its "Sum" row is stacked', () => {
+    const option = buildOption(stackedByYear.replace('"year"', '"name"').replace('"netpresentvalue"', '"sum"'),
+        { columns: [{ name: 'name', label: 'Navn', kind: 'Text' }, { name: 'a1_3', label: 'A1-3', kind: 'Number' },
+            { name: 'b6', label: 'B6', kind: 'Number' }, { name: 'sum', label: 'Sum', kind: 'Number' }],
+          rows: [['Vægge', 2, 3, 5], ['Tag', 1, 0, 1], ['Sum', 3, 3, 6]] });
+
+    assert.deepEqual(option.xAxis.data, ['Vægge', 'Tag']);
+    assert.deepEqual(option.series.map(s => [s.id, s.data]), [['a1_3', [2, 1]], ['b6', [3, 0]]]);
+});
+
 test('a diverging bar puts the categories on the vertical axis, first row on top', () => {
     const option = buildOption(stackedByYear.replace('"year"', '"alternative"').replace('"horizontal":false', '"horizontal":true')
         .replace('"xAxis":{"type":"category"},"yAxis":{"type":"value"}', '"xAxis":{"type":"value"},"yAxis":{"type":"category"}'),

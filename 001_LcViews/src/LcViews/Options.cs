@@ -13,7 +13,8 @@ namespace LcViews;
 /// <item><c>lcc.chart</c>: "stackedBar", "groupedBar", "line" or "divergingBar".</item>
 /// <item><c>lcc.category</c>: the name of the column whose values go on the category axis.</item>
 /// <item><c>lcc.tableOnly</c>: columns kept out of the chart and shown only in the table. A column is left out
-///   when its name, or the part of it after "__" (a pivoted column "value__measure"), equals an entry (case ignored).</item>
+///   when its name, or the part of it after "__" (a pivoted column "value__measure"), equals an entry (case ignored);
+///   a row whose category value equals an entry (a total such as "Sum") is left out of the chart too.</item>
 /// <item><c>lcc.series</c>: the ECharts series type ("bar" or "line"); <c>lcc.stack</c>: the stack name, or null for side by side;
 ///   <c>lcc.horizontal</c>: true when the category axis is the vertical one.</item>
 /// </list>

@@ -127,7 +127,7 @@ public static class Presets
                 GroupBy = [Catalog.Alternative.Name],
                 Measures = [.. Catalog.LcaModules.Select(m => m.Name)],
             },
-            Option = Options.StackedBar(Catalog.Alternative.Name, []),
+            Option = Options.StackedBar(Catalog.Alternative.Name, ["sum"]),
         },
         new()
         {
@@ -142,7 +142,7 @@ public static class Presets
                 GroupBy = [Catalog.Name.Name],
                 Measures = [.. Catalog.LcaModules.Select(m => m.Name)],
             },
-            Option = Options.StackedBar(Catalog.Name.Name, []),
+            Option = Options.StackedBar(Catalog.Name.Name, ["sum"]),
         },
         new()
         {
