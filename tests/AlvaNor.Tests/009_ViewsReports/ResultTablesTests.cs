@@ -36,10 +36,14 @@ public class ResultTablesTests
     }
 
     [Fact]
-    public async Task A_table_type_the_service_does_not_make_shows_no_selection()
+    public async Task The_prerequisites_table_lists_each_alternatives_rates_and_is_exported()
     {
         await using var f = new ViewsReportsFixture();
         var cut = f.Render<ResultTables>(("tableType", "prerequisites"));
-        Assert.Contains("no selection made", cut.Markup);
+        Assert.Equal(f.Project.Versions.Children.Count, cut.FindAll("table tbody tr").Count);
+
+        cut.FindComponents<MudIconButton>().First(b => b.Instance.Icon.Contains("M9 16h6v-6h4l-7-7-7 7h4z")).Find("button").Click();
+        using var book = new XSSFWorkbook(new MemoryStream(Assert.Single(f.Files.Saved).Data));
+        Assert.Equal(f.Project.Versions.Children.Count, book.GetSheetAt(0).LastRowNum);
     }
 }

@@ -18,6 +18,7 @@ namespace LcComponents
 
         [Parameter] public string? tableType { get; set; }
         private List<LcSelection>? Selections { get; set; }
+        private Tuple<List<string>, List<string[]>>? Prerequisites { get; set; }
 
         private string? _oldTabletype;
 
@@ -121,6 +122,13 @@ namespace LcComponents
                     }
                 }
             }
+            else if (Prerequisites != null)
+            {
+                builder.OpenComponent<ResultTableStrings>(41);
+                builder.AddComponentParameter(42, "Headers", Prerequisites.Item1);
+                builder.AddComponentParameter(43, "Values", Prerequisites.Item2);
+                builder.CloseComponent();
+            }
             else
             {
                 builder.AddMarkupContent(40, "<h3>no selection made</h3>");
@@ -144,6 +152,7 @@ namespace LcComponents
 
                 string tableTypeStr = localizer[tableType];
                 Selections = tableService.MakeSelections(tableType, tableTypeStr, projectService.Project.ActiveVersions)?.ToList();
+                Prerequisites = tableType == "prerequisites" ? MakeAlternativePrerequisitesTable(projectService.Project, localizer) : null;
 
                 await InvokeAsync(StateHasChanged);
             }
@@ -157,7 +166,7 @@ namespace LcComponents
         private async Task ExportToSpreadSheet()
         {
 
-            if (Selections == null)
+            if (Selections == null && Prerequisites == null)
             {
                 Snackbar.Add(localizer["NothingSaved"], Severity.Error);
                 return;
@@ -166,7 +175,8 @@ namespace LcComponents
             string name = projectService.Project.Label.Dehumanize() + "_" + tableType + ".xlsx";
             await exportHelper.RunAsync(
                 name,
-                 () => spreadsheetService.ExportSelections(Selections, Localize),
+                 () => Selections != null ? spreadsheetService.ExportSelections(Selections, Localize)
+                     : spreadsheetService.ExportTables([LcDataSet.Create(projectService.Project, tableType).Tables[0].Copy()], Localize),
                 localizer["ExportingToSpreadsheet"],
                 localizer["SpreedsheetWasSaved"],
                 localizer["SpreadsheetWasNotSaved"],
