@@ -1,6 +1,13 @@
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
+using AlvaNor;
+using AlvaNor.Tests.NorriLorOnnx;
+using AlvaNor.Tests.Shared;
+using Microsoft.Extensions.DependencyInjection;
 using NorriLor.Core;
+using NorriLor.Onnx;
 
 namespace AlvaNor.Tests.HelpContent;
 
@@ -21,6 +28,19 @@ internal sealed class ShippedHelpSource(string dir) : IHelpContentSource
         var path = Path.Combine(dir, relativePath.Replace('/', '.'));
         return File.Exists(path) ? await File.ReadAllBytesAsync(path, ct) : null;
     }
+}
+
+/// <summary>The help topics HelpSearchService searches, as the collection "help": CollectionSearchService writes its
+/// embedding index as help.index.json + help.index.bin, the files VectorIndex.LoadAsync reads.</summary>
+internal sealed class HelpTopicCollection(IReadOnlyList<HelpTopicRef> topics) : ISearchCollection
+{
+    public string Id => "help";
+    public string Fingerprint => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(
+        string.Join("\n", topics.Select(t => t.TopicId + " " + t.Title + " " + t.Text)))))[..16].ToLowerInvariant();
+    public IReadOnlyList<SearchFieldSpec> Fields { get; } = [];
+    public IEnumerable<SearchableItem> GetItems() => topics.Select(t => new SearchableItem(t.TopicId, t.Title,
+        new Dictionary<string, string>(), new Dictionary<string, string> { ["0"] = t.Title + ". " + t.Text }));
+    public Task ActivateAsync(string itemId) => Task.CompletedTask;
 }
 
 public class HelpContentTests
@@ -156,6 +176,40 @@ public class HelpContentTests
         var result = await new HelpSearchService(library, new ShippedHelpSource(HelpDir)).SearchAsync("diskonteres");
 
         Assert.Equal("developmentsets#kalkulationsrente", result.Hits[0].Topic.TopicId);
+    }
+
+    /// <summary>Writes the help's embedding index into Help/da with the all-MiniLM-L6-v2 model; runs only with
+    /// NORRILOR_WRITE_HELP_INDEX=1 (the README says when).</summary>
+    [Fact]
+    public async Task WriteHelpIndex()
+    {
+        if (Environment.GetEnvironmentVariable("NORRILOR_WRITE_HELP_INDEX") != "1") return;
+        var model = new OnnxEmbeddingProvider(OnnxEmbeddingTests.ModelDir(), EmbeddingPrefix.Passage);
+        var search = new CollectionSearchService(model, model, HelpDir);
+        var catalog = await Library().GetCatalogAsync();
+        search.Register(new HelpTopicCollection(catalog.Documents.Where(d => !d.NoSearch).SelectMany(d => d.Topics).Concat(catalog.Faq).ToList()));
+        await search.WaitForIndexAsync("help");
+        Assert.True(search.SemanticReady("help"));
+    }
+
+    [Fact]
+    public async Task Search_WithTheModel_FindsATopicByMeaning()
+    {
+        var before = Environment.GetEnvironmentVariable("NORRILOR_MODEL_DIR");
+        Environment.SetEnvironmentVariable("NORRILOR_MODEL_DIR", OnnxEmbeddingTests.ModelDir());
+        try
+        {
+            using var services = new ServiceCollection().AddLccbygWeb(TestProgram.ContentRoot).BuildServiceProvider();
+            // "købspris" is no word of the help: the purchase price is the topic "Anskaffelse" ("Prisen for at købe og opføre…").
+            var result = await services.CreateScope().ServiceProvider.GetRequiredService<HelpSearchService>().SearchAsync("købspris");
+
+            Assert.True(result.SemanticUsed);
+            Assert.Equal("alternative-group-row#acquire", result.Hits[0].Topic.TopicId);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("NORRILOR_MODEL_DIR", before);
+        }
     }
 
     [Fact]
