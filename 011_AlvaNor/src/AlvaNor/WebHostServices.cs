@@ -2,6 +2,8 @@ using AlvaNor.Services;
 
 using LcComponents;
 
+using Microsoft.JSInterop;
+
 using SolvaVel;
 using SolvaVel.Services;
 using SolvaVel.Services.Web;
@@ -32,7 +34,12 @@ namespace AlvaNor
             services.AddScoped(serviceProvider =>
             {
                 var persistanceService = serviceProvider.GetRequiredService<IPersistanceService>();
-                return new AppState(Array.Empty<string>(), persistanceService, serviceProvider.GetRequiredService<IUiPrefsStore>());
+                var js = serviceProvider.GetRequiredService<IJSRuntime>();
+                // The browser tab shows the title AppState composes (MAUI: App.CreateWindow sets the window's title).
+                return new AppState(Array.Empty<string>(), persistanceService, serviceProvider.GetRequiredService<IUiPrefsStore>())
+                {
+                    SetWindowTitle = title => _ = js.InvokeVoidAsync("lccSetWindowTitle", title)
+                };
             });
 
             string baseUri = "https://help-docs.example/lccbyg-docs/help/36/da/";

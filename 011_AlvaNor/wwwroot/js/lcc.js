@@ -1,7 +1,8 @@
 // The host page's functions that the web services of SolvaVel call through IJSRuntime:
 // files (BrowserFileHandlingService, BrowserFileDialogService), recent files, the clipboard
 // (BrowserClipboardService), the project snapshot (BrowserProjectSnapshotStore, ProjectSnapshotHost),
-// the html report (HtmlReport) and printing (MaintenanceReportDialog).
+// the html report (HtmlReport), printing (MaintenanceReportDialog) and the window title (AppState,
+// wired in WebHostServices).
 //
 // Files go through the File System Access API where the browser has it (the opened or saved file
 // stays the "current" file, and Save writes back to it); elsewhere an <input type=file> picks and
@@ -19,6 +20,8 @@
 
     // The file the project came from (or was last saved as): {name, handle|null}.
     let current = null;
+    // The file lccFileOpen picked, until the server has loaded it (lccFileOpened): {name, handle|null, bytes|null}.
+    let picked = null;
 
     // ---- bytes and base64 ----------------------------------------------------------------
 
@@ -203,20 +206,26 @@
             if (hasFsAccess()) {
                 const [handle] = await window.showOpenFilePicker({ types: PROJECT_TYPES, multiple: false });
                 const result = await fileResult(await handle.getFile());
-                current = { name: result.name, handle: handle };
-                await remember(result.name, handle, null);
+                picked = { name: result.name, handle: handle, bytes: null };
                 return { name: result.name, content: result.content };
             }
             const file = await pickWithInput(".lccxml");
             if (!file) return null;
             const result = await fileResult(file);
-            current = { name: result.name, handle: null };
-            await remember(result.name, null, result.bytes);
+            picked = { name: result.name, handle: null, bytes: result.bytes };
             return { name: result.name, content: result.content };
         } catch (e) {
             if (isAbort(e)) return null;
             throw e;
         }
+    };
+
+    // The server loaded the picked file: it becomes the current file and goes first in the recent list.
+    window.lccFileOpened = async () => {
+        if (!picked) return;
+        current = { name: picked.name, handle: picked.handle };
+        await remember(picked.name, picked.handle, picked.bytes);
+        picked = null;
     };
 
     window.lccOpenBytes = async (accept) => {
@@ -293,6 +302,10 @@
             throw e;
         }
     };
+
+    // ---- window title --------------------------------------------------------------------
+
+    window.lccSetWindowTitle = (title) => { document.title = title; };
 
     // ---- clipboard -----------------------------------------------------------------------
 

@@ -4,6 +4,8 @@ using BaseDocumentsBundle;
 using LcModel;
 using LcServices;
 using LcServices.UserLibraries;
+using SolvaVel.Services;
+using SpreadsheetIO;
 using XmlUtilities;
 
 namespace AlvaNor.Tests.LcServicesTests;
@@ -115,6 +117,25 @@ public class FactoryAndLibraryTests
         Assert.Equal(["UnitPrice"], change.ChangedFields);
         Assert.Equal(["Beton"], summary.RemovedRows.Select(r => r.Label));
         Assert.Equal(1, summary.UnchangedRows);
+    }
+
+    [Fact]
+    public async Task An_unchanged_user_library_exported_and_imported_again_with_update_reports_no_change_and_keeps_its_amounts()
+    {
+        var doc = XDocument.Parse(Documents.GetResourceAsString("Tom_LCC.lccxml"));
+        doc.Root!.Element("sources")!.Add(XElement.Parse(UserLibrary));
+        var service = ProjectServiceTests.NewService();
+        Assert.Equal(LcServiceCode.Ok, service.LoadProjectFromString(doc.ToString(), ".lccxml"));
+        var library = service.PrepareLoadedProject("user.lccxml").CostDataBreakdowns.Children.Single(UserLibraryRules.IsUserLibrary);
+        var files = new Shared.TestFiles();
+        var libraries = new UserLibraryService(service, new SpreadsheetService(), files);
+
+        await libraries.ExportAsync(library);
+        var summary = libraries.Commit(libraries.Parse(files.Saved.Single().Data, files.Saved.Single().Name), LibraryImportMode.Update);
+
+        Assert.Empty(summary.UpdatedRows);
+        Assert.Equal(3, summary.UnchangedRows);
+        Assert.All(library.FlatRows, row => Assert.Equal(1m, row.GetDecendantOfType<LcAcquire>()!.Amount));
     }
 
     [Fact]

@@ -35,6 +35,7 @@ internal sealed class FakeBrowser : IJSRuntime
     public (string Meta, byte[] Bytes)? Snapshot { get; set; }
     public string Clipboard { get; set; } = "";
     private readonly List<(object DotNetRef, JsonElement Keys)> hotkeys = new();
+    private (string Name, byte[] Content)? picked;
 
     /// <summary>Presses a key combination: the hotkeys listener calls .NET back for a registered one.</summary>
     public async Task PressAsync(string code, bool ctrl)
@@ -60,6 +61,7 @@ internal sealed class FakeBrowser : IJSRuntime
         {
             "import" => new Module(this),
             "lccFileOpen" => Pick(),
+            "lccFileOpened" => Opened(),
             "lccOpenBytes" => Picks.TryDequeue(out var bytes) ? new { name = bytes.Name, content = Convert.ToBase64String(bytes.Content) } : null,
             "lccFileHasHandle" => false,
             "lccFileSaveAs" => Save((string)args[0]!, (string)args[1]!),
@@ -84,8 +86,15 @@ internal sealed class FakeBrowser : IJSRuntime
     private object? Pick()
     {
         if (!Picks.TryDequeue(out var file)) return null; // the user cancelled
-        Remember(file.Name, file.Content);
+        picked = file; // remembered when the server has loaded it
         return new { name = file.Name, content = Convert.ToBase64String(file.Content) };
+    }
+
+    private object? Opened()
+    {
+        if (picked is { } file) Remember(file.Name, file.Content);
+        picked = null;
+        return null;
     }
 
     private string Save(string base64, string name)

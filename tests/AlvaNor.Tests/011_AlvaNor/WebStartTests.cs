@@ -104,6 +104,20 @@ public class WebStartTests
     }
 
     [Fact]
+    public async Task A_picked_file_that_is_no_project_is_reported_and_stays_out_of_the_recent_files()
+    {
+        var browser = new FakeBrowser();
+        await using var ctx = NewContext(browser);
+        var app = Start(ctx);
+
+        browser.Picks.Enqueue(("x.lccxml", System.Text.Encoding.UTF8.GetBytes("ikke et projekt")));
+        await app.InvokeAsync(ctx.Services.GetRequiredService<IAppCommands>().OpenProjectAsync);
+
+        Assert.Contains(ctx.Services.GetRequiredService<ISnackbar>().ShownSnackbars, s => s.Message!.StartsWith("x.lccxml NothingLoaded"));
+        Assert.Empty(browser.Recent);
+    }
+
+    [Fact]
     public async Task A_recent_file_reopens_from_the_menu()
     {
         var browser = new FakeBrowser();

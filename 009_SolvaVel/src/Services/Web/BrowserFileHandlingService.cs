@@ -7,9 +7,12 @@ using LcModel;
 
 using LcServices;
 
+using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
 
 using MudBlazor;
+
+using SolvaVel.Resources.ResourceFiles;
 
 namespace SolvaVel.Services.Web;
 
@@ -20,17 +23,20 @@ public class BrowserFileHandlingService : ILcFileHandlingService
     private readonly LcProjectService _projectService;
     private readonly ProjectStateService _state;
     private readonly ISnackbar _snackbar;
+    private readonly IStringLocalizer<AppResources> _localizer;
 
     public BrowserFileHandlingService(
         IJSRuntime js,
         LcProjectService projectService,
         ProjectStateService state,
-        ISnackbar snackbar)
+        ISnackbar snackbar,
+        IStringLocalizer<AppResources> localizer)
     {
         _js = js;
         _projectService = projectService;
         _state = state;
         _snackbar = snackbar;
+        _localizer = localizer;
     }
 
     public async Task<LcProject?> OpenAsync()
@@ -42,7 +48,15 @@ public class BrowserFileHandlingService : ILcFileHandlingService
         }
 
         string xml = Encoding.UTF8.GetString(Convert.FromBase64String(file.Content));
-        return Load(xml, Path.GetExtension(file.Name), file.Name);
+        LcProject? project = Load(xml, Path.GetExtension(file.Name), file.Name);
+        if (project is null)
+        {
+            _snackbar.Add($"{file.Name} {_localizer["NothingLoaded"]} {_projectService.LastError}", Severity.Error);
+            return null;
+        }
+
+        await _js.InvokeVoidAsync("lccFileOpened"); // only a file that loaded goes into the recent list
+        return project;
     }
 
     /// <summary>

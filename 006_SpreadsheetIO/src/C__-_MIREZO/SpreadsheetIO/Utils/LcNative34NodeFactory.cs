@@ -69,6 +69,7 @@ namespace LccByg3.Utils
             {
                 lcn = new LcModel.LcAcquire()
                 {
+                    Amount = GetDecimalOrNull(row, indexDic, SpreadSheet34NodeValueTypes.Amount.ToString()),
                     Lifetime = GetIntegerOrNull(row, indexDic, SpreadSheet34NodeValueTypes.BaseLifetime.ToString()),
                     Unitprice = GetDecimalOrNull(row, indexDic, SpreadSheet34NodeValueTypes.BaseUnitprice.ToString()),
                     Description = GetStringOrNull(row, indexDic, SpreadSheet34NodeValueTypes.MainDescription.ToString()),
@@ -104,6 +105,7 @@ namespace LccByg3.Utils
             {
                 lcn = new LcModel.LcManage()
                 {
+                    Amount = GetDecimalOrNull(row, indexDic, SpreadSheet34NodeValueTypes.Amount.ToString()),
                     Unitprice = GetDecimalOrNull(row, indexDic, SpreadSheet34NodeValueTypes.BaseUnitprice.ToString()),
                     Description = GetStringOrNull(row, indexDic, SpreadSheet34NodeValueTypes.MainDescription.ToString()),
                 };
@@ -363,6 +365,7 @@ namespace LccByg3.Utils
             {
                 lcn = new LcModel.LcNonrecurringCost()
                 {
+                    Amount = GetDecimalOrNull(row, indexDic, SpreadSheet34NodeValueTypes.Amount.ToString()),
                     Unitprice = GetDecimalOrNull(row, indexDic, SpreadSheet34NodeValueTypes.BaseUnitprice.ToString()),
                     Description = GetStringOrNull(row, indexDic,SpreadSheet34NodeValueTypes.MainDescription.ToString()),
                 };
@@ -395,6 +398,7 @@ namespace LccByg3.Utils
             {
                 lcn = new LcModel.LcNonRecurringIncome()
                 {
+                    Amount = GetDecimalOrNull(row, indexDic, SpreadSheet34NodeValueTypes.Amount.ToString()),
                     Unitprice = GetDecimalOrNull(row, indexDic, SpreadSheet34NodeValueTypes.BaseUnitprice.ToString()),
                     Description = GetStringOrNull(row, indexDic, SpreadSheet34NodeValueTypes.MainDescription.ToString()),
                 };
@@ -503,6 +507,7 @@ namespace LccByg3.Utils
             {
                 lcn = new LcModel.LcIncome()
                 {
+                    Amount = GetDecimalOrNull(row, indexDic, SpreadSheet34NodeValueTypes.Amount.ToString()),
                     Unitprice = GetDecimalOrNull(row, indexDic, SpreadSheet34NodeValueTypes.BaseUnitprice.ToString()),
                     Description = GetStringOrNull(row, indexDic, SpreadSheet34NodeValueTypes.MainDescription.ToString()),
                 };
@@ -539,6 +544,7 @@ namespace LccByg3.Utils
             {
                 lcn = new LcModel.LcSupply()
                 {
+                    Amount = GetDecimalOrNull(row, indexDic, SpreadSheet34NodeValueTypes.Amount.ToString()),
                     Unitprice = GetDecimalOrNull(row, indexDic, SpreadSheet34NodeValueTypes.BaseUnitprice.ToString()),
                     Description = GetStringOrNull(row, indexDic, SpreadSheet34NodeValueTypes.MainDescription.ToString()),
                 };
@@ -576,6 +582,7 @@ namespace LccByg3.Utils
                 lcn = new LcModel.LcCleaning()
                 {
                     Frequency = GetIntegerOrNull(row, indexDic, SpreadSheet34NodeValueTypes.BaseFrequency.ToString()),
+                    Amount = GetDecimalOrNull(row, indexDic, SpreadSheet34NodeValueTypes.Amount.ToString()),
                     Unitprice = GetDecimalOrNull(row, indexDic, SpreadSheet34NodeValueTypes.BaseUnitprice.ToString()),
                     Description = GetStringOrNull(row, indexDic, SpreadSheet34NodeValueTypes.MainDescription.ToString()),
                 };

@@ -1,5 +1,5 @@
+using AlvaNor.Services;
 using LcComponents;
-using Microsoft.AspNetCore.Components;
 
 namespace SolvaVel.Services.Web;
 
@@ -9,12 +9,12 @@ namespace SolvaVel.Services.Web;
 public class BrowserAppCommands : IAppCommands
 {
     private readonly ILcFileHandlingService _fileHandling;
-    private readonly NavigationManager _navigation;
+    private readonly ProjectOpenFlow _opener;
 
-    public BrowserAppCommands(ILcFileHandlingService fileHandling, NavigationManager navigation)
+    public BrowserAppCommands(ILcFileHandlingService fileHandling, ProjectOpenFlow opener)
     {
         _fileHandling = fileHandling;
-        _navigation = navigation;
+        _opener = opener;
     }
 
     public bool CanOpenNewInstance => false;
@@ -27,7 +27,7 @@ public class BrowserAppCommands : IAppCommands
     public async Task OpenProjectAsync()
     {
         var file = await _fileHandling.OpenAsync();
-        if (file != null) _navigation.NavigateTo("alternatives");
+        if (file != null) _opener.AfterOpen(null); // the window title, then the alternatives
     }
 
     public Task SaveProjectAsync() => _fileHandling.SaveAsync();
