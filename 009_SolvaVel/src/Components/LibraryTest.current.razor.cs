@@ -16,7 +16,7 @@ namespace LcComponents;
 /// It browses one kind of library through <see cref="LibraryComponent"/> and its <see cref="LibraryPage"/> tabs,
 /// and it adds what a host asks for: add buttons that hand rows to <see cref="OnAddRow"/>, the rows the host
 /// holds as pending (<see cref="PendingSources"/>), and <see cref="Reveal"/>. For the user's own libraries it
-/// offers import from a spreadsheet, export and delete (<see cref="UserLibraryService"/>).
+/// offers import from a spreadsheet, export, rename and delete (<see cref="UserLibraryService"/>).
 /// It cascades itself as "LibraryTest" so the tab pages can mark and drop pending rows.
 /// </summary>
 public class LibraryTest : ComponentBase
@@ -137,7 +137,7 @@ public class LibraryTest : ComponentBase
         : int.TryParse(TopMargin, out var top) ? $"calc(100vh - {top}px)"
         : "auto";
 
-    /// <summary>The user's libraries, each with export and delete, and the import button.</summary>
+    /// <summary>The user's libraries, each with export, rename and delete, and the import button.</summary>
     private void RenderUserLibraryBar(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MudToolBar>(0);
@@ -158,6 +158,12 @@ public class LibraryTest : ComponentBase
                     chip.AddComponentParameter(10, "Size", Size.Small);
                     chip.AddComponentParameter(11, "title", localizer["Export"].Value);
                     chip.AddComponentParameter(12, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ExportLibrary(userLibrary)));
+                    chip.CloseComponent();
+                    chip.OpenComponent<MudIconButton>(25);
+                    chip.AddComponentParameter(26, "Icon", Icons.Material.Filled.Edit);
+                    chip.AddComponentParameter(27, "Size", Size.Small);
+                    chip.AddComponentParameter(28, "title", localizer["Tooltip_Rename"].Value);
+                    chip.AddComponentParameter(29, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => RenameLibrary(userLibrary)));
                     chip.CloseComponent();
                 }));
                 bar.CloseComponent();
@@ -245,6 +251,20 @@ public class LibraryTest : ComponentBase
         {
             Snackbar.Add($"{userLibrary.Label} {localizer["WasSaved"]}", Severity.Info);
         }
+    }
+
+    private async Task RenameLibrary(LcNode userLibrary)
+    {
+        var parameters = new DialogParameters { ["CurrentText"] = userLibrary.Label };
+        var dialog = await DialogService.ShowAsync<EditTextDialog>(localizer["Name"], parameters);
+        var answer = await dialog.Result;
+        if (answer == null || answer.Canceled)
+        {
+            return;
+        }
+        userLibraries.Rename(userLibrary, answer.Data as string);
+        _generation++;
+        StateHasChanged();
     }
 
     private async Task DeleteLibrary(LcNode userLibrary)

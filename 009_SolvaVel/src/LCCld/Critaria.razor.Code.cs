@@ -145,10 +145,10 @@ namespace LcComponents {
         private LibraryTest library;
 
         /// <summary>
-        /// Adds a criterion to the pending selection unless it is already there.
+        /// Adds a criterion to the pending selection unless it is already there or in the project.
         /// </summary>
         private void AddPendingCriterion(LcNode crit) {
-            if (!pendingCriteria.Contains(crit)) {
+            if (!pendingCriteria.Contains(crit) && TemplateVersion.Criteria.GetChildByName(crit.Name) == null) {
                 pendingCriteria.Add(crit);
             }
         }

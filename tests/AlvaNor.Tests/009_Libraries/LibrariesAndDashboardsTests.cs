@@ -68,6 +68,31 @@ public class LibrariesAndDashboardsTests
     }
 
     [Fact]
+    public async Task Amount_and_unit_price_adjusted_in_the_insert_dialog_arrive_in_the_group()
+    {
+        await using var f = new LibraryFixture();
+        var version = f.Project.Versions.Children.OfType<LcVersion>().First();
+        var group = version.Groups.First(g => g.Label == "Klimaskærm");
+        f.Projects.SetRouteSelection(version);
+        var groups = f.Ctx.Render<GroupsComponent>();
+        groups.FindAll("[data-test='insert-from-library']").First().Click();
+        await groups.WaitForAssertionAsync(() => groups.FindComponent<LibraryComponent>().Find("tr.library-row"), Wait);
+        var library = groups.FindComponent<LibraryComponent>();
+        await library.InvokeAsync(() => RowButton(library, "Tag, tagpap", "Insert").Click());
+        await f.Dialogs.WaitForAssertionAsync(() => Button(f.Dialogs, "Ok"), Wait);
+
+        // A click on the row edits nothing away; amount and unit price are its right-aligned fields.
+        f.Dialogs.Find(".mud-dialog tbody tr").Click();
+        f.Dialogs.FindAll(".mud-dialog tbody tr .alignright input")[0].Change("250");
+        f.Dialogs.FindAll(".mud-dialog tbody tr .alignright input")[1].Change("500");
+        Button(f.Dialogs, "Ok").Click();
+
+        await groups.WaitForAssertionAsync(() => Assert.Equal(2, group.FlatRows.Count(r => r.Name == "Tag, tagpap")), Wait);
+        var inserted = group.FlatRows.Last(r => r.Name == "Tag, tagpap");
+        Assert.Equal((250m, 500m), (inserted.FirstChild.Amount, inserted.FirstChild.Unitprice));
+    }
+
+    [Fact]
     public async Task A_rows_gwp_modules_are_replaced_from_the_gwp_library()
     {
         await using var f = new LibraryFixture();
@@ -117,6 +142,36 @@ public class LibrariesAndDashboardsTests
         var buttons = card.QuerySelectorAll("button");
         buttons[buttons.Length - 2].Click();
         await criteria.WaitForAssertionAsync(() => Assert.Equal(4, added.Value), Wait);
+    }
+
+    [Fact]
+    public async Task A_criterion_the_project_holds_is_not_added_again_from_the_criteria_library()
+    {
+        await using var f = new LibraryFixture();
+        var criteria = f.Ctx.Render<Critaria>();
+        var version = f.Project.Versions.Children.OfType<LcVersion>().First();
+        Assert.NotNull(version.Criteria.GetChildByName("Dagslys"));
+
+        Button(criteria, "AddCriteria").Click();
+        var library = criteria.FindComponent<LibraryComponent>();
+        await library.InvokeAsync(() => RowButton(library, "Dagslys", "Add").Click());
+
+        await criteria.WaitForAssertionAsync(() => Assert.NotNull(Button(criteria, "Insert 0 criteria")), Wait);
+    }
+
+    [Fact]
+    public async Task A_user_library_is_renamed_from_its_chip()
+    {
+        await using var f = new LibraryFixture();
+        f.Files.NextOpen = new FileBytes("Mit bibliotek.xlsx", UserLibraryWorkbook());
+        var page = f.Ctx.Render<LibraryTest>(p => p.Add(c => c.librarymode, "userlibraries"));
+        Button(page, "ImportLibrary").Click();
+        await f.Dialogs.WaitForAssertionAsync(() => Button(f.Dialogs, "Ok").Click(), Wait);
+
+        await page.WaitForAssertionAsync(() => page.Find("button[title='Tooltip_Rename']").Click(), Wait);
+        await f.Dialogs.WaitForAssertionAsync(() => f.Dialogs.Find(".mud-dialog input").Input("Mine priser"), Wait);
+        Button(f.Dialogs, "Ok").Click();
+        await page.WaitForAssertionAsync(() => Assert.Equal("Mine priser", UserLibraryRules.UserLibraries(f.Project).Single().Label), Wait);
     }
 
     [Fact]

@@ -36,6 +36,16 @@ namespace LcComponents
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
+            if (!projectService.HasProject)
+            {
+                builder.OpenComponent<MudAlert>(26);
+                builder.AddComponentParameter(27, "Severity", Severity.Info);
+                builder.AddComponentParameter(28, "Class", "ma-4");
+                builder.AddAttribute(29, "ChildContent", (RenderFragment)(text => text.AddContent(30, localizer["NoProjectLoaded"].Value)));
+                builder.CloseComponent();
+                return;
+            }
+
             builder.AddMarkupContent(0, "<style>\r\n    .ScrollableDescription\r\n    {\r\n        height:300px;\r\n        overflow:scroll;\r\n    \r\n    }\r\n </style>\r\n\r\n\r\n\r\n\r\n");
             builder.OpenComponent<MudGrid>(1);
             builder.AddAttribute(2, "ChildContent", (RenderFragment)(grid =>
@@ -135,7 +145,7 @@ namespace LcComponents
 
         protected override Task OnInitializedAsync()
         {
-            KeyDataLibrary = projectService.Project.CostDataBreakdowns.Children[0];
+            KeyDataLibrary = projectService.Project?.CostDataBreakdowns.Children[0];
 
 
 
