@@ -228,7 +228,7 @@ namespace LcComponents
                             _ => typeof(RowCardDefault)
                         };
                         gridBuilder.OpenComponent<MudItem>(116);
-                        gridBuilder.AddComponentParameter(117, "md", 4);
+                        gridBuilder.AddComponentParameter(117, "xs", 12);
                         gridBuilder.AddAttribute(118, "ChildContent", (RenderFragment)(cardBuilder =>
                         {
                             cardBuilder.OpenComponent(119, cardType);
