@@ -36,5 +36,28 @@ namespace LcModel
             }
         }
 
+        [System.Xml.Serialization.XmlIgnore]
+        public override decimal? AcquisitionCost
+        {
+            get { return OccurrenceCost; }
+        }
+
+        [System.Xml.Serialization.XmlIgnore]
+        public override decimal? OccurrenceCost
+        {
+            get
+            {
+                if (_occurrencecost != null)
+                {
+                    return _occurrencecost;
+                }
+                return Amount * Unitprice;
+            }
+            set
+            {
+                SetValue(ref _occurrencecost, value, LcModel.Changes.PropId.OccurrenceCostAcquire);
+            }
+        }
+
     }
 }

@@ -47,4 +47,21 @@ public class CalculationTests
 
         Assert.Equal(100m, version.Results.PostingsLca!.A1_3, 2);
     }
+
+    [Fact]
+    public void A_typed_acquisition_cost_counts_in_the_net_present_value_and_clearing_it_falls_back_to_amount_times_unitprice()
+    {
+        var project = TestProjects.Project(("A", 1000m));
+        var version = project.Versions.Children.OfType<LcVersion>().Single();
+        var acquire = version.Flats.OfType<LcAcquire>().Single();
+
+        acquire.OccurrenceCost = 2000m;
+        TestProjects.Calculate(project);
+        Assert.Equal(-2000m, version.Results.PostingsLcc!.Acquire, 2);
+        Assert.Equal(1000m * D(10), version.Results.PostingsLcc.Residual, 2);
+
+        acquire.OccurrenceCost = null;
+        TestProjects.Calculate(project);
+        Assert.Equal(-1000m, version.Results.PostingsLcc!.Acquire, 2);
+    }
 }
