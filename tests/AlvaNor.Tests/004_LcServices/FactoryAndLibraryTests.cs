@@ -66,6 +66,18 @@ public class FactoryAndLibraryTests
         Assert.Equal(0.122m, module.GWP);
     }
 
+    [Fact]
+    public void A_cloned_alternative_calculates_as_its_original()
+    {
+        var project = ProjectServiceTests.Open(ProjectServiceTests.NewService(), "Eksempel_kontorhus.lccxml");
+        project.RecalcScheduler = null;                        // the clone is calculated as it is added
+        var version = FirstVersion(project);
+
+        var clone = new LcFactoryService().AddCloneToParent(version, project.Versions, 1);
+
+        Assert.Equal(version.Results.PostingsLcc!.NetPresentValue, clone.Results.PostingsLcc!.NetPresentValue);
+    }
+
     private const string UserLibrary = """
         <costdatabreakdown name="Mit bibliotek" label="Mit bibliotek" uuid="5b0e6a51-54a7-4f6e-9b0e-2d8a4f1c7e01">
           <group name="Vægge">

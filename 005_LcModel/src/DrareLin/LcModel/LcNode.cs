@@ -595,6 +595,19 @@ namespace LcModel
                     subNode._code = c._code;
                     c._code = null;
                 }
+                // Values the node reads from itself only (not inherited) stay on the copy, as set on the original.
+                subNode._occurrencecost = c._occurrencecost;
+                c._occurrencecost = null;
+                if (subNode is LcMaintain || subNode is LcRestore)
+                {
+                    subNode._start = c._start;
+                    c._start = null;
+                }
+                if (subNode is LcMaintain)
+                {
+                    subNode._maintenance = c._maintenance;
+                    c._maintenance = null;
+                }
                 c.AddChild(subNode, -1);
                 if (mementoWasPaused) { LccMementoContainer.ResumeMementoSystem(); }
                 c.Type = null;
