@@ -127,6 +127,20 @@ public class ProjectServiceTests
     }
 
     [Fact]
+    public void An_edited_emission_factor_counts_in_the_recalculation_it_starts()
+    {
+        var project = Open(NewService(), "Eksempel_kontorhus.lccxml");
+        project.RecalcScheduler = null;                        // recalculate as the edit bubbles up
+        var version = project.Versions.Children.OfType<LcVersion>().First();
+        version.ImpactScenario = "greentransition";
+
+        var electricity = project.ImpactScenarios.GetChildByName("greentransition").GetChildByName("electricity");
+        electricity.Children.First(v => v.Year == 10).GWP = 0.2m;
+
+        Assert.Equal(146731.80m, version.Results.PostingsLca!.B6, 2);
+    }
+
+    [Fact]
     public void The_master_catalogue_serves_the_gwp_and_criteria_libraries_and_the_systems()
     {
         var service = NewService();

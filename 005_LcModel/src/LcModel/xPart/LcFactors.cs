@@ -54,10 +54,10 @@ namespace LcModel
             CalculateFactors();
         }
 
-        public override void DirtyBubble(LcNode originator)
+        public override void Bubble(LcNode originator)
         {
             CalculateFactors();
-            Bubble(originator);
+            base.Bubble(originator);
         }
 
         #endregion Internal Methods
