@@ -4,6 +4,8 @@ using LcComponents;
 using LcModel;
 using Microsoft.AspNetCore.Components.Web;
 using SolvaVel.Services;
+using AlvaNor.Services;
+using Microsoft.Extensions.DependencyInjection;
 using static AlvaNor.Tests.Alternatives.AlternativesFixture;
 
 namespace AlvaNor.Tests.Alternatives;
@@ -46,5 +48,25 @@ public class AlternativesTests
         await cut.WaitForAssertionAsync(() => Assert.Equal(count, Versions(project).Count));
         Assert.DoesNotContain(clone, Versions(project));
         Assert.Equal(count, cut.FindComponents<AlternativeCard>().Count);
+    }
+
+    [Fact]
+    public async Task An_edit_in_a_card_is_undone_and_redone_along_with_a_clone()
+    {
+        await using var ctx = NewContext();
+        var project = OpenExample(ctx);
+        var first = Versions(project)[0];
+        var cut = RenderInShell(ctx, b => { b.OpenComponent<LcComponents.Alternatives>(0); b.CloseComponent(); });
+        var appState = ctx.Services.GetRequiredService<AppState>();
+
+        first.End = 40;
+        await cut.InvokeAsync(() => cut.FindComponent<LcComponents.Alternatives>().Instance.CloneVersion(first));
+        await cut.InvokeAsync(appState.Undo);                  // the clone
+        await cut.InvokeAsync(appState.Undo);                  // the edit
+
+        Assert.Equal(2, Versions(project).Count);
+        Assert.Equal(50, first.End);
+        await cut.InvokeAsync(appState.Redo);
+        Assert.Equal(40, first.End);
     }
 }

@@ -19,10 +19,10 @@ namespace LcComponents
 		protected override void OnParametersSet()
 		{
 			projectService.SetRouteSelection();
-			// Undo/redo works on the list of alternatives here.
+			// Undo/redo works on the list of alternatives and the edits in their cards here.
 			if (projectService.Project is not null)
 			{
-				projectService.Project.Versions.Memento.OverridesChildren = false;
+				projectService.Project.Versions.Memento.OverridesChildren = true;
 				appState.ActiveMemento = projectService.Project.Versions.Memento;
 			}
 		}
