@@ -93,11 +93,7 @@ public class LibraryTest : ComponentBase
     {
         if (!projectService.HasProject)
         {
-            builder.OpenComponent<MudAlert>(0);
-            builder.AddComponentParameter(1, "Severity", Severity.Info);
-            builder.AddComponentParameter(2, "Class", "ma-4");
-            builder.AddAttribute(3, "ChildContent", (RenderFragment)(text => text.AddContent(4, localizer["NoProjectLoaded"].Value)));
-            builder.CloseComponent();
+            LandingCard.NoProject(builder, localizer["NoProjectLoaded"].Value);
             return;
         }
 

@@ -8,7 +8,8 @@ namespace LcComponents;
 
 /// <summary>
 /// The card of the landing pages (prerequisites, dashboards): a title, a secondary line, an open button that
-/// navigates to the page, and an optional description, in the style of the libraries' landing.
+/// navigates to the page, and an optional description, in the style of the libraries' landing; and the alert such a
+/// page shows while no project is open.
 /// </summary>
 internal static class LandingCard
 {
@@ -66,6 +67,15 @@ internal static class LandingCard
             }));
             item.CloseComponent();
         }));
+        builder.CloseComponent();
+    }
+
+    public static void NoProject(RenderTreeBuilder builder, string text)
+    {
+        builder.OpenComponent<MudAlert>(0);
+        builder.AddComponentParameter(1, "Severity", Severity.Info);
+        builder.AddComponentParameter(2, "Class", "ma-4");
+        builder.AddAttribute(3, "ChildContent", (RenderFragment)(alert => alert.AddContent(4, text)));
         builder.CloseComponent();
     }
 }

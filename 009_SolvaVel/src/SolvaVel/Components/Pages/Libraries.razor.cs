@@ -38,11 +38,7 @@ namespace LcComponents
         {
             if (!projectService.HasProject)
             {
-                builder.OpenComponent<MudAlert>(26);
-                builder.AddComponentParameter(27, "Severity", Severity.Info);
-                builder.AddComponentParameter(28, "Class", "ma-4");
-                builder.AddAttribute(29, "ChildContent", (RenderFragment)(text => text.AddContent(30, localizer["NoProjectLoaded"].Value)));
-                builder.CloseComponent();
+                LandingCard.NoProject(builder, localizer["NoProjectLoaded"].Value);
                 return;
             }
 

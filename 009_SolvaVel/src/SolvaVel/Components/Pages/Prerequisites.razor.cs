@@ -31,11 +31,7 @@ namespace LcComponents
         {
             if (!projectService.HasProject)
             {
-                builder.OpenComponent<MudAlert>(0);
-                builder.AddComponentParameter(1, "Severity", Severity.Info);
-                builder.AddComponentParameter(2, "Class", "ma-4");
-                builder.AddAttribute(3, "ChildContent", (RenderFragment)(text => text.AddContent(4, localizer["NoProjectLoaded"].Value)));
-                builder.CloseComponent();
+                LandingCard.NoProject(builder, localizer["NoProjectLoaded"].Value);
                 return;
             }
 
