@@ -124,6 +124,18 @@ public class NativeWorkbookTests
         Assert.Contains(validations, v => v.ValidationConstraint.Formula1.Contains("Variables!$F$2:$F$13"));
     }
 
+    [Fact]
+    public void RowExport_WritesTheRowOnRoot_WithoutASheetForItsParts()
+    {
+        using var exported = new SpreadsheetService().Export(Row(MakeVersion()));
+        var wb = new XSSFWorkbook(exported);
+        var names = Enumerable.Range(0, wb.NumberOfSheets).Select(wb.GetSheetName).ToList();
+        Assert.Equal("Root", names.Last());
+        var root = wb.GetSheet("Root");
+        Assert.Equal(1, root.LastRowNum);
+        Assert.Contains(root.GetRow(1).Cells, c => c.CellType == CellType.String && c.StringCellValue == "Vinduer");
+    }
+
     static byte[] ExportedWithCell(string column, string value)
     {
         using var exported = new SpreadsheetService().Export(MakeVersion());

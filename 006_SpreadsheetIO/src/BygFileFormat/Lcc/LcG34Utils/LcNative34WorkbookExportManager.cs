@@ -262,7 +262,8 @@ public class LcNative34WorkbookExportManager
                 //it lets add the data for root at indent = 1
 
                 AddDataNode(workbook, sheet, indexDic, node, 1, columnHeaders, "root");
-
+                //A row's parts are written on its own line, as below a group's rows, and get no sheet
+                if (node is LcRow) indent++;
                 break;
             case 1:
 

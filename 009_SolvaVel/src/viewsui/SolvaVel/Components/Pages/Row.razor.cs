@@ -48,11 +48,8 @@ namespace LcComponents
 
             builder.AddMarkupContent(4, PageStyle);
 
-            builder.OpenComponent<MudAppBar>(5);
-            builder.AddComponentParameter(6, "Color", Color.Surface);
-            builder.AddComponentParameter(7, "Bottom", true);
-            builder.AddComponentParameter(8, "Fixed", true);
-            builder.AddComponentParameter(9, "Dense", true);
+            builder.OpenComponent<Microsoft.AspNetCore.Components.Sections.SectionContent>(5);
+            builder.AddComponentParameter(6, "SectionId", LcShell.BottomRow);
             builder.AddAttribute(10, "ChildContent", (RenderFragment)(barBuilder =>
             {
                 barBuilder.OpenComponent<HelpBubble>(11);
