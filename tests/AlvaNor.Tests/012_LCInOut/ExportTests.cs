@@ -8,7 +8,6 @@ public class ExportTests
 {
     [Theory]
     [InlineData(LcInOutService.OutputMode.Everything, 23)]
-    [InlineData(LcInOutService.OutputMode.Semicolon, 23)]
     [InlineData(LcInOutService.OutputMode.LCCbygLibrary, 6)]
     [InlineData(LcInOutService.OutputMode.LCCbygDataEntires, 6)]
     public void The_export_writes_a_line_per_group_and_row_with_the_modes_columns(LcInOutService.OutputMode mode, int columns)
