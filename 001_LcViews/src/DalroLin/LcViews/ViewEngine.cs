@@ -368,11 +368,14 @@ public sealed class ViewEngine
     /// </summary>
     private sealed class CellComparer : IComparer<object?>
     {
-        public static readonly CellComparer Instance = new();
+        public static readonly CellComparer Instance = new(1);
+        public static readonly CellComparer Descending = new(-1);
+        private readonly int _empty;
+        private CellComparer(int empty) => _empty = empty;
         public int Compare(object? x, object? y)
         {
-            if (x == null) return y == null ? 0 : 1;
-            if (y == null) return -1;
+            if (x == null) return y == null ? 0 : _empty;
+            if (y == null) return -_empty;
             if (x is decimal dx && y is decimal dy) return dx.CompareTo(dy);
             if (x is int ix && y is int iy) return ix.CompareTo(iy);
             if (x is IComparable cx && x.GetType() == y.GetType()) return cx.CompareTo(y);
@@ -406,9 +409,9 @@ public sealed class ViewEngine
                 IOrderedEnumerable<object?[]>? ordered = null;
                 foreach (var (index, desc) in keys)
                     ordered = ordered == null
-                        ? desc ? rows.OrderByDescending(r => r[index], CellComparer.Instance)
+                        ? desc ? rows.OrderByDescending(r => r[index], CellComparer.Descending)
                                : rows.OrderBy(r => r[index], CellComparer.Instance)
-                        : desc ? ordered.ThenByDescending(r => r[index], CellComparer.Instance)
+                        : desc ? ordered.ThenByDescending(r => r[index], CellComparer.Descending)
                                : ordered.ThenBy(r => r[index], CellComparer.Instance);
                 rows = ordered!.ToList();
             }
