@@ -285,15 +285,16 @@ public class LcFactoryService : ILcFactoryService
         LcNode row = CreateRow(LcRowtypeEnum.acquiremaintainrestore, wrapInBaseNode);
         row.Name = newname;
         row.FirstChild!.Amount = demoMaintenance;
-        LcBaseNode? baseNode = row.Flats.Where(f => f is LcAcquire).FirstOrDefault()!.Parent as LcBaseNode;
+        LcNode acquire = row.Flats.Where(f => f is LcAcquire).FirstOrDefault()!;
+        LcNode? baseNode = acquire.Parent as LcBaseNode ?? acquire;
         baseNode!.Lifetime = (int)Math.Round(flats.Where(f => f is LcAcquire).Average(f => f.Lifetime) ?? lifetime!.Value);
         baseNode!.Unitprice = pool.Sum(p => p.FirstChild!.Amount * p.FirstChild.Unitprice);
         
         decimal? maintenance = flats.Where(f => f is LcMaintain).Average(f => f.Maintenance);
         LcNode? m = row.Flats.Where(f => f is LcMaintain).FirstOrDefault();
-        (m!.Parent as LcBaseNode)!.Maintenance = maintenance ?? 2;
+        (m!.Parent as LcBaseNode ?? m).Maintenance = maintenance ?? 2;
         LcNode? r = row.Flats.Where(f => f is LcRestore).FirstOrDefault();
-        (r!.Parent as LcBaseNode)!.Restore = demoRestore;
+        (r!.Parent as LcBaseNode ?? r).Restore = demoRestore;
 
 
         return row;
