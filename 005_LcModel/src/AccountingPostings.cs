@@ -83,6 +83,8 @@ namespace LcModel
             Name = name;
 
             A1_3 = posting.A1_3;
+            A4 = posting.A4;
+            A5 = posting.A5;
             B2 = posting.B2;
             B4 = posting.B4;
             B6 = posting.B6;
@@ -108,6 +110,8 @@ namespace LcModel
             Code = code;
 
             A1_3 = posting.A1_3;
+            A4 = posting.A4;
+            A5 = posting.A5;
             B2 = posting.B2;
             B4 = posting.B4;
             B6 = posting.B6;
