@@ -617,7 +617,6 @@ namespace LcModel
             LcNode n = (LcNode)Activator.CreateInstance(GetType());
             if (mementoWasPaused) { LccMementoContainer.PauseMementoSystem(); }
 
-            LccMementoContainer.PauseMementoSystem();
             CopyVals( n, n );
             if (mementoWasPaused) { LccMementoContainer.ResumeMementoSystem(); }
             return n;
@@ -1251,7 +1250,7 @@ namespace LcModel
             {
                 return true;
             }
-            if (node.Parent.CompositeName.ToLower().Contains(_searchtext))
+            if ((node.Parent.CompositeName != null) && node.Parent.CompositeName.ToLower().Contains(_searchtext))
             {
                 return true;
             }
