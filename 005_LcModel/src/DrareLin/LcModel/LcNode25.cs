@@ -3147,6 +3147,11 @@ namespace LcModel
             return true;
         }
 
+        public bool ShouldSerializeMaintenanceCalculationType()
+        {
+            return ShouldSerializeBuildingtype();
+        }
+
         [XmlIgnore]
         public string ImpactDevelopmentLabel
         {
@@ -3941,7 +3946,7 @@ namespace LcModel
             {
                 return _cleaningcost == null
                     ? null
-                    : Convert.ToString(CleaningCost, CultureInfo.InvariantCulture);
+                    : Convert.ToString(_cleaningcost, CultureInfo.InvariantCulture);
             }
             set {
                 CleaningCost = string.IsNullOrEmpty(value)
