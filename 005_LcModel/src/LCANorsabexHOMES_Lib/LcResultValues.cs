@@ -223,9 +223,9 @@ namespace LcModel
                 Object[]? years = null;
                 if (useunsummedvalues)
                 {
-                    years = GetLineUnsummedValues(cost.CostType, 120).Cast<Object>().ToArray();
+                    years = cost.UnsummedValues.Cast<Object>().ToArray();
                 } else            {
-                    years = GetLineValues(cost.CostType, 120).Cast<Object>().ToArray();
+                    years = cost.Values.Cast<Object>().ToArray();
                 }
                 // we need the columns that may be beyond the name column : fill it in with years as the propert type decimal
 
