@@ -43,7 +43,7 @@ public static class DescriptionGenerator
             return "Der er" + question.Substring(6) + ".";
 
         if (question.StartsWith("Er ", StringComparison.OrdinalIgnoreCase))
-            return UpperFirst(question.Substring(3)) + ".";
+            return InsertAfterFirstVerb(question.Substring(3), "er") + ".";
 
         return UpperFirst(question) + ".";
     }
@@ -54,7 +54,7 @@ public static class DescriptionGenerator
             return "Der er ikke" + question.Substring(6) + ".";
 
         if (question.StartsWith("Er ", StringComparison.OrdinalIgnoreCase))
-            return InsertAfterFirstVerb(question.Substring(3), "ikke") + ".";
+            return InsertAfterFirstVerb(question.Substring(3), "er ikke") + ".";
 
         return "Det er ikke tilfældet, at " +
                LowerFirst(question) + ".";
@@ -67,7 +67,7 @@ public static class DescriptionGenerator
 
         if (question.StartsWith("Er ", StringComparison.OrdinalIgnoreCase))
             return "Det er delvist sådan, at " +
-                   LowerFirst(question.Substring(3)) + ".";
+                   LowerFirst(InsertAfterFirstVerb(question.Substring(3), "er")) + ".";
 
         return "Forholdet er delvist opfyldt.";
     }
