@@ -59,7 +59,7 @@ namespace LcModel
                     return false;
                 }
 
-                if (this.MaintenanceInterval >= RestoreNode.Interval && MaintenanceInterval > 1)
+                if (RestoreNode == null || (this.MaintenanceInterval >= RestoreNode.Interval && MaintenanceInterval > 1))
                 {
                     return false;
                 }
