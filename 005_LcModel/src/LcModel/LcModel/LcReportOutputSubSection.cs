@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Security;
 using System.Xml;
 using System.Xml.Serialization;
 
@@ -65,15 +66,15 @@ namespace LcModel
 
         private string? MakeVersionsHtml(string templatehtml)
         {
-            var html = "<html>" + string.Format("<h2>{0}</h2>", Parent.Label);
+            var html = "<html>" + string.Format("<h2>{0}</h2>", SecurityElement.Escape(Parent.Label));
 
             foreach (LcVersion v in Project.Versions.Children)
             {
-                var vertemplate = templatehtml.Replace("%label%", v.Label);
+                var vertemplate = templatehtml.Replace("%label%", SecurityElement.Escape(v.Label));
 
-                vertemplate = vertemplate.Replace("%description%", v.Description);
+                vertemplate = vertemplate.Replace("%description%", SecurityElement.Escape(v.Description));
 
-                vertemplate = vertemplate.Replace("%developmentset%", v.DevelopmentSetName);
+                vertemplate = vertemplate.Replace("%developmentset%", SecurityElement.Escape(v.DevelopmentSetName));
 
                 var discountrates = ((LcDevelopmentSet)v.Project.DevelopmentSets.GetChildByName(v.DevelopmentSet)).GetDiscountRatesTuples();
                 string? discountrateinfo;
@@ -111,17 +112,17 @@ namespace LcModel
             if (ver.Criteria == null || ver.Criteria.Children.Count == 0)
                 return "";
 
-            var html = string.Format("<p> </p><p>{0}</p>", Project.CriteriaSystem.Label);
+            var html = string.Format("<p> </p><p>{0}</p>", SecurityElement.Escape(Project.CriteriaSystem.Label));
 
             foreach (var c in ver.Criteria.Children)
             {
                 var criterion = Project.CriteriaSystem.GetByAmount(c.Amount);
                 var cname = criterion != null ? criterion.Label : "";
 
-                html += string.Format("<p><b>{0} : {1}</b></p>", c.Label, cname);
+                html += string.Format("<p><b>{0} : {1}</b></p>", SecurityElement.Escape(c.Label), SecurityElement.Escape(cname));
 
                 if (!string.IsNullOrEmpty(c.Comment))
-                    html += string.Format("<p>{0}</p>", c.Comment);
+                    html += string.Format("<p>{0}</p>", SecurityElement.Escape(c.Comment));
 
             }
 
@@ -136,7 +137,7 @@ namespace LcModel
             var html = "<div>";
 
             foreach (var c in criteriaSystem.Children)
-                html += "<p>" + c.Amount.ToString() + " = " + c.Description + "</p>";
+                html += "<p>" + c.Amount.ToString() + " = " + SecurityElement.Escape(c.Description) + "</p>";
 
             html += "</div>";
 
