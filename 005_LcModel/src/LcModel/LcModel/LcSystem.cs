@@ -18,9 +18,9 @@ namespace LcModel
 
             foreach (var c in Children)
             {
-                var ccode = c.Code.ToLower();
+                var ccode = c.Code?.ToLower();
 
-                if (code.StartsWith(ccode))
+                if (ccode != null && code.StartsWith(ccode))
                     names.Add(c.Name);
             }
 
