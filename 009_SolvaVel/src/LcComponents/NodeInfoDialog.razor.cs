@@ -13,6 +13,7 @@ namespace LcComponents
     {
         [CascadingParameter] private IMudDialogInstance MudDialog { get; set; }
         [Inject] private IStringLocalizer<AppResources> localizer { get; set; }
+        [Inject] private ISnackbar Snackbar { get; set; }
         [Parameter] public LcNode Node { get; set; }
         [Parameter] public bool IsEditable { get; set; } = false;
         [Parameter] public bool ShowTitle { get; set; } = true;
@@ -79,7 +80,17 @@ namespace LcComponents
                 Node.Information = new NodeBlock();
             }
             if (Node.Information != null)
-                Node.Information.HtmlString = informationSection.HtmlString;
+            {
+                try
+                {
+                    Node.Information.HtmlString = informationSection.HtmlString;
+                }
+                catch (System.Xml.XmlException ex)
+                {
+                    Snackbar.Add(ex.Message, Severity.Error);
+                    return;
+                }
+            }
             MudDialog.Close(DialogResult.Ok(true));
         }
 

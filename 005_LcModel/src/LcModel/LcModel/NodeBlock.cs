@@ -69,6 +69,7 @@ namespace LcModel
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
 
 
