@@ -201,7 +201,7 @@ namespace LcModel
         {
             get
             {
-                if (Lifetime < Parent.RestoreInterval && Parent.RestoreInterval % RestoreInterval != 0)
+                if (Lifetime < Parent.RestoreInterval && RestoreInterval != 0 && Parent.RestoreInterval % RestoreInterval != 0)
                 {
                     return true;
                 }
