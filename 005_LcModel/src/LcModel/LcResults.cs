@@ -86,7 +86,10 @@ public class LcResults : ObservableObject
             if (OwnerGrossFloorArea is null or 0M)
                 return null;
 
-            decimal netPresentValue = _postingsLcc!.NetPresentValue;
+            if (_postingsLcc == null)
+                return null;
+
+            decimal netPresentValue = _postingsLcc.NetPresentValue;
             return netPresentValue / OwnerGrossFloorArea ?? 0M;
         }
     }
@@ -102,7 +105,10 @@ public class LcResults : ObservableObject
             if (OwnerGrossFloorArea is null or 0M)
                 return null;
 
-            decimal annuityValue = _postingsLcc!.AnnuityValue;
+            if (_postingsLcc == null)
+                return null;
+
+            decimal annuityValue = _postingsLcc.AnnuityValue;
             return annuityValue / OwnerGrossFloorArea ?? 0M;
         }
     }
@@ -234,7 +240,7 @@ public class LcResults : ObservableObject
             decimal? npv = null;
             decimal? equalAnnuityValue = null;
 
-            if (_owner.GrossFloorArea is not null and > 0)
+            if (_owner.GrossFloorArea is not null and > 0 && _postingsLcc is not null)
             {
                 npv = _postingsLcc!.NetPresentValue / _owner.GrossFloorArea;
                 equalAnnuityValue = _postingsLcc!.AnnuityValue / _owner.GrossFloorArea;
