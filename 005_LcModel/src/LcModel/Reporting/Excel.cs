@@ -258,7 +258,7 @@ namespace LcModel
 				return datatable;
 			}
 
-			Type? underlyingType = Nullable.GetUnderlyingType(type);
+			Type? underlyingType = Nullable.GetUnderlyingType(type) ?? type;
 			if (new List<Type> {
 					typeof(byte), typeof(char), typeof(decimal), typeof(double),
 					typeof(short), typeof(int), typeof(long), typeof(sbyte),
