@@ -111,7 +111,7 @@ namespace LcModel {
                 return;
             }
 
-            var removecriteria = Criteria.Children.Where(c => !templateversion.Criteria.Children.Select(t => t.Name).Contains(c.Name));
+            var removecriteria = Criteria.Children.Where(c => !templateversion.Criteria.Children.Select(t => t.Name).Contains(c.Name)).ToList();
             var synchroniseCriteria = templateversion.Criteria.Children.Where(c => !Criteria.Children.Select(t => t.Name).Contains(c.Name));
 
             foreach (var item in removecriteria) {
