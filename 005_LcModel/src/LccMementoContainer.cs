@@ -236,7 +236,7 @@ namespace LcModel
                 if (prevmem != null && mly != null && prevmem.Code != 0 && mly.Code != 0)
                 {
                     var epis = prevmem.Code + mly.Code;
-                    if (epis == 0)
+                    if (epis == 0 && prevmem.Code < 0)
                     {
                         if (!lonelyNothings.Contains(prevmem))
                         {
@@ -387,6 +387,7 @@ namespace LcModel
             if (mm.Code != 0)
             {
                 var marker = -mm.Code;
+                var nest = 0;
                 do
                 {
                     mm = _undoables.Pop();
@@ -397,7 +398,11 @@ namespace LcModel
 
                     _redoables.Push(mm);
                     mm.Core();
-                } while (mm.Code != marker);
+                    if (mm.Code == -marker)
+                    {
+                        nest++;
+                    }
+                } while (mm.Code != marker || nest-- > 0);
             }
 
             _gEnabled = true;
@@ -431,10 +436,15 @@ namespace LcModel
             if (mm.Code != 0)
             {
                 var marker = -mm.Code;
+                var nest = 0;
                 while ((mm = _redoables.Pop()) != null)
                 {
                     _undoables.Push(mm);
-                    if (mm.Code == marker)
+                    if (mm.Code == -marker)
+                    {
+                        nest++;
+                    }
+                    if (mm.Code == marker && nest-- == 0)
                     {
                         break;
                     }
