@@ -170,7 +170,7 @@ namespace LccByg3.Utils
                 return null;
             }
 
-            if (cell.CellType != NPOI.SS.UserModel.CellType.Numeric && cell.CellType != NPOI.SS.UserModel.CellType.Formula)
+            if (cell.CellType != NPOI.SS.UserModel.CellType.Numeric && !(cell.CellType == NPOI.SS.UserModel.CellType.Formula && cell.CachedFormulaResultType == NPOI.SS.UserModel.CellType.Numeric))
             {
                 return null;
             }
@@ -194,7 +194,7 @@ namespace LccByg3.Utils
             if (cell == null)
                 return null;
 
-            if (cell.CellType != NPOI.SS.UserModel.CellType.Numeric && cell.CellType != NPOI.SS.UserModel.CellType.Formula)
+            if (cell.CellType != NPOI.SS.UserModel.CellType.Numeric && !(cell.CellType == NPOI.SS.UserModel.CellType.Formula && cell.CachedFormulaResultType == NPOI.SS.UserModel.CellType.Numeric))
                 return null;
 
             return System.Convert.ToDecimal(cell.NumericCellValue);
