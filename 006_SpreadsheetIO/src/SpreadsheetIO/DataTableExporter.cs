@@ -40,7 +40,8 @@ namespace SpreadsheetIO
 
 				if (dt != null)
 				{
-					dt.TableName = sel.Label ?? s.ToString();
+					string name = sel.Label ?? s.ToString();
+					dt.TableName = ds.Tables.Contains(name) ? name + "_" + s : name;
 					ds.Tables.Add(dt);
 					s += 1;
 				}
@@ -57,7 +58,7 @@ namespace SpreadsheetIO
 		public static Stream ExportTables(System.Collections.Generic.IEnumerable<DataTable> tables, Func<string, string> localize)
 		{
 			DataSet src = new DataSet();
-			foreach (var table in tables) src.Tables.Add(table);
+			foreach (var table in tables) src.Tables.Add(table.Copy());
 			return ExportDataSetToStream(src, localize);
 		}
 
@@ -116,12 +117,13 @@ namespace SpreadsheetIO
 					}
 					else continue;
 
-					dt.TableName = sel.Label ?? s.ToString();
+					string name = sel.Label ?? s.ToString();
+					dt.TableName = src.Tables.Contains(name) ? name + "_" + s : name;
 					src.Tables.Add(dt);
 					s += 1;
 				}
 			}
-			return ExportDataSetCore(src, filebase, localize);
+			return ExportDataSetCore(src, filename, localize);
 		}
 
 		private static Stream ExportDataSetToStream(DataSet ds, Func<string, string> localize)
