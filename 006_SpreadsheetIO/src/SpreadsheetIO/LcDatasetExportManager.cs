@@ -174,18 +174,24 @@ namespace SpreadsheetIO
             {
                 int slen = Math.Min(dt.TableName.Length, 31);
                 string sheetname = dt.TableName.Substring(0, slen);
-                sheetname = sheetname.Replace(":", "-");
+                sheetname = CleanSheetName(sheetname);
                 int index = 1;
                 while (sheetNamesTable.ContainsValue(sheetname))
                 {
                     var append = $"{index}-";
-                    sheetname = (append + dt.TableName.Substring(0, slen - append.Length)).Replace(":", "-");
+                    sheetname = CleanSheetName(append + dt.TableName.Substring(0, slen - append.Length));
                     index += 1;
                 }
                 sheetNamesTable.Add(dt.TableName, sheetname);
             }
 
             return sheetNamesTable;
+        }
+
+        private static string CleanSheetName(string name)
+        {
+            foreach (char ch in new[] { ':', '/', '\\', '?', '*', '[', ']' }) name = name.Replace(ch, '-');
+            return name;
         }
 	}
 }
