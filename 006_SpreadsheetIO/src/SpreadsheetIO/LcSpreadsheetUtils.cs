@@ -322,6 +322,9 @@ namespace LccByg3.Utils
                                         if (!sev.IsValid) throw new Exception("ERR_IMPACTDEVELOPMENT_NOT_FOUND");
                                     }
 
+                                    // a basic-fields sheet writes a top group's rows at the group's own indent
+                                    if (sourceType != "root" && sourceType != "group")
+                                        while (currentNode.Depth >= indent && currentNode.Depth > 1) currentNode = currentNode.Parent!;
                                     switch (sourceType)
                                     {
                                         case "root":
