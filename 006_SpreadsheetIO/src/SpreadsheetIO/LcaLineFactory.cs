@@ -33,7 +33,7 @@ namespace LccByg3.Utils
                     return new LcBasicFields
                     {
                         Gwp_A1_A3 = GetGwp(faseSets, "A1to3"),
-                        Gwp_B4_C4 = GetGwp(faseSets, "B4A1to3"),
+                        Gwp_B4_C4 = GetGwp(faseSets, "B4C4"),
                         Gwp_A1 = GetGwp(faseSets, "A1"),
                         Gwp_A2 = GetGwp(faseSets, "A2"),
                         Gwp_A3 = GetGwp(faseSets, "A3"),
