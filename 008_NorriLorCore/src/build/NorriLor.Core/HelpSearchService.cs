@@ -47,7 +47,22 @@ public sealed class HelpSearchService(
                 _indexGeneration = library.Generation;
             }
             _index ??= VectorIndex.LoadAsync(source, ct);
-            var index = await _index.ConfigureAwait(false);
+            VectorIndex? index;
+            try
+            {
+                index = await _index.ConfigureAwait(false);
+            }
+            catch (OperationCanceledException) when (ct.IsCancellationRequested)
+            {
+                _index = null;
+                throw;
+            }
+            catch
+            {
+                // Index unavailable → lexical-only fallback; retry the load next query.
+                _index = null;
+                index = null;
+            }
             // Skip on a model mismatch.
             if (index is not null && !string.Equals(index.Model, embeddings.Model, StringComparison.Ordinal))
                 index = null;
