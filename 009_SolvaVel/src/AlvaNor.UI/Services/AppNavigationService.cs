@@ -16,6 +16,7 @@ namespace AlvaNor.Services
 
         private Stack<string> previousPages = new Stack<string>();
         private Stack<string> nextPages = new Stack<string>();
+        private readonly Queue<string> historyNavigations = new Queue<string>();
         #endregion
 
         public string CurrentLocation { get; set; } = "/";
@@ -48,6 +49,9 @@ namespace AlvaNor.Services
             // behave identically to "xxx", not produce "https://host//xxx".
             path = path.TrimStart('/');
             while (path.StartsWith("./", StringComparison.Ordinal)) path = path[2..];
+            var colon = path.IndexOf(':');
+            var delimiter = path.IndexOfAny(new[] { '/', '?', '#' });
+            if (colon >= 0 && (delimiter < 0 || colon < delimiter)) return null;
             // Reject path traversal out of the app root.
             if (path.Split('?', 2)[0].Split('#', 2)[0].Split('/').Any(segment => segment == "..")) return null;
             return path;
@@ -56,6 +60,8 @@ namespace AlvaNor.Services
         public void AddPageToHistory(NavigationManager navigationManager) {
             var relativeUri = navigationManager.ToBaseRelativePath(navigationManager.Uri);
             var locationString = relativeUri.ToString();
+            if (historyNavigations.Count > 0 && historyNavigations.Peek() == locationString) historyNavigations.Dequeue();
+            else { historyNavigations.Clear(); nextPages.Clear(); }
             previousPages.Push(locationString);
             CurrentLocation = locationString;
         }
@@ -109,6 +115,7 @@ namespace AlvaNor.Services
             if (previousPages.Count > 1) {
                 nextPages.Push(previousPages.Pop());
                 url = previousPages.Pop();
+                historyNavigations.Enqueue(url);
                 NavigateTo(navigationManager, url);
             }
         }
@@ -117,6 +124,7 @@ namespace AlvaNor.Services
             var url = nextPages.FirstOrDefault() ?? "/";
             if (nextPages.Any()) {
                 url = nextPages.Pop();
+                historyNavigations.Enqueue(url);
                 NavigateTo(navigationManager, url);
             }
         }
