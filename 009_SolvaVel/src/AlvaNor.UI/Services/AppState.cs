@@ -424,6 +424,11 @@ public class AppState : IDisposable {
                         CmdInitialRoute = strings[i + 1];
                     }
                     break;
+                default:
+                    if (i == 1 && !strings[i].StartsWith("--")) {
+                        CmdFileName = strings[i];
+                    }
+                    break;
             }
         }
     }
