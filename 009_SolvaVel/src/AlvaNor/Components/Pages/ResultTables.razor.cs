@@ -259,6 +259,10 @@ namespace LcComponents
                         var perc = rate.Children.FirstOrDefault().Value;
                         row.Add(perc.ToString("N", LccCulture.Culture));
                     }
+                    else
+                    {
+                        row.Add(string.Empty);
+                    }
                 }
                 rows.Add(row.ToArray());
             }
