@@ -23,7 +23,14 @@ public class BrowserClipboardService : IClipboardService
 
     public async void WriteTextToClipboard(string text)
     {
-        await _js.InvokeVoidAsync("lccClipboardWrite", text);
+        try
+        {
+            await _js.InvokeVoidAsync("lccClipboardWrite", text);
+        }
+        catch (JSException)
+        {
+            // The browser rejected the write; nothing to report from a fire-and-forget call.
+        }
     }
 
     public async Task<string> ReadTextFromClipboard()
