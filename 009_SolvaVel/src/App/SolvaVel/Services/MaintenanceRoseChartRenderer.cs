@@ -180,6 +180,7 @@ public static class MaintenanceRoseChartRenderer
 
     public static string ArcPath(double a1, double a2, double ri, double ro)
     {
+        a2 = a1 + Math.Min(a2 - a1, 2 * Math.PI - 1e-3);   // a full circle needs distinct arc end points
         int large = (a2 - a1) > Math.PI ? 1 : 0;
         double x1o = Cx + ro * Math.Sin(a1), y1o = Cy - ro * Math.Cos(a1);
         double x2o = Cx + ro * Math.Sin(a2), y2o = Cy - ro * Math.Cos(a2);
