@@ -98,7 +98,7 @@ public partial class ScenarioCollectionComponent : ComponentBase
                                         var datestring = devset.Date.HasValue ? devset.Date.Value.ToShortDateString() : "";
 
                                         __builder7.OpenComponent<MudTextField<string>>(18);
-                                        __builder7.AddComponentParameter(19, "Disabled", devset.Locked != null);
+                                        __builder7.AddComponentParameter(19, "Disabled", devset.Locked.HasValue && devset.Locked.Value);
                                         __builder7.AddComponentParameter(20, "Style", "font-size: 1.5rem; font-weight: 400;");
                                         __builder7.AddComponentParameter(21, "Value", devset.Label);
                                         __builder7.AddComponentParameter(22, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => devset.Label = __value, devset.Label)));
@@ -479,7 +479,7 @@ public partial class ScenarioCollectionComponent : ComponentBase
                                     __builder6.CloseComponent();
                                     __builder6.AddMarkupContent(212, "\n                        ");
                                     __builder6.OpenComponent<MudIconButton>(213);
-                                    __builder6.AddComponentParameter(214, "Disabled", devset.Locked != null);
+                                    __builder6.AddComponentParameter(214, "Disabled", devset.Locked.HasValue && devset.Locked.Value);
                                     __builder6.AddComponentParameter(215, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M6 19c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V7H6v12zM19 4h-3.5l-1-1h-5l-1 1H5v2h14V4z\"/>");
                                     __builder6.AddComponentParameter(216, "Color", MudBlazor.Color.Default);
                                     __builder6.AddComponentParameter(217, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => DeleteDevset(devset)));
