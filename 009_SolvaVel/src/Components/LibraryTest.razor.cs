@@ -214,6 +214,8 @@ public class LibraryTest2 : ComponentBase
 
 		return node.Children
 			.Where(child => child is LcGroup || child is LcRow)
+			.Where(child => child.CostDataGroup?.Name == selectedCostDataGroup
+				|| child.FlatRows.Any(r => r.CostDataGroup?.Name == selectedCostDataGroup))
 			.OrderBy(child => child.Name)
 			.ThenBy(child => (child as LcRow)?.Variant ?? "")
 			.Select(child => new TreeItemData<LcNode>
