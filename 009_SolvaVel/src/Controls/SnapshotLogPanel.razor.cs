@@ -93,14 +93,14 @@ public class SnapshotLogPanel : ComponentBase, IDisposable
             buttons.OpenComponent<MudIconButton>(20);
             buttons.AddComponentParameter(21, "Icon", CopyIcon);
             buttons.AddComponentParameter(22, "Size", Size.Small);
-            buttons.AddComponentParameter(23, "Title", localizer["SnapshotLogCopy"]);
+            buttons.AddComponentParameter(23, "Title", localizer["SnapshotLogCopy"].Value);
             buttons.AddComponentParameter(24, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, CopySnapshotLog));
             buttons.CloseComponent();
 
             buttons.OpenComponent<MudIconButton>(26);
             buttons.AddComponentParameter(27, "Icon", ClearIcon);
             buttons.AddComponentParameter(28, "Size", Size.Small);
-            buttons.AddComponentParameter(29, "Title", localizer["SnapshotLogClear"]);
+            buttons.AddComponentParameter(29, "Title", localizer["SnapshotLogClear"].Value);
             buttons.AddComponentParameter(30, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => snapshotLog.Clear()));
             buttons.CloseComponent();
         }));
