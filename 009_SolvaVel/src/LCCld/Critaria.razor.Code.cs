@@ -89,7 +89,7 @@ namespace LcComponents {
         /// <param name="node">Changed node</param>
         private void InformationWasUpdated(LcNode node) {
             foreach (var critversion in node.Project.Versions.Children.OfType<LcVersion>()) {
-                foreach (var crit in critversion.Criteria.Flats.Where(c => c is LcCriterion && c != node && c.Index == node.Index).OfType<LcCriterion>()) {
+                foreach (var crit in critversion.Criteria.Flats.Where(c => c is LcCriterion && c != node && c.Name == node.Name).OfType<LcCriterion>()) {
                     crit.Label = node.Label;
                     crit.Description = node.Description;
                     crit.Information ??= new();
@@ -278,6 +278,10 @@ namespace LcComponents {
                 TemplateVersion = projectService.Project.Versions.Children[0] as LcVersion;
             }
 
+            if (TemplateVersion == null) {
+                return Task.CompletedTask;
+            }
+
             foreach (var c in TemplateVersion.Criteria.Children) {
                 c.Value = Math.Clamp(c.Value, 1, 5); // Clamp initial criterion values to the 1-5 range;
             }
@@ -463,7 +467,7 @@ namespace LcComponents {
                         info.AddComponentParameter(14, "Node", criterion);
                         info.AddComponentParameter(15, "ReadOnly", false);
                         info.AddComponentParameter(16, "Content", criterion.Label);
-                        info.AddComponentParameter(17, "InformationWasUpdated", EventCallback.Factory.Create<LcNode>(this, StateHasChanged));
+                        info.AddComponentParameter(17, "InformationWasUpdated", EventCallback.Factory.Create<LcNode>(this, InformationWasUpdated));
                         info.CloseComponent();
                     }));
                     stack.CloseComponent();
