@@ -101,6 +101,7 @@ namespace LcComponents
                 field.AddComponentParameter(55, "OnAdornmentClick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
                 {
                     Node.Interval = null;
+                    rowCards?.ChildCardValueChanged();
                 }));
                 field.AddComponentParameter(56, "Adornment", Adornment.Start);
                 field.AddComponentParameter(57, "IconSize", Size.Small);
@@ -128,6 +129,7 @@ namespace LcComponents
                 field.AddComponentParameter(76, "OnAdornmentClick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
                 {
                     Node.CalulatedPercentage = null;
+                    rowCards?.ChildCardValueChanged();
                 }));
                 field.AddComponentParameter(77, "Adornment", Adornment.Start);
                 field.AddComponentParameter(78, "IconSize", Size.Small);
@@ -156,6 +158,7 @@ namespace LcComponents
                 field.AddComponentParameter(97, "OnAdornmentClick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
                 {
                     Node.OccurrenceCost = null;
+                    rowCards?.ChildCardValueChanged();
                 }));
                 field.AddComponentParameter(98, "Adornment", Adornment.Start);
                 field.AddComponentParameter(99, "IconSize", Size.Small);
