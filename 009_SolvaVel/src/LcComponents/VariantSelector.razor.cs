@@ -15,7 +15,7 @@ public class VariantSelector : ComponentBase
         get
         {
             for (int i = 0; i < Variants.Count(); i++)
-                if (ReferenceEquals(Variants[i], GroupNode))
+                if (ReferenceEquals(Variants[i], GroupNode.SelectedNodeOrSelf))
                     return i;
 
             return 0;
@@ -32,6 +32,8 @@ public class VariantSelector : ComponentBase
         builder.AddComponentParameter(2, "Max", TickCount);
         builder.AddComponentParameter(3, "Step", 1);
         builder.AddComponentParameter(4, "TickMarks", true);
+        builder.AddComponentParameter(5, "Value", SelectedIndex);
+        builder.AddComponentParameter(6, "ValueChanged", EventCallback.Factory.Create<int>(this, v => SelectedIndex = v));
         builder.CloseComponent();
     }
 
