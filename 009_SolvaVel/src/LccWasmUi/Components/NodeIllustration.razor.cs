@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using MudBlazor;
 using SkiaSharp;
+using System.Text;
 using System.Xml;
 
 namespace LcComponents
@@ -34,7 +35,10 @@ namespace LcComponents
                 }
                 else if (Node.HasLocalImage)
                 {
-                    content.AddContent(7, (MarkupString)Node.Svg.OuterXml);
+                    content.OpenElement(7, "img");
+                    content.AddAttribute(8, "width", "100%");
+                    content.AddAttribute(9, "src", "data:image/svg+xml;base64," + Convert.ToBase64String(Encoding.UTF8.GetBytes(Node.Svg.OuterXml)));
+                    content.CloseElement();
                 }
             }));
             builder.CloseComponent();
@@ -68,6 +72,7 @@ namespace LcComponents
                 if ((fileService.GetExtension(filename).ToLower() == ".svg"))
                 {
                     Node.ImageData = null;
+                    data = "";
                     try
                     {
                         XmlDocument doc = new XmlDocument();
