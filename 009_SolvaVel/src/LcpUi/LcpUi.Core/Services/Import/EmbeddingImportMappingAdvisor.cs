@@ -55,9 +55,19 @@ public sealed class EmbeddingImportMappingAdvisor : IImportMappingAdvisor
         var columns = request.Columns.Where(c => !string.IsNullOrWhiteSpace(c.Header)).ToList();
         if (columns.Count == 0) return Array.Empty<ColumnSuggestion>();
 
-        var targets = await TargetCache
-            .GetOrAdd(_provider.Model, _ => new Lazy<Task<TargetVectors>>(() => EmbedTargetsAsync(request.Targets)))
-            .Value;
+        var model = _provider.Model;
+        var lazy = TargetCache
+            .GetOrAdd(model, _ => new Lazy<Task<TargetVectors>>(() => EmbedTargetsAsync(request.Targets)));
+        TargetVectors targets;
+        try
+        {
+            targets = await lazy.Value;
+        }
+        catch
+        {
+            TargetCache.TryRemove(new KeyValuePair<string, Lazy<Task<TargetVectors>>>(model, lazy));
+            throw;
+        }
         var vectors = await _provider.EmbedAsync(columns.Select(c => c.Header.Trim()).ToList(), ct);
 
         var result = new List<ColumnSuggestion>(columns.Count);
