@@ -884,7 +884,7 @@ public class Rapporter : ComponentBase
             }
             var headerImage = HeaderSection is { } header ? HeaderImageBytes(header) : null;
             string[] footer = [(Project!.Date ?? DateTime.Today).ToShortDateString(), Project.Owner ?? "", Project.Label ?? ""];
-            var file = $"{Project.Label!.Dehumanize()}_{ThisReport.Label!.Dehumanize()}.pdf";
+            var file = $"{(Project.Label ?? "").Dehumanize()}_{(ThisReport.Label ?? "").Dehumanize()}.pdf";
             await exportHelper.RunAsync(
                 file,
                 () => PdfMaker.NewReportPdf.Make(

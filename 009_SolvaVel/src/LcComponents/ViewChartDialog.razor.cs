@@ -187,7 +187,7 @@ public class ViewChartDialog : ComponentBase
     }
 
     private string SuggestedName(string panelTitle) =>
-        projectService.Project.Label.Dehumanize() + "_" + _view.Id
+        (projectService.Project.Label ?? "").Dehumanize() + "_" + _view.Id
         + (panelTitle is null ? "" : "_" + panelTitle.Dehumanize());
 
     void Submit() => MudDialog.Close(DialogResult.Ok(true));

@@ -172,7 +172,7 @@ namespace LcComponents
                 return;
             }
 
-            string name = projectService.Project.Label.Dehumanize() + "_" + tableType + ".xlsx";
+            string name = (projectService.Project.Label ?? "").Dehumanize() + "_" + tableType + ".xlsx";
             await exportHelper.RunAsync(
                 name,
                  () => Selections != null ? spreadsheetService.ExportSelections(Selections, Localize)

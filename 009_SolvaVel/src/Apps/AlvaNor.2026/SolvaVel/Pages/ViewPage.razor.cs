@@ -232,7 +232,7 @@ public partial class ViewPage : ComponentBase
 
     string SuggestedName(string? panelTitle)
     {
-        var name = projectService.Project.Label.Dehumanize() + "_" + _view!.Id;
+        var name = (projectService.Project.Label ?? "").Dehumanize() + "_" + _view!.Id;
         return panelTitle is null ? name : name + "_" + panelTitle.Dehumanize();
     }
 
