@@ -122,7 +122,7 @@ namespace AlvaNor.Services
             {
                 PrintTextOnSvg(ns, svg.Root, x + col2 * 2, y, SuperLarge, Convert.ToDouble(version.Results.PostingsLcc.GwpPrice).ToMetric(decimals: 1), "middle", "#000000");
             }
-            PrintTextOnSvg(ns, svg.Root, x + col2 * 3, y, SuperLarge, (version.GrossFloorArea != null ? Convert.ToDouble(version.Results.PostingsLcc.AnnuityValue / version.GrossFloorArea).ToMetric(decimals: 1) : "?"), "middle", "#000000");
+            PrintTextOnSvg(ns, svg.Root, x + col2 * 3, y, SuperLarge, (version.GrossFloorArea != null && version.GrossFloorArea != 0 ? Convert.ToDouble(version.Results.PostingsLcc.AnnuityValue / version.GrossFloorArea).ToMetric(decimals: 1) : "?"), "middle", "#000000");
             PrintTextOnSvg(ns, svg.Root, x + col2 * 4, y, SuperLarge, version.Results.Gwp2PerM2PerYear != null ? version.Results.Gwp2PerM2PerYear.Value.ToString("N1") : "?", "middle", "#000000");
 
 
@@ -423,7 +423,7 @@ namespace AlvaNor.Services
                 height = (ih - reserve).ToString(CultureInfo.InvariantCulture);
             }
 
-            var image = new XElement("image");
+            var image = new XElement(chartarea.Name.Namespace + "image");
             image.SetAttributeValue("href", base64);
             image.SetAttributeValue("x", x);
             image.SetAttributeValue("y", y);
@@ -470,7 +470,7 @@ namespace AlvaNor.Services
 
             chartSvg = svgService.FixSkiaBaselineProblem(chartSvg);
 
-            var image = new XElement("image");
+            var image = new XElement(chartarea.Name.Namespace + "image");
             // SVG has to have the xmlns attribute in the <svg> element
             if (!chartSvg.Contains("xmlns"))
             {
@@ -660,8 +660,8 @@ namespace AlvaNor.Services
 
         private void PrintTextOnSvg(XNamespace ns, XElement parent, int x, int y, int fontsize, string text, string align = "left", string fill = "#000000")
         {
-            var tspan = new XElement("tspan", new XAttribute("x", x), new XAttribute("y", y), new XAttribute("text-anchor", align), new XAttribute("font-weight", "bold"), text);
-            var element = new XElement("text", new XAttribute("fill", fill), new XAttribute("space", "preserve"),
+            var tspan = new XElement(ns + "tspan", new XAttribute("x", x), new XAttribute("y", y), new XAttribute("text-anchor", align), new XAttribute("font-weight", "bold"), text);
+            var element = new XElement(ns + "text", new XAttribute("fill", fill), new XAttribute("space", "preserve"),
                 new XAttribute("style", "white-space:pre"), new XAttribute("font-family", "Inter, Roboto, Arial, Helvetica, sans-serif"), new XAttribute("font-size", fontsize), new XAttribute("letter-spacing", "0em"), tspan);
 
             parent.Add(element);
