@@ -24,7 +24,7 @@ public partial class ResultTableAreaPostings : ComponentBase
       set
       {
          _conversionFactor = value;
-         UpdatePostings();
+         if (Selection != null) UpdatePostings();
       }
    }
 
