@@ -39,11 +39,13 @@ public partial class EChart : ComponentBase, IAsyncDisposable {
     public bool Animate { get; set; } = true;
 
     private async Task Draw() {
-        string signature = $"{Option?.Length}|{Result?.Columns.Count}|{Result?.Rows.Count}|{Option?.GetHashCode()}|{Locale}|{MoneyUnit}";
-        if ((_drawn || _error != null) && signature == _lastSignature) {
+        string signature = $"{Option?.Length}|{Result?.Columns.Count}|{Result?.Rows.Count}|{Option?.GetHashCode()}|{Locale}|{MoneyUnit}"
+            + (Colors == null ? "" : "|" + string.Join(";", Colors.Select(c => c.Key + "=" + c.Value)));
+        if ((_drawn || _error != null) && signature == _lastSignature && ReferenceEquals(Result, _lastResult)) {
             return;
         }
         _lastSignature = signature;
+        _lastResult = Result;
 
         if (Option == null || Result == null || Result.Rows.Count == 0) {
             return;  // containeren er der allerede, men blot uden data at tegne
@@ -115,6 +117,7 @@ public partial class EChart : ComponentBase, IAsyncDisposable {
     private string _error;
     private bool _drawn;
     private string _lastSignature;
+    private TableResult _lastResult;
 
     [Inject]
     private NavigationManager Nav { get; set; }
