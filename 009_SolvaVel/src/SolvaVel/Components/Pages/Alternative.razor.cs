@@ -186,7 +186,7 @@ namespace LcComponents
 
 		/// <summary>Memento for kriterierne i projektets første version.</summary>
 		private LccMementoContainer? CriteriaMemento
-			=> (projectService.Project?.Versions?.Children.FirstOrDefault() as LcVersion)?.Criteria.Memento;
+			=> (projectService.Project?.Versions?.Children.FirstOrDefault() as LcVersion)?.Criteria?.Memento;
 
 		private void OpenProjectCriteriaDialog()
 		{
