@@ -180,7 +180,7 @@ public class StartPage : ComponentBase, IDisposable
             bubble.AddComponentParameter(71, "Value", appState.ShowTemplatesAsList);
             bubble.AddComponentParameter(72, "ValueChanged", EventCallback.Factory.Create<bool>(this, (bool v) => appState.SetShowTemplatesAsListAsync(v)));
             bubble.AddComponentParameter(73, "Label", localizer["ShowAsList"].Value);
-            bubble.AddComponentParameter(74, "LabelPosition", "LabelPosition.Start");
+            bubble.AddComponentParameter(74, "LabelPlacement", Placement.Start);
             bubble.CloseComponent();
          }));
          stack.CloseComponent();
