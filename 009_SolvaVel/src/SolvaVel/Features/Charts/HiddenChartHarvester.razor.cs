@@ -61,7 +61,8 @@ public class HiddenChartHarvester : ComponentBase
         if (signature == _signature) return;
         _signature = signature;
         _harvested = false;
-        _charts.Clear();
+        foreach (var key in _charts.Keys.Where(k => Requests?.Any(r => r.Key == k) != true).ToList())
+            _charts.Remove(key);
         _pending = [];
         if (Requests == null) return;
         foreach (var request in Requests)
