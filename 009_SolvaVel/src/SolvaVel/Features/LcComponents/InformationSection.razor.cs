@@ -132,7 +132,7 @@ public class InformationSection : ComponentBase
         if (htmlData.Contains("\t"))
         {
             var table = ConvertToMarkdownTable(htmlData);
-            await markdownEditor.SetValueAsync(Markdown += fromHtmlconverter.Convert(table));
+            await markdownEditor.SetValueAsync(Markdown += "\n\n" + table);
         }
     }
 
