@@ -502,6 +502,7 @@ public class ClipboardImportDialog : ComponentBase
         {
             rawText = "";
         }
+        manualTargets.Clear();
         await AnalyzeAsync();
     }
 
@@ -513,6 +514,7 @@ public class ClipboardImportDialog : ComponentBase
             return;
         }
         rawText = manualText;
+        manualTargets.Clear();
         busy = true;
         StateHasChanged();
         await AnalyzeAsync();
