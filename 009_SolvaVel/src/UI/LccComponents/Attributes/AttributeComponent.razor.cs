@@ -72,6 +72,7 @@ public class AttributeComponent : ComponentBase
         if (!result.Canceled)
         {
             node.Code = result.Data as string;
+            await OnSelect.InvokeAsync(node);
         }
     }
     public static string TruncateWithEllipsis(string text, int maxLength)
