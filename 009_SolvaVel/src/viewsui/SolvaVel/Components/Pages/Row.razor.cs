@@ -67,12 +67,12 @@ namespace LcComponents
             builder.AddMarkupContent(17, "\n\n");
 
             builder.OpenComponent<MudDrawer>(18);
-            builder.AddComponentParameter(19, "DisableOverlay", "false");
+            builder.AddComponentParameter(19, "DisableOverlay", false);
             builder.AddComponentParameter(20, "Variant", DrawerVariant.Temporary);
             builder.AddComponentParameter(21, "Anchor", Anchor.End);
             builder.AddComponentParameter(22, "Height", "90vh");
-            builder.AddComponentParameter(23, "DarkBackground", "true");
-            builder.AddComponentParameter(24, "AutoClose", "true");
+            builder.AddComponentParameter(23, "DarkBackground", true);
+            builder.AddComponentParameter(24, "AutoClose", true);
             builder.AddComponentParameter(25, "Open", GwpLibraryDrawerOpen);
             builder.AddComponentParameter(26, "OpenChanged", EventCallback.Factory.Create<bool>(this, value => GwpLibraryDrawerOpen = value));
             builder.AddAttribute(27, "ChildContent", (RenderFragment)(drawerBuilder =>
@@ -131,11 +131,11 @@ namespace LcComponents
                     toolBuilder.AddComponentParameter(62, "Label", localizer["Row"].Value);
                     toolBuilder.AddComponentParameter(63, "Value", projectService.SelectedRow);
                     toolBuilder.AddComponentParameter(64, "ValueChanged", EventCallback.Factory.Create<LcNode>(this, GoToRow));
-                    toolBuilder.AddComponentParameter(65, "DisableUnderLine", "true");
+                    toolBuilder.AddComponentParameter(65, "DisableUnderLine", true);
                     toolBuilder.AddComponentParameter(66, "HelperTextOnFocus", true);
                     toolBuilder.AddComponentParameter(67, "HelperText", localizer["ChooseRowToShowDetailsFrom"].Value);
                     toolBuilder.AddComponentParameter(68, "Variant", Variant.Text);
-                    toolBuilder.AddComponentParameter(69, "Color", "Color.Secondary");
+                    toolBuilder.AddComponentParameter(69, "Color", Color.Secondary);
                     toolBuilder.AddComponentParameter(70, "ToStringFunc", converters.NodeToLabelConverter);
                     toolBuilder.AddAttribute(71, "ChildContent", (RenderFragment)(selectBuilder =>
                     {
@@ -174,7 +174,7 @@ namespace LcComponents
                         fabBuilder.AddComponentParameter(91, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, InitWithEmpties));
                         fabBuilder.AddComponentParameter(92, "Color", Color.Secondary);
                         fabBuilder.AddComponentParameter(93, "Size", Size.Small);
-                        fabBuilder.AddComponentParameter(94, "DisableElevation", "true");
+                        fabBuilder.AddComponentParameter(94, "DisableElevation", true);
                         fabBuilder.CloseComponent();
                     }));
                     toolBuilder.CloseComponent();
@@ -191,7 +191,7 @@ namespace LcComponents
                         fabBuilder.AddComponentParameter(103, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, SelectKeyData));
                         fabBuilder.AddComponentParameter(104, "Color", Color.Secondary);
                         fabBuilder.AddComponentParameter(105, "Size", Size.Small);
-                        fabBuilder.AddComponentParameter(106, "DisableElevation", "true");
+                        fabBuilder.AddComponentParameter(106, "DisableElevation", true);
                         fabBuilder.CloseComponent();
                     }));
                     toolBuilder.CloseComponent();
