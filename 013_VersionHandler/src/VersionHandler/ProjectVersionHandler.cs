@@ -216,7 +216,7 @@ namespace DraneTec
 			catch (Exception) // XSLT failed on input - old format?
 			{
 				rawreader.Close();
-				return null;
+				throw;
 			}
 
 			return transformed;
