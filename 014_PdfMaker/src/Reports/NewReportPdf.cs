@@ -225,6 +225,7 @@ public static class NewReportPdf
         int integer when kind == ColumnKind.Year => integer.ToString(culture),
         int integer => integer.ToString("N0", culture),
         null => string.Empty,
+        IFormattable formattable => formattable.ToString(null, culture),
         _ => cell.ToString() ?? string.Empty
     };
 
