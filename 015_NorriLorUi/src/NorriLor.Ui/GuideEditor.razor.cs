@@ -624,10 +624,18 @@ public class GuideEditor : ComponentBase, IAsyncDisposable
     {
         if (_recording) await ToggleRecordAsync();
         Validate();
-        var doc = Draft.ToDocument(Library.Options.ResolveContext);
-        if (!await Guide.StartAsync(doc, startAt))
+        try
         {
-            _note = Guide.Message;
+            var doc = Draft.ToDocument(Library.Options.ResolveContext);
+            if (!await Guide.StartAsync(doc, startAt))
+            {
+                _note = Guide.Message;
+                _noteIsError = true;
+            }
+        }
+        catch (Exception ex)
+        {
+            _note = $"Kunne ikke afspille: {ex.Message}";
             _noteIsError = true;
         }
     }
