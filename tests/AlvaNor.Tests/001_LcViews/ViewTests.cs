@@ -103,4 +103,15 @@ public class ViewTests
         Assert.False(probe.HasData(Presets.ById("versionscompare")!.Spec));   // nothing to compare with
         Assert.False(ViewEngine.Default().Probe(null).HasData(Presets.ById("gwp")!.Spec));
     }
+
+    [Fact]
+    public void A_descending_sort_puts_empty_cells_last()
+    {
+        var spec = Presets.ById("versionscompare")!.Spec with { Sort = [new SortKey("A__difference", Desc: true)] };
+
+        var result = ViewEngine.Default().Run(Calculated(), spec);
+
+        var npv = result.Panels.Single(p => p.Title == "NetPresentValue").Table;
+        Assert.Equal(new string?[] { "B", "A" }, npv.Rows.Select(r => (string?)r[0]));
+    }
 }

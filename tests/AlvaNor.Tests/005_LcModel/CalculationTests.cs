@@ -76,4 +76,14 @@ public class CalculationTests
         Assert.Equal("-1000", values[Array.IndexOf(header, "Acquire")]);
         Assert.Equal("-1500", values[Array.IndexOf(header, "NetPresentValue")]);
     }
+
+    [Fact]
+    public void Per_area_results_are_empty_before_the_version_is_calculated()
+    {
+        var version = TestProject.Version(TestProject.Load());
+
+        Assert.Null(version.Results.NetpresentValuePerM2);
+        Assert.Null(version.Results.AnnuityValuePerM2);
+        Assert.Null(version.Results.CostByAreaPostings!.NetPresentValuePerM2);
+    }
 }

@@ -123,4 +123,35 @@ public class EditProtocolTests : IDisposable
         Assert.True(_acquire.EndIsInherited);
         Assert.Equal(50, _acquire.End);
     }
+
+    private sealed class Step : LccMemento
+    {
+        private readonly List<string> _log;
+        private readonly string _name;
+        public Step(List<string> log, string name) { _log = log; _name = name; }
+        public override void Core() => _log.Add(_name);
+    }
+
+    [Fact]
+    public void A_batch_around_a_nested_batch_is_undone_and_redone_as_one_step()
+    {
+        var log = new List<string>();
+        var memento = new LccMementoContainer(ProjectMementoSection.Information);
+        memento.AddChange(new Step(log, "a"));
+        memento.BeginBatch();
+        memento.AddChange(new Step(log, "b"));
+        memento.AddChange(new Step(log, "c"));
+        memento.EndBatch();
+        memento.AddChange(new Step(log, "d"));
+        memento.BatchSince(1);
+
+        memento.Undo();
+        Assert.Equal(new[] { "d", "c", "b" }, log);
+        Assert.Single(memento.Undoables);
+
+        log.Clear();
+        memento.Redo();
+        Assert.Equal(new[] { "b", "c", "d" }, log);
+        Assert.Empty(memento.Redoables);
+    }
 }

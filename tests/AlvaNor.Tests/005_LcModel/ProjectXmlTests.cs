@@ -46,4 +46,28 @@ public class ProjectXmlTests
         Assert.Equal(name, xml.Root!.Elements().Single().Name.LocalName);
         Assert.Equal(name, row.FirstChild.CostType);
     }
+
+    [Fact]
+    public void A_local_cleaning_cost_is_saved_as_set_and_kept_on_reload()
+    {
+        var project = TestProject.Load(TestProject.Xml.Replace(
+            """<cleaning name="c" amount="50" unitprice="2" frequency="4" />""",
+            """<cleaning name="c" cleaningcost="100" frequency="4" />"""));
+
+        var saved = TestProject.Save(project);
+        Assert.Equal("100", (string?)XDocument.Parse(saved).Descendants("cleaning").Single().Attribute("cleaningcost"));
+        Assert.Equal(400m, TestProject.Row(TestProject.Load(saved), "r2").FirstChild.CleaningCost);
+    }
+
+    [Fact]
+    public void The_maintenance_calculation_type_is_saved_only_where_it_is_set()
+    {
+        var project = TestProject.Load(TestProject.Xml.Replace("""<version name="v1" """, """<version name="v1" buildingtype="plan1" """));
+
+        var saved = XDocument.Parse(TestProject.Save(project));
+        Assert.Equal("version", saved.Descendants().Single(e => e.Attribute("buildingtype") != null).Name.LocalName);
+        var reloaded = TestProject.Load(saved.ToString());
+        TestProject.Version(reloaded).MaintenanceCalculationType = null;
+        Assert.Null(TestProject.Row(reloaded, "r1").FirstChild.MaintenanceCalculationType);
+    }
 }

@@ -73,4 +73,32 @@ public class TreeAndScoringTests
         Assert.Equal(0.25, LcQuestions.OverallNormalizedScore(new[] { first, second }));
         Assert.Equal(0.0, LcQuestions.OverallNormalizedScore(new[] { new LcQuestions() }));
     }
+
+    [Fact]
+    public void Updating_criteria_removes_those_the_first_version_lacks()
+    {
+        var project = TestProject.Load(TestProject.Xml.Replace("</versions>",
+            """<version name="v2" label="Alternativ 2"><criteria><criterion name="Ekstra" amount="3" /><criterion name="Andet" amount="2" /></criteria></version></versions>"""));
+        project.Initialize();
+        var second = (LcVersion)project.Versions.Children[1];
+
+        second.UpdateCriteria();
+
+        Assert.Empty(second.Criteria.Children);
+    }
+
+    [Fact]
+    public void The_versions_report_output_escapes_labels_and_descriptions()
+    {
+        var project = TestProject.Load(TestProject.Xml
+            .Replace("label=\"Alternativ 1\"", "label=\"Bolig &amp; erhverv\" description=\"a &lt; b\"")
+            .Replace("</project>", """<reportsections name="rs"><reportsection name="alts" label="Alternativer"><output name="versions"><div><p>%label%</p><p>%description%</p></div></output></reportsection></reportsections></project>"""));
+        project.Initialize();
+        var output = project.Flats.OfType<LcReportOutputSubSection>().Single();
+
+        var html = output.CreateMyInformation()!.HtmlString;
+
+        Assert.Contains("<p>Bolig &amp; erhverv</p>", html);
+        Assert.Contains("<p>a &lt; b</p>", html);
+    }
 }

@@ -204,4 +204,38 @@ public class NativeWorkbookTests
         Assert.Equal(60, acquire.Lifetime);
         Assert.Equal(30m, Gwp(tegl, "A1_3"));
     }
+
+    [Fact]
+    public void VersionExport_RowAfterANestedGroup_ImportsBackIntoItsOwnGroup()
+    {
+        var version = MakeVersion();
+        var facader = version.Children.OfType<LcGroup>().Single();
+        var tag = new LcGroup { Name = "Tag" };
+        facader.AddChild(tag);
+        tag.AddChild(new LcRow { Name = "Tegl", Type = "acquire" });
+        facader.AddChild(new LcRow { Name = "Døre", Type = "acquire" });
+
+        using var exported = new SpreadsheetService().Export(version);
+        var tree = new SpreadsheetService().Import(exported, ".xlsx", null, MakeProject(), SpreadsheetService.ImportTargetType.Version)!;
+
+        var groups = tree.Flats.OfType<LcGroup>().ToList();
+        Assert.Equal(new[] { "Vinduer", "Tag", "Døre" }, groups[0].Children.Select(c => c.Name));
+        Assert.Equal(new[] { "Tegl" }, groups.Single(g => g.Name == "Tag").Children.Select(c => c.Name));
+    }
+
+    [Fact]
+    public void Import_TextFormulaInAnAmountCell_LeavesTheAmountEmpty()
+    {
+        using var exported = new SpreadsheetService().Export(MakeVersion());
+        var wb = new XSSFWorkbook(exported);
+        var sheet = wb.GetSheet("Facader");
+        var col = sheet.GetRow(0).Cells.Last(c => c.StringCellValue == "Amount").ColumnIndex;
+        var row = sheet.GetRow(sheet.LastRowNum);
+        (row.GetCell(col) ?? row.CreateCell(col)).SetCellFormula("\"ca. 12\"");
+        using var ms = new MemoryStream();
+        wb.Write(ms, true);
+
+        var tree = new SpreadsheetService().Import(new MemoryStream(ms.ToArray()), ".xlsx", null, MakeProject(), SpreadsheetService.ImportTargetType.Version)!;
+        Assert.Null(Row(tree).Flats.OfType<LcAcquire>().Single().Amount);
+    }
 }

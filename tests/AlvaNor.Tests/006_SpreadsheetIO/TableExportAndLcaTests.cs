@@ -49,6 +49,28 @@ public class TableExportAndLcaTests
         Assert.Equal("L:Value", wb.GetSheetAt(1).GetRow(0).GetCell(0).StringCellValue);
     }
 
+    [Fact]
+    public void ExportSelections_SameLabelTwice_GivesTwoSheets()
+    {
+        var a = new LcSelection(new LccPostings { Name = "Vinduer", Acquire = 1m }) { Label = "Resultat" };
+        var b = new LcSelection(new LccPostings { Name = "Døre", Acquire = 2m }) { Label = "Resultat" };
+
+        using var stream = new SpreadsheetService().ExportSelections(new[] { a, b }, Localize);
+        var wb = new XSSFWorkbook(stream);
+
+        Assert.Equal(new[] { "Resultat", "Resultat_2" }, new[] { wb.GetSheetName(0), wb.GetSheetName(1) });
+    }
+
+    [Fact]
+    public void ExportSelections_SlashInLabel_BecomesADash()
+    {
+        var sel = new LcSelection(new LccPostings { Name = "Vinduer", Acquire = 1m }) { Label = "Tag/Facade" };
+
+        using var stream = new SpreadsheetService().ExportSelections(new[] { sel }, Localize);
+
+        Assert.Equal("Tag-Facade", new XSSFWorkbook(stream).GetSheetName(0));
+    }
+
     const string LcaJson = """
     {
       "model": [

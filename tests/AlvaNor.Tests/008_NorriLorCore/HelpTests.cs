@@ -12,6 +12,16 @@ internal sealed class MemoryHelpSource(Dictionary<string, string> files) : IHelp
         Task.FromResult(files.TryGetValue(relativePath, out var text) ? System.Text.Encoding.UTF8.GetBytes(text) : null);
 }
 
+/// <summary>Help files whose vector index cannot be read.</summary>
+internal sealed class UnreadableIndexSource : IHelpContentSource
+{
+    public Task<string?> ReadTextAsync(string relativePath, CancellationToken ct = default) =>
+        throw new IOException("help.index.json er låst");
+
+    public Task<byte[]?> ReadBytesAsync(string relativePath, CancellationToken ct = default) =>
+        throw new IOException("help.index.bin er låst");
+}
+
 public class HelpTests
 {
     private const string Alternative = """
@@ -118,5 +128,16 @@ public class HelpTests
 
         Assert.False(ask.CanAsk);
         await Assert.ThrowsAsync<InvalidOperationException>(() => ask.AskAsync("Hvad er et alternativ?"));
+    }
+
+    [Fact]
+    public async Task Search_falls_back_to_lexical_when_the_index_cannot_be_read()
+    {
+        var search = new HelpSearchService(Library(), new UnreadableIndexSource(), new ConceptEmbeddings());
+
+        var result = await search.SearchAsync("kriterier point");
+
+        Assert.False(result.SemanticUsed);
+        Assert.Equal("alternative#bedoemmelse", result.Hits[0].Topic.TopicId);
     }
 }

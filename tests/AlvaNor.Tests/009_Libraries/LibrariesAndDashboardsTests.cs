@@ -310,4 +310,24 @@ public class LibrariesAndDashboardsTests
         var page = f.Ctx.Render<Systems>();
         Assert.All(f.Project.Systems.Children, s => Assert.Contains(s.Label, page.Markup));
     }
+
+    [Fact]
+    public async Task The_dashboard_texts_are_written_in_the_svg_namespace()
+    {
+        await using var f = new LibraryFixture();
+        var page = f.Ctx.Render<DashboardPage>(p => p.Add(c => c.DashboardType, "alternatives"));
+        await page.WaitForAssertionAsync(() => Assert.Contains("<svg", page.Find(".mb-6").InnerHtml), Wait);
+
+        var svg = XDocument.Parse(page.FindComponents<SvgWithToolbar>().First().Instance.Svg);
+        Assert.DoesNotContain(svg.Root!.Descendants(), e => e.Name.Namespace == XNamespace.None);
+    }
+
+    [Fact]
+    public async Task The_criteria_page_opens_for_a_project_without_alternatives()
+    {
+        await using var f = new LibraryFixture();
+        foreach (var v in f.Project.Versions.Children.ToList()) f.Project.Versions.DeleteChild(v, true);
+        var criteria = f.Ctx.Render<Critaria>();
+        Assert.Empty(criteria.FindAll("div.border-2"));
+    }
 }

@@ -46,4 +46,19 @@ public class ResultTablesTests
         using var book = new XSSFWorkbook(new MemoryStream(Assert.Single(f.Files.Saved).Data));
         Assert.Equal(f.Project.Versions.Children.Count, book.GetSheetAt(0).LastRowNum);
     }
+
+    [Fact]
+    public async Task A_rate_missing_from_an_alternatives_development_set_leaves_its_cell_empty_under_its_own_header()
+    {
+        await using var f = new ViewsReportsFixture();
+        var sets = f.Project.DevelopmentSets;
+        var used = sets.Children[0].Children.First(c => f.Project.Versions.FlatsUnfiltered.Any(x => x.Indexdevelopment == c.Name));
+        var other = sets.Children[1];
+        f.Project.Versions.Children[0].DevelopmentSet = other.Name;
+        other.DeleteChild(other.GetChildByName(used.Name)!, true);
+
+        var cut = f.Render<ResultTables>(("tableType", "prerequisites"));
+        var headers = cut.FindAll("table thead th").Count;
+        Assert.All(cut.FindAll("table tbody tr"), tr => Assert.Equal(headers, tr.QuerySelectorAll("td").Length));
+    }
 }

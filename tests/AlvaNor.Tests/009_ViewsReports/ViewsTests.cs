@@ -116,4 +116,19 @@ public class ViewsTests
         Assert.Single(cut.FindComponents<ResultGrid>());
         Assert.Single(f.Chart.Invocations["chart"]);
     }
+
+    [Fact]
+    public async Task A_chart_is_drawn_again_for_new_figures_of_the_same_shape_but_not_for_the_same_colours_again()
+    {
+        await using var f = new ViewsReportsFixture();
+        var view = Catalog(f).ById("summednetpresentvalues")!;
+        var table = Catalog(f).Run(view).Panels[0].Table;
+        var cut = f.Ctx.Render<EChart>(p => p.Add(c => c.Option, view.Option).Add(c => c.Result, table).Add(c => c.Colors, Catalog(f).ColorsFor(table)));
+
+        cut.Render(p => p.Add(c => c.Colors, Catalog(f).ColorsFor(table)));
+        Assert.Single(f.Chart.Invocations["chart"]);
+
+        cut.Render(p => p.Add(c => c.Result, Catalog(f).Run(view).Panels[0].Table));
+        Assert.Equal(2, f.Chart.Invocations["chart"].Count);
+    }
 }

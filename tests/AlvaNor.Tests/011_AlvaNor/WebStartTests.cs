@@ -250,4 +250,12 @@ public class WebStartTests
         await Assert.ThrowsAsync<FileNotFoundException>(() => resources.ReadResourceTextAsync("Help/symlinkda/nothing-here.md"));
         await Assert.ThrowsAsync<FileNotFoundException>(() => resources.ReadResourceTextAsync("../AlvaNor.sln"));
     }
+
+    [Fact]
+    public void A_project_file_given_with_a_template_option_is_taken_from_the_command_line()
+    {
+        using var state = new AppState(["AlvaNor.exe", "/home/u/projekt.lccxml", "--template", "BØ01"], null!, null!);
+        Assert.Equal("/home/u/projekt.lccxml", state.CmdFileName);
+        Assert.Equal("BØ01", state.CmdTemplateName);
+    }
 }
