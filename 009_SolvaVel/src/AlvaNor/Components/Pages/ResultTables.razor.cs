@@ -172,7 +172,7 @@ namespace LcComponents
                 return;
             }
 
-            string name = projectService.Project.Label.Dehumanize() + "_" + tableType + ".xlsx";
+            string name = (projectService.Project.Label ?? "").Dehumanize() + "_" + tableType + ".xlsx";
             await exportHelper.RunAsync(
                 name,
                  () => Selections != null ? spreadsheetService.ExportSelections(Selections, Localize)
@@ -258,6 +258,10 @@ namespace LcComponents
                     {
                         var perc = rate.Children.FirstOrDefault().Value;
                         row.Add(perc.ToString("N", LccCulture.Culture));
+                    }
+                    else
+                    {
+                        row.Add(string.Empty);
                     }
                 }
                 rows.Add(row.ToArray());
