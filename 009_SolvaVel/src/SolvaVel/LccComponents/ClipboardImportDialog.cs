@@ -39,14 +39,14 @@ public class ClipboardImportDialog : ComponentBase
     private string manualText = "";
     private List<string[]> previewRows = new();
     private bool repairMojibake = true;
-    private int gwpHorizon = 1; // #278
-    private readonly Dictionary<int, ImportTarget> manualTargets = new(); // #231
+    private int gwpHorizon = 1;
+    private readonly Dictionary<int, ImportTarget> manualTargets = new();
     private ImportMemoryStore store = new();
     private readonly HashSet<string> forgottenThisSession = new();
 
     // Timeout on the clipboard read. Browsers grant Ctrl+V only within a few
     // seconds of keydown, so a programmatic clipboard read after an unrelated
-    // click can *pend forever* rather than reject (#226).
+    // click can *pend forever* rather than reject.
     private static readonly TimeSpan ClipboardTimeout = TimeSpan.FromSeconds(4);
 
     /// <summary>The parse options the field controls currently describe.</summary>
@@ -493,7 +493,7 @@ public class ClipboardImportDialog : ComponentBase
             // Read the clipboard directly (no extra JS->C# round trip); *also
             // bounded by a timeout*, because a read that lost its
             // user-activation grant pends forever — which left "Analyserer
-            // udklipsholder" spinning indefinitely (#226).
+            // udklipsholder" spinning indefinitely.
             var readTask = clipboardService.ReadTextFromClipboard();
             var completed = await Task.WhenAny(readTask, Task.Delay(ClipboardTimeout));
             rawText = completed == readTask ? (await readTask ?? "") : "";
@@ -655,7 +655,7 @@ public class ClipboardImportDialog : ComponentBase
 
     private Task UndoRepairAsync() => OnRepairChangedAsync(false);
 
-    /// <summary>#278: valgt GWP-horisont (år). Genberegner straks uden ny analyse.</summary>
+    /// <summary>Valgt GWP-horisont (år). Genberegner straks uden ny analyse.</summary>
     private void OnGwpHorizonChanged(int years)
     {
         gwpHorizon = years;

@@ -4,7 +4,7 @@ using AlvaNor.Services;
 namespace SolvaVel.Services;
 
 /// <summary>
-/// Guide progress (#503-v2 P1) backed by the app's UI prefs, like the hints toggle
+/// Guide progress backed by the app's UI prefs, like the hints toggle
 /// - one source so the xLCC and SolvaVel hosts share the ledger.
 /// </summary>
 public sealed class UiPrefsGuideProgressStore : IGuideProgressStore
