@@ -227,36 +227,36 @@ namespace LcModel
         }
 
 
-        private static void PurgeMarkers(Stack<LccMemento> mentos)
+        private static void PurgeMarkers(Stack<LccMemento> mementos)
         {
             var lonelyNothings = new Stack<LccMemento>();
             LccMemento prevmem = null;
-            foreach (var mly in mentos)
+            foreach (var memento in mementos)
             {
-                if (prevmem != null && mly != null && prevmem.Code != 0 && mly.Code != 0)
+                if (prevmem != null && memento != null && prevmem.Code != 0 && memento.Code != 0)
                 {
-                    var epis = prevmem.Code + mly.Code;
-                    if (epis == 0 && prevmem.Code < 0)
+                    var codeSum = prevmem.Code + memento.Code;
+                    if (codeSum == 0 && prevmem.Code < 0)
                     {
                         if (!lonelyNothings.Contains(prevmem))
                         {
                             lonelyNothings.Push(prevmem);
                         }
 
-                        if (!lonelyNothings.Contains(mly))
+                        if (!lonelyNothings.Contains(memento))
                         {
-                            lonelyNothings.Push(mly);
+                            lonelyNothings.Push(memento);
                         }
                     }
                 }
 
-                prevmem = mly;
+                prevmem = memento;
             }
 
             var keepers = new Stack<LccMemento>();
-            while (mentos.Count > 0)
+            while (mementos.Count > 0)
             {
-                var mem = mentos.Pop();
+                var mem = mementos.Pop();
                 if (!lonelyNothings.Contains(mem))
                 {
                     keepers.Push(mem);
@@ -265,7 +265,7 @@ namespace LcModel
 
             while (keepers.Count > 0)
             {
-                mentos.Push(keepers.Pop());
+                mementos.Push(keepers.Pop());
             }
         }
 
