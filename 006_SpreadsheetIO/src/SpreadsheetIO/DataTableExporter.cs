@@ -87,10 +87,8 @@ namespace SpreadsheetIO
 
 			// fallback builder
 			DataSet src = new DataSet();
-			var filebase = "Tabel";
 			foreach (LcReportSubSection subsection in node.Children.Where(s => s is LcReportSubSection))
 			{
-				filebase = node.Project.Label + "_" + subsection.Parent.Label;
 				int s = 1;
 				foreach (LcSelection sel in subsection.Children)
 				{
